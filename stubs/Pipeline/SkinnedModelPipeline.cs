@@ -1,0 +1,233 @@
+// Stand-in for the XNA "Skinned Model" sample's content pipeline, and for the model art the
+// content tool can't import here: imports a plain skeleton-and-clips description into a bone tree
+// with animations and no mesh, and processes it into a Model whose Tag is the SkinningData the
+// SkinnedModel runtime reads (clips with their named, timed events, bind pose, hierarchy, names).
+//
+// A .model file has these lines ("#" starts a comment):
+//   include FILE                     read FILE's lines here (a shared skeleton)
+//   bone NAME PARENT X Y Z           a bone, its parent ("-" for the root, listed first) and its
+//                                    bind-pose offset from the parent; parents come before children
+//   clip NAME SECONDS                a clip of that length, holding the bind pose
+//   event SECONDS NAME               an event of the clip above, fired when play passes that time
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content.Pipeline;
+using Microsoft.Xna.Framework.Content.Pipeline.Graphics;
+using Microsoft.Xna.Framework.Content.Pipeline.Processors;
+using Microsoft.Xna.Framework.Content.Pipeline.Serialization.Compiler;
+
+namespace Pipeline
+{
+    /// <summary>
+    /// A named moment in a clip; kept in the clip's OpaqueData under "Events".
+    /// </summary>
+    public class AnimationEventContent
+    {
+        public TimeSpan Time;
+        public string Name;
+    }
+
+    [ContentImporter(".model", DisplayName = "Skeleton and Clips Description", DefaultProcessor = "SkinnedModelProcessor")]
+    public class SkeletonImporter : ContentImporter<NodeContent>
+    {
+        public override NodeContent Import(string Filename, ContentImporterContext Context)
+        {
+            Dictionary<string, BoneContent> bones = new Dictionary<string, BoneContent>();
+            BoneContent root = null;
+            AnimationContent clip = null;
+            ContentIdentity identity = new ContentIdentity(Filename);
+
+            foreach (string[] words in ReadLines(Filename, Context))
+            {
+                switch (words[0])
+                {
+                    case "bone":
+                        BoneContent bone = new BoneContent { Name = words[1], Identity = identity };
+                        bone.Transform = Matrix.CreateTranslation(ParseFloat(words[3]), ParseFloat(words[4]), ParseFloat(words[5]));
+                        if (words[2] == "-")
+                        {
+                            root = bone;
+                        }
+                        else
+                        {
+                            bones[words[2]].Children.Add(bone);
+                        }
+                        bones.Add(bone.Name, bone);
+                        break;
+
+                    case "clip":
+                        clip = new AnimationContent { Name = words[1], Identity = identity };
+                        clip.Duration = TimeSpan.FromSeconds(ParseFloat(words[2]));
+                        clip.OpaqueData.Add("Events", new List<AnimationEventContent>());
+                        foreach (BoneContent each in bones.Values)
+                        {
+                            AnimationChannel channel = new AnimationChannel();
+                            channel.Add(new AnimationKeyframe(TimeSpan.Zero, each.Transform));
+                            clip.Channels.Add(each.Name, channel);
+                        }
+                        root.Animations.Add(clip.Name, clip);
+                        break;
+
+                    case "event":
+                        ((List<AnimationEventContent>)clip.OpaqueData["Events"]).Add(
+                            new AnimationEventContent { Time = TimeSpan.FromSeconds(ParseFloat(words[1])), Name = words[2] });
+                        break;
+
+                    default:
+                        throw new InvalidContentException("Unknown line '" + string.Join(" ", words) + "'.", identity);
+                }
+            }
+
+            return root;
+        }
+
+        static IEnumerable<string[]> ReadLines(string Filename, ContentImporterContext Context)
+        {
+            foreach (string rawLine in File.ReadAllLines(Filename))
+            {
+                string[] words = rawLine.Split('#')[0].Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 0)
+                {
+                    continue;
+                }
+
+                if (words[0] == "include")
+                {
+                    string included = Path.Combine(Path.GetDirectoryName(Filename), words[1]);
+                    Context.AddDependency(included);
+                    foreach (string[] includedWords in ReadLines(included, Context))
+                    {
+                        yield return includedWords;
+                    }
+                }
+                else
+                {
+                    yield return words;
+                }
+            }
+        }
+
+        static float ParseFloat(string Text)
+        {
+            return float.Parse(Text, CultureInfo.InvariantCulture);
+        }
+    }
+
+    /// <summary>
+    /// A clip as the runtime reads it: keyframes sorted by time, then the events by time.
+    /// </summary>
+    public class AnimationClipContent
+    {
+        public TimeSpan Duration;
+        public List<(int Bone, TimeSpan Time, Matrix Transform)> Keyframes = new List<(int, TimeSpan, Matrix)>();
+        public List<AnimationEventContent> Events;
+    }
+
+    public class SkinningDataContent
+    {
+        public Dictionary<string, AnimationClipContent> AnimationClips = new Dictionary<string, AnimationClipContent>();
+        public List<Matrix> BindPose = new List<Matrix>();
+        public List<Matrix> InverseBindPose = new List<Matrix>();
+        public List<int> SkeletonHierarchy = new List<int>();
+        public List<string> BoneNames = new List<string>();
+    }
+
+    [ContentProcessor(DisplayName = "Skinned Model")]
+    public class SkinnedModelProcessor : ModelProcessor
+    {
+        /// <summary>
+        /// Builds the model as usual, then stores the skeleton and clips in its Tag.
+        /// </summary>
+        public override ModelContent Process(NodeContent Input, ContentProcessorContext Context)
+        {
+            BoneContent skeleton = MeshHelper.FindSkeleton(Input);
+            if (skeleton == null)
+            {
+                throw new InvalidContentException("The model has no skeleton.", Input.Identity);
+            }
+
+            IList<BoneContent> bones = MeshHelper.FlattenSkeleton(skeleton);
+            SkinningDataContent data = new SkinningDataContent();
+            Dictionary<string, int> boneIndices = new Dictionary<string, int>();
+            foreach (BoneContent bone in bones)
+            {
+                boneIndices.Add(bone.Name, data.BoneNames.Count);
+                data.BindPose.Add(bone.Transform);
+                data.InverseBindPose.Add(Matrix.Invert(bone.AbsoluteTransform));
+                data.SkeletonHierarchy.Add(bone == skeleton ? -1 : bones.IndexOf((BoneContent)bone.Parent));
+                data.BoneNames.Add(bone.Name);
+            }
+
+            foreach (KeyValuePair<string, AnimationContent> animation in skeleton.Animations)
+            {
+                AnimationClipContent clip = new AnimationClipContent { Duration = animation.Value.Duration };
+                foreach (KeyValuePair<string, AnimationChannel> channel in animation.Value.Channels)
+                {
+                    foreach (AnimationKeyframe keyframe in channel.Value)
+                    {
+                        clip.Keyframes.Add((boneIndices[channel.Key], keyframe.Time, keyframe.Transform));
+                    }
+                }
+                clip.Keyframes.Sort((A, B) => A.Time.CompareTo(B.Time));
+
+                clip.Events = animation.Value.OpaqueData.GetValue("Events", new List<AnimationEventContent>());
+                clip.Events.Sort((A, B) => A.Time.CompareTo(B.Time));
+                data.AnimationClips.Add(animation.Key, clip);
+            }
+
+            ModelContent model = base.Process(Input, Context);
+            model.Tag = data;
+            return model;
+        }
+    }
+
+    [ContentTypeWriter]
+    public class SkinningDataWriter : ContentTypeWriter<SkinningDataContent>
+    {
+        protected override void Write(ContentWriter Output, SkinningDataContent Value)
+        {
+            Output.Write(Value.AnimationClips.Count);
+            foreach (KeyValuePair<string, AnimationClipContent> clip in Value.AnimationClips)
+            {
+                Output.Write(clip.Key);
+                Output.Write(clip.Value.Duration.Ticks);
+                Output.Write(clip.Value.Keyframes.Count);
+                foreach ((int Bone, TimeSpan Time, Matrix Transform) keyframe in clip.Value.Keyframes)
+                {
+                    Output.Write(keyframe.Bone);
+                    Output.Write(keyframe.Time.Ticks);
+                    Output.Write(keyframe.Transform);
+                }
+
+                Output.Write(clip.Value.Events.Count);
+                foreach (AnimationEventContent animationEvent in clip.Value.Events)
+                {
+                    Output.Write(animationEvent.Time.Ticks);
+                    Output.Write(animationEvent.Name);
+                }
+            }
+
+            Output.Write(Value.BoneNames.Count);
+            for (int i = 0; i < Value.BoneNames.Count; ++i)
+            {
+                Output.Write(Value.BindPose[i]);
+                Output.Write(Value.InverseBindPose[i]);
+                Output.Write(Value.SkeletonHierarchy[i]);
+                Output.Write(Value.BoneNames[i]);
+            }
+        }
+
+        public override string GetRuntimeType(TargetPlatform TargetPlatform)
+        {
+            return "SkinnedModel.SkinningData, Game";
+        }
+
+        public override string GetRuntimeReader(TargetPlatform TargetPlatform)
+        {
+            return "SkinnedModel.SkinningDataReader, Game";
+        }
+    }
+}
