@@ -8,7 +8,7 @@
 //   bone NAME PARENT X Y Z           a bone, its parent ("-" for the root, listed first) and its
 //                                    bind-pose offset from the parent; parents come before children
 //   clip NAME SECONDS                a clip of that length, holding the bind pose
-//   event SECONDS NAME               an event of the clip above, fired when play passes that time
+//   event CLIP SECONDS NAME          an event of that clip, fired when play passes that time
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -37,7 +37,6 @@ namespace Pipeline
         {
             Dictionary<string, BoneContent> bones = new Dictionary<string, BoneContent>();
             BoneContent root = null;
-            AnimationContent clip = null;
             ContentIdentity identity = new ContentIdentity(Filename);
 
             foreach (string[] words in ReadLines(Filename, Context))
@@ -59,7 +58,7 @@ namespace Pipeline
                         break;
 
                     case "clip":
-                        clip = new AnimationContent { Name = words[1], Identity = identity };
+                        AnimationContent clip = new AnimationContent { Name = words[1], Identity = identity };
                         clip.Duration = TimeSpan.FromSeconds(ParseFloat(words[2]));
                         clip.OpaqueData.Add("Events", new List<AnimationEventContent>());
                         foreach (BoneContent each in bones.Values)
@@ -72,8 +71,8 @@ namespace Pipeline
                         break;
 
                     case "event":
-                        ((List<AnimationEventContent>)clip.OpaqueData["Events"]).Add(
-                            new AnimationEventContent { Time = TimeSpan.FromSeconds(ParseFloat(words[1])), Name = words[2] });
+                        ((List<AnimationEventContent>)root.Animations[words[1]].OpaqueData["Events"]).Add(
+                            new AnimationEventContent { Time = TimeSpan.FromSeconds(ParseFloat(words[2])), Name = words[3] });
                         break;
 
                     default:

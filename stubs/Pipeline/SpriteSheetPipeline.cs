@@ -1,6 +1,6 @@
 // Stand-in for the XNA "Sprite Sheet" sample's content pipeline: imports a plain list of named
-// frames (blank placeholders of one colour each), packs them in order into one texture and writes
-// the SpriteSheetRuntime.SpriteSheet that the game loads.
+// frames (blank placeholders of one colour each), packs them into one texture, indexed in the
+// order listed, and writes the SpriteSheetRuntime.SpriteSheet that the game loads.
 //
 // A .sheet file has one frame per line, "width height name" (the name may hold spaces), where
 // "name_{0001..0030}" stands for a numbered run of frames; "colour RRGGBBAA" sets the colour of
@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content.Pipeline;
 using Microsoft.Xna.Framework.Content.Pipeline.Graphics;
@@ -107,8 +108,8 @@ namespace Pipeline
         const int kPadding = 1;
 
         /// <summary>
-        /// Packs the frames on shelves, left to right, in input order, so a frame's index is its
-        /// line in the description and numbered runs stay consecutive.
+        /// Gives each frame its index in input order, so numbered runs stay consecutive, and
+        /// places the frames on shelves, tallest first.
         /// </summary>
         public override SpriteSheetContent Process(List<SpriteFrameDescription> Input, ContentProcessorContext Context)
         {
@@ -117,18 +118,24 @@ namespace Pipeline
 
             foreach (SpriteFrameDescription frame in Input)
             {
-                if (x + frame.Width > kMaxWidth)
+                sheet.SpriteNames.Add(frame.Name, sheet.SpriteRectangles.Count);
+                sheet.SpriteRectangles.Add(new Rectangle(0, 0, frame.Width, frame.Height));
+            }
+
+            foreach (int index in Enumerable.Range(0, Input.Count).OrderByDescending(I => Input[I].Height))
+            {
+                Rectangle rect = sheet.SpriteRectangles[index];
+                if (x + rect.Width > kMaxWidth)
                 {
                     x = 0;
                     y += shelfHeight + kPadding;
                     shelfHeight = 0;
                 }
 
-                sheet.SpriteNames.Add(frame.Name, sheet.SpriteRectangles.Count);
-                sheet.SpriteRectangles.Add(new Rectangle(x, y, frame.Width, frame.Height));
-                x += frame.Width + kPadding;
+                sheet.SpriteRectangles[index] = new Rectangle(x, y, rect.Width, rect.Height);
+                x += rect.Width + kPadding;
                 width = Math.Max(width, x);
-                shelfHeight = Math.Max(shelfHeight, frame.Height);
+                shelfHeight = Math.Max(shelfHeight, rect.Height);
             }
 
             int height = y + shelfHeight;
