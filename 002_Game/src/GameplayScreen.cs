@@ -2072,12 +2072,12 @@ namespace Game
                             m_CursorInnerSpriteRect = m_Sprites.SourceRectangle(CursorObject.PushCursorName);
                             m_CursorTooltip = kCursorTooltipPushObject;
                         }
-                        if (CursorObject.DestroyedType == Object_Definitions.Objects.Object.DestroyedType.Explosive)
+                        if (CursorObject.DestroyedType == Object_Definitions.Objects.Object.DestroyedType.Bomb)
                         {
                             // Bomb
                             m_CursorTooltip = kCursorTooltipExplodeBomb;
                         }
-                        if (CursorObject.DestroyedType == Object_Definitions.Objects.Object.DestroyedType.Elastic)
+                        if (CursorObject.DestroyedType == Object_Definitions.Objects.Object.DestroyedType.Spring)
                         {
                             // Catapult
                             m_CursorTooltip = kCursorTooltipActivateSpring;

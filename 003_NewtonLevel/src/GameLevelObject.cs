@@ -70,11 +70,11 @@ namespace NewtonLevel
 						{
 							switch (info.Special)
 							{
-								case Object_Definitions.ObjectGeomSetup.GeomInfo.SpecialAttribute.Blade:
+								case Object_Definitions.ObjectGeomSetup.GeomInfo.SpecialAttribute.Slicing:
 									m_BladeGeometries.Add(geom);
 									break;
 
-								case Object_Definitions.ObjectGeomSetup.GeomInfo.SpecialAttribute.Spear:
+								case Object_Definitions.ObjectGeomSetup.GeomInfo.SpecialAttribute.Spearing:
 									m_SpearGeometries.Add(geom);
 									break;
 							}
