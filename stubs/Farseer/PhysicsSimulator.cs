@@ -263,12 +263,17 @@ namespace FarseerGames.FarseerPhysics
             private class Point
             {
                 public Vector2 Position, Normal, Tangent, ArmA, ArmB;
-                public float Separation, MassNormal, MassTangent, Bias, NormalImpulse, TangentImpulse;
+                public float Separation, RnA, RnB, MassNormal, MassTangent, Bias, NormalImpulse, TangentImpulse;
             }
 
             private readonly Geom m_GeomA, m_GeomB;
             private List<Point> m_Points = new List<Point>();
             private float m_Friction, m_Restitution;
+            /// <summary>
+            /// Two-point contacts with a well-conditioned normal mass matrix K are solved as a block.
+            /// </summary>
+            private bool m_IsBlock;
+            private float m_K11, m_K12, m_K22;
 
             public Arbiter(Geom GeomA, Geom GeomB)
             {
@@ -311,7 +316,7 @@ namespace FarseerGames.FarseerPhysics
                     P.ArmA = P.Position - BodyA.m_Position;
                     P.ArmB = P.Position - BodyB.m_Position;
                     P.Tangent = new Vector2(-P.Normal.Y, P.Normal.X);
-                    float RnA = PhysicsMath.Cross(P.ArmA, P.Normal), RnB = PhysicsMath.Cross(P.ArmB, P.Normal);
+                    float RnA = P.RnA = PhysicsMath.Cross(P.ArmA, P.Normal), RnB = P.RnB = PhysicsMath.Cross(P.ArmB, P.Normal);
                     float RtA = PhysicsMath.Cross(P.ArmA, P.Tangent), RtB = PhysicsMath.Cross(P.ArmB, P.Tangent);
                     P.MassNormal = 1.0f / (Im + IiA * RnA * RnA + IiB * RnB * RnB);
                     P.MassTangent = 1.0f / (Im + IiA * RtA * RtA + IiB * RtB * RtB);
@@ -322,24 +327,73 @@ namespace FarseerGames.FarseerPhysics
 
                     Apply(P, P.NormalImpulse * P.Normal + P.TangentImpulse * P.Tangent);
                 }
+
+                m_IsBlock = m_Points.Count == 2;
+                if (m_IsBlock)
+                {
+                    Point P1 = m_Points[0], P2 = m_Points[1];
+                    m_K11 = 1.0f / P1.MassNormal;
+                    m_K22 = 1.0f / P2.MassNormal;
+                    m_K12 = Im + IiA * P1.RnA * P2.RnA + IiB * P1.RnB * P2.RnB;
+                    m_IsBlock = m_K11 * m_K11 < 1000.0f * (m_K11 * m_K22 - m_K12 * m_K12);
+                }
             }
 
             public void Solve()
             {
                 foreach (Point P in m_Points)
                 {
-                    Vector2 Relative = m_GeomA.Body.VelocityAtArm(P.ArmA) - m_GeomB.Body.VelocityAtArm(P.ArmB);
-
-                    float Old = P.NormalImpulse;
-                    P.NormalImpulse = Math.Max(0.0f, Old + P.MassNormal * (P.Bias - Vector2.Dot(Relative, P.Normal)));
-                    Apply(P, (P.NormalImpulse - Old) * P.Normal);
-
-                    Relative = m_GeomA.Body.VelocityAtArm(P.ArmA) - m_GeomB.Body.VelocityAtArm(P.ArmB);
                     float MaxFriction = m_Friction * P.NormalImpulse;
-                    Old = P.TangentImpulse;
-                    P.TangentImpulse = MathHelper.Clamp(Old - P.MassTangent * Vector2.Dot(Relative, P.Tangent), -MaxFriction, MaxFriction);
+                    float Old = P.TangentImpulse;
+                    P.TangentImpulse = MathHelper.Clamp(Old - P.MassTangent * Vector2.Dot(RelativeVelocity(P), P.Tangent), -MaxFriction, MaxFriction);
                     Apply(P, (P.TangentImpulse - Old) * P.Tangent);
                 }
+                if (m_IsBlock)
+                {
+                    SolveBlock();
+                    return;
+                }
+                foreach (Point P in m_Points)
+                {
+                    float Old = P.NormalImpulse;
+                    P.NormalImpulse = Math.Max(0.0f, Old + P.MassNormal * (P.Bias - Vector2.Dot(RelativeVelocity(P), P.Normal)));
+                    Apply(P, (P.NormalImpulse - Old) * P.Normal);
+                }
+            }
+
+            /// <summary>
+            /// Solves both normal impulses of a two-point contact at once, so a face resting on a
+            /// face is held evenly: both points pushing, else either alone, else neither.
+            /// </summary>
+            private void SolveBlock()
+            {
+                Point P1 = m_Points[0], P2 = m_Points[1];
+                float B1 = Vector2.Dot(RelativeVelocity(P1), P1.Normal) - P1.Bias - (m_K11 * P1.NormalImpulse + m_K12 * P2.NormalImpulse);
+                float B2 = Vector2.Dot(RelativeVelocity(P2), P2.Normal) - P2.Bias - (m_K12 * P1.NormalImpulse + m_K22 * P2.NormalImpulse);
+                float Det = m_K11 * m_K22 - m_K12 * m_K12;
+                Vector2 X = new Vector2(m_K12 * B2 - m_K22 * B1, m_K12 * B1 - m_K11 * B2) / Det;
+                if (X.X < 0.0f || X.Y < 0.0f)
+                {
+                    X = new Vector2(-B1 / m_K11, 0.0f);
+                    if (X.X < 0.0f || m_K12 * X.X + B2 < 0.0f)
+                    {
+                        X = new Vector2(0.0f, -B2 / m_K22);
+                        if (X.Y < 0.0f || m_K12 * X.Y + B1 < 0.0f)
+                        {
+                            X = Vector2.Zero;
+                            if (B1 < 0.0f || B2 < 0.0f) return;
+                        }
+                    }
+                }
+                Apply(P1, (X.X - P1.NormalImpulse) * P1.Normal);
+                Apply(P2, (X.Y - P2.NormalImpulse) * P2.Normal);
+                P1.NormalImpulse = X.X;
+                P2.NormalImpulse = X.Y;
+            }
+
+            private Vector2 RelativeVelocity(Point P)
+            {
+                return m_GeomA.Body.VelocityAtArm(P.ArmA) - m_GeomB.Body.VelocityAtArm(P.ArmB);
             }
 
             /// <summary>
