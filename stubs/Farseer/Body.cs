@@ -69,8 +69,7 @@ namespace FarseerGames.FarseerPhysics.Dynamics
             set
             {
                 m_IsStatic = value;
-                m_LinearVelocity = Vector2.Zero;
-                m_AngularVelocity = 0.0f;
+                if (value) StopIfStatic();
             }
         }
 
@@ -104,6 +103,16 @@ namespace FarseerGames.FarseerPhysics.Dynamics
         public Vector2 YVectorInWorldCoordinates
         {
             get { return PhysicsMath.Rotate(Vector2.UnitY, m_Rotation); }
+        }
+
+        /// <summary>
+        /// A static body never moves by itself, so it has no velocity to hand on in contacts.
+        /// </summary>
+        internal void StopIfStatic()
+        {
+            if (!m_IsStatic) return;
+            m_LinearVelocity = Vector2.Zero;
+            m_AngularVelocity = 0.0f;
         }
 
         internal float InverseMass

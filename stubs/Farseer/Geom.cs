@@ -15,7 +15,6 @@ namespace FarseerGames.FarseerPhysics.Collisions
     [Flags]
     public enum CollisionCategory
     {
-        None = 0,
         Cat1 = 1 << 0,
         Cat2 = 1 << 1,
         Cat3 = 1 << 2,
@@ -23,7 +22,6 @@ namespace FarseerGames.FarseerPhysics.Collisions
         Cat5 = 1 << 4,
         Cat6 = 1 << 5,
         Cat7 = 1 << 6,
-        Cat8 = 1 << 7,
         All = ~0,
     }
 
@@ -54,7 +52,7 @@ namespace FarseerGames.FarseerPhysics.Collisions
     {
         public Vector2 Position { get; internal set; }
         public Vector2 Normal { get; internal set; }
-        public float Separation { get; internal set; }
+        internal float Separation { get; set; }
     }
 
     public class ContactList : List<Contact>
@@ -171,7 +169,7 @@ namespace FarseerGames.FarseerPhysics.Collisions
         public int Iterations { get; set; } = PhysicsSimulator.Iterations;
         public int MaxContactsToDetect { get; set; } = 2;
 
-        public bool IsDisposed { get; private set; }
+        internal bool IsDisposed { get; private set; }
 
         public event CollisionEventHandler OnCollision;
         public event BroadphaseCollisionEventHandler OnBroadphaseCollision;

@@ -214,12 +214,12 @@ namespace FarseerGames.FarseerPhysics.Dynamics.Joints
             this.Max = Max;
         }
 
-        public Body Body1 { get; private set; }
-        public Body Body2 { get; private set; }
-        public Vector2 Anchor1 { get; private set; }
-        public Vector2 Anchor2 { get; private set; }
+        internal Body Body1 { get; private set; }
+        internal Body Body2 { get; private set; }
+        internal Vector2 Anchor1 { get; private set; }
+        internal Vector2 Anchor2 { get; private set; }
         public float Min { get; set; }
-        public float Max { get; set; }
+        internal float Max { get; set; }
 
         internal override Body BodyA { get { return Body1; } }
         internal override Body BodyB { get { return Body2; } }
@@ -268,10 +268,10 @@ namespace FarseerGames.FarseerPhysics.Dynamics.Joints
             this.UpperLimit = UpperLimit;
         }
 
-        public Body Body1 { get; private set; }
-        public Body Body2 { get; private set; }
-        public float LowerLimit { get; set; }
-        public float UpperLimit { get; set; }
+        internal Body Body1 { get; private set; }
+        internal Body Body2 { get; private set; }
+        internal float LowerLimit { get; private set; }
+        internal float UpperLimit { get; private set; }
 
         internal override Body BodyA { get { return Body1; } }
         internal override Body BodyB { get { return Body2; } }
@@ -311,8 +311,8 @@ namespace FarseerGames.FarseerPhysics.Dynamics.Joints
             TargetAngle = Body.Rotation;
         }
 
-        public Body Body { get; private set; }
-        public float TargetAngle { get; set; }
+        internal Body Body { get; private set; }
+        internal float TargetAngle { get; private set; }
 
         internal override Body BodyA { get { return Body; } }
         internal override Body BodyB { get { return null; } }
@@ -341,10 +341,9 @@ namespace FarseerGames.FarseerPhysics.Dynamics.Springs
     /// <summary>
     /// A Hooke spring between two body-space attach points, with damping along its axis.
     /// </summary>
-    public class LinearSpring : IDisposable
+    public class LinearSpring
     {
         internal PhysicsSimulator m_Simulator;
-        internal bool m_IsDisposed;
 
         internal LinearSpring(Body Body1, Vector2 AttachPoint1, Body Body2, Vector2 AttachPoint2, float SpringConstant, float DampingConstant)
         {
@@ -370,7 +369,7 @@ namespace FarseerGames.FarseerPhysics.Dynamics.Springs
         /// </summary>
         internal void ApplyForce(PhysicsSimulator Simulator)
         {
-            if (m_IsDisposed || !Body1.IsLiveIn(Simulator) || !Body2.IsLiveIn(Simulator)) return;
+            if (!Body1.IsLiveIn(Simulator) || !Body2.IsLiveIn(Simulator)) return;
             Vector2 R1 = PhysicsMath.Rotate(AttachPoint1, Body1.m_Rotation);
             Vector2 R2 = PhysicsMath.Rotate(AttachPoint2, Body2.m_Rotation);
             Vector2 Delta = (Body2.m_Position + R2) - (Body1.m_Position + R1);
@@ -381,12 +380,6 @@ namespace FarseerGames.FarseerPhysics.Dynamics.Springs
             Vector2 Force = (SpringConstant * (Length - RestLength) + DampingConstant * Velocity) * Axis;
             Body1.ApplyForceAtWorldPoint(Force, Body1.m_Position + R1);
             Body2.ApplyForceAtWorldPoint(-Force, Body2.m_Position + R2);
-        }
-
-        public void Dispose()
-        {
-            m_IsDisposed = true;
-            if (m_Simulator != null) m_Simulator.Remove(this);
         }
     }
 }

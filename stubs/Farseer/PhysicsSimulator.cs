@@ -75,7 +75,7 @@ namespace FarseerGames.FarseerPhysics
 
         public void Add(LinearSpring Spring)
         {
-            if (Spring.m_Simulator == this || Spring.m_IsDisposed) return;
+            if (Spring.m_Simulator == this) return;
             Spring.m_Simulator = this;
             SpringList.Add(Spring);
         }
@@ -135,6 +135,7 @@ namespace FarseerGames.FarseerPhysics
                     CurBody.m_LinearVelocity /= 1.0f + CurBody.LinearDragCoefficient * InverseMass * DeltaTime;
                     CurBody.m_AngularVelocity /= 1.0f + CurBody.RotationalDragCoefficient * InverseInertia * DeltaTime;
                 }
+                CurBody.StopIfStatic();
                 ClearForces(CurBody);
             }
 
