@@ -65,11 +65,11 @@ namespace FarseerGames.FarseerPhysics.Collisions
             for (int i = 0; i < Count; i++)
             {
                 Vector2 A = this[i] - Centroid, B = this[(i + 1) % Count] - Centroid;
-                float Cross = Math.Abs(PhysicsMath.Cross(A, B));
+                float Cross = PhysicsMath.Cross(A, B);
                 Numerator += Cross * (Vector2.Dot(A, A) + Vector2.Dot(A, B) + Vector2.Dot(B, B));
                 Denominator += Cross;
             }
-            return Denominator > 0.0f ? Numerator / (6.0f * Denominator) : 1.0f;
+            return Denominator != 0.0f ? Numerator / (6.0f * Denominator) : 1.0f;
         }
 
         /// <summary>
