@@ -2,7 +2,8 @@
 // from the game's calls. Each Update(dt) applies springs, forces, gravity and drag, finds touching
 // geom pairs (box sweep, filters, broad-phase events, separating-axis contacts, collision events),
 // solves contacts and joints by sequential impulses, moves the bodies and breaks overstrained
-// joints. Adds and removes made during a step take effect from the next one.
+// joints. The lists may change during a step (collision events, Broke handlers): the step works on
+// copies, skips what was removed meanwhile and takes in new bodies and geoms from the next step.
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
