@@ -9,7 +9,6 @@ blank blank 4x4 ffffff
 cd Sprites
 blank WhiteSquare 4x4 ffffff
 blank Speech_box 64x64 ffffff
-blank Speech_Box 64x64 ffffff
 blank FE_Intro 512x384 8080c0
 blank FE_Outro 512x384 c08080
 blank FE_Denali 512x384 6a8fb5
