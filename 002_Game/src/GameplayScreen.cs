@@ -534,7 +534,7 @@ namespace Game
                         if (ScientistPowerupAABB.Contains(CursorPos))
                         {
                             //Power up the scientist
-                            m_Level.CreateLanvaVikPowerup(PoweringUpLanvaVik.LanvaVikPowerupType.Scientist);
+                            m_Level.CreateLanvaVikPowerup(PoweringUpLanvaVik.LanvaVikPowerupType.PowerupKineticBlaster);
                             m_ScientistModel.AnimPlayer.SetNextClip(m_ScientistModel.AnimPlayer.SkinningData.AnimationClips["Powerup"]);
                         }
                         else if (DenaliPowerAABB.Contains(CursorPos))
@@ -544,7 +544,7 @@ namespace Game
                             if (!m_DrDenaliThrowing)
                             {
                                 //Power up the dr. denali
-                                m_Level.CreateLanvaVikPowerup(PoweringUpLanvaVik.LanvaVikPowerupType.Denali);
+                                m_Level.CreateLanvaVikPowerup(PoweringUpLanvaVik.LanvaVikPowerupType.IncreaseFreshnessRadius);
                                 m_DrDenaliModel.AnimPlayer.SetNextClip(m_DrDenaliModel.AnimPlayer.SkinningData.AnimationClips["Powerup"]);
                             }
                         }
@@ -665,7 +665,7 @@ namespace Game
 
                 switch (CurrentLanvaVik.CurrentState)
                 {
-                    case PoweringUpLanvaVik.State.AtStart:
+                    case PoweringUpLanvaVik.State.MovingFromHud:
                         f1 = hudStart;
                         f2 = new Vector2(kBackBufferWidth / 2, kBackBufferHeight / 2);
                         v1 = kLanvaVikBottleInventoryScale * DrawScale;
@@ -674,7 +674,7 @@ namespace Game
                         r1 = (float)Math.Sin(m_LanvaVikBottleWobble) * kLanvaVikBottleWobbleAmount + kLanvaVikSpinOnscreenRotations;
                         r2 = 0;
                         break;
-                    case PoweringUpLanvaVik.State.Hovering:
+                    case PoweringUpLanvaVik.State.ShowingOnScreen:
                         f1 = new Vector2(kBackBufferWidth / 2, kBackBufferHeight / 2);
                         f2 = f1;
                         v1 = kLanvaVikOnScreenScale1;
@@ -683,7 +683,7 @@ namespace Game
                         
                         r1 = r2 = 0;
                         break;
-                    case PoweringUpLanvaVik.State.ApplyPowerup:
+                    case PoweringUpLanvaVik.State.GoingToTarget:
                         f1 = new Vector2(kBackBufferWidth / 2, kBackBufferHeight / 2);
                         f2 = GetScreenPos(CurrentLanvaVik.TargetPosition);
                         v1 = kLanvaVikOnScreenScale1;
@@ -692,7 +692,7 @@ namespace Game
                         r1 = 0;
                         r2 = -((float)Math.Sin(m_LanvaVikBottleWobble) * kLanvaVikBottleWobbleAmount + kLanvaVikSpinOnscreenRotations);
                         break;
-                    case PoweringUpLanvaVik.State.Finished:
+                    case PoweringUpLanvaVik.State.ReadyToUse:
                         show = false;
                         break;
                     default:

@@ -19,9 +19,8 @@ namespace NewtonLevel
 		//	Describe the vertex structure
 		internal static VertexDeclaration CreateVertexDeclaration(GraphicsDevice Device)
 		{
-			// Element offsets and formats must match the field layout; the declaration needs a
-			// graphics device, so it is built per device.
-			VertexDeclaration declaration		= new VertexDeclaration(Device, c_VertexElements);
+			// Element offsets and formats must match the field layout.
+			VertexDeclaration declaration		= new VertexDeclaration(c_VertexElements);
 			
 			return declaration;
 		}
@@ -29,7 +28,7 @@ namespace NewtonLevel
 		//	Variables
 		private static VertexElement[]			c_VertexElements =
 		{
-			new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
+			new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
 		};
 
 		/// <summary>
@@ -56,7 +55,7 @@ namespace NewtonLevel
 		internal static VertexDeclaration CreateVertexDeclaration(GraphicsDevice Device)
 		{
 			// The second element's offset of 12 bytes must match Colour's position after Position.
-			VertexDeclaration declaration		= new VertexDeclaration(Device, c_VertexElements);
+			VertexDeclaration declaration		= new VertexDeclaration(c_VertexElements);
 			
 			return declaration;
 		}
@@ -64,8 +63,8 @@ namespace NewtonLevel
 		//	Variables
 		private static VertexElement[]			c_VertexElements =
 		{
-			new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
-			new VertexElement(0, sizeof(float) * 3, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Color, 0),
+			new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
+			new VertexElement(sizeof(float) * 3, VertexElementFormat.Vector3, VertexElementUsage.Color, 0),
 		};
 
 		/// <summary>

@@ -9,7 +9,7 @@ using FarseerGames.FarseerPhysics.Dynamics.Springs;
 using FarseerGames.FarseerPhysics.Dynamics.Joints;
 using Microsoft.Xna.Framework.Graphics;
 using Object_Definitions.Connectors;
-using Object_Definitions.Sounds;
+using SoundType = Object_Definitions.Sounds.SoundType;
 using Object_Definitions;
 
 namespace NewtonLevel

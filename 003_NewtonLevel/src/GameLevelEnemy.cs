@@ -9,7 +9,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Object_Definitions;
 using Object_Definitions.Enemies;
-using Object_Definitions.Sounds;
+using SoundType = Object_Definitions.Sounds.SoundType;
 using SpriteSheetRuntime;
 using SkinnedModel;
 
@@ -294,7 +294,7 @@ namespace NewtonLevel
                 if (m_HitByLanvaVikTimer >= kHitByLanvaVikExplodeSound && startValue < kHitByLanvaVikExplodeSound)
                 {
                     // Just past half-way, play the giggle sound
-                    m_Level.PlaySound(SoundType.EnemyHitByLanvaVik, m_PhysicsBody.Position);
+                    m_Level.PlaySound(SoundType.LanvaVikHitEnemy, m_PhysicsBody.Position);
                 }
                 if (m_HitByLanvaVikTimer >= kHitByLanvaVikDelay)
                 {
@@ -397,19 +397,19 @@ namespace NewtonLevel
 
             switch (Behaviour)
             {
-                case Enemy.Behaviour.Normal_Walk:
+                case Enemy.Behaviour.Walk:
                     UpdateWalkingEnemy(DeltaTime, IsInFreshnessZone);
                     break;
 
-                case Enemy.Behaviour.Normal_Run:
+                case Enemy.Behaviour.Run:
                     UpdateRunningEnemy(DeltaTime, IsInFreshnessZone);
                     break;
 
-                case Enemy.Behaviour.Normal_Fly:
+                case Enemy.Behaviour.Fly:
                     UpdateFlyingEnemy(DeltaTime, IsInFreshnessZone);
                     break;
 
-                case Enemy.Behaviour.Normal_Hop:
+                case Enemy.Behaviour.Hop:
                     UpdateHoppingEnemy(DeltaTime, IsInFreshnessZone);
                     break;
 
@@ -719,7 +719,7 @@ namespace NewtonLevel
                     }
 
                     // For runners and walkers, kill them if they fall down onto a static block
-                    if (Behaviour == Enemy.Behaviour.Normal_Run || Behaviour == Enemy.Behaviour.Normal_Walk)
+                    if (Behaviour == Enemy.Behaviour.Run || Behaviour == Enemy.Behaviour.Walk)
                     {
                         // A runner or walker dies only when landing on a block below it while
                         // falling faster than 140.
@@ -841,7 +841,7 @@ namespace NewtonLevel
             m_Geometry.FrictionCoefficient = kEnemyFriction;
 
             // Set back to the hopper friction so the hopping enemies can easily get off the ground
-            if (Behaviour == Enemy.Behaviour.Normal_Hop)
+            if (Behaviour == Enemy.Behaviour.Hop)
             {
                 m_Geometry.FrictionCoefficient = kHopperFriction;
             }
@@ -867,19 +867,19 @@ namespace NewtonLevel
                 float JumpMultiplier = 1.0f;
                 switch (Behaviour)
                 {
-                    case Enemy.Behaviour.Normal_Walk:
+                    case Enemy.Behaviour.Walk:
                         JumpMultiplier = kWalkDodgeJumpMultiplier;
                         break;
 
-                    case Enemy.Behaviour.Normal_Run:
+                    case Enemy.Behaviour.Run:
                         JumpMultiplier = kRunDodgeJumpMultiplier;
                         break;
 
-                    case Enemy.Behaviour.Normal_Fly:
+                    case Enemy.Behaviour.Fly:
                         JumpMultiplier = kFlyDodgeJumpMultiplier;
                         break;
 
-                    case Enemy.Behaviour.Normal_Hop:
+                    case Enemy.Behaviour.Hop:
                         JumpMultiplier = kHopDodgeJumpMultiplier;
                         break;
                 }
@@ -918,7 +918,7 @@ namespace NewtonLevel
             m_HitByLanvaVik = true;
 
             // Play the zap sound
-            m_Level.PlaySound(SoundType.EnemyHitByLanvaVik, m_PhysicsBody.Position);
+            m_Level.PlaySound(SoundType.LanvaVikHitEnemy, m_PhysicsBody.Position);
         }
     }
 }

@@ -8,7 +8,7 @@ using FarseerGames.FarseerPhysics.Collisions;
 using SpriteSheetRuntime;
 using Object_Definitions.Objects;
 using Object_Definitions;
-using Object_Definitions.Sounds;
+using SoundType = Object_Definitions.Sounds.SoundType;
 using Level_Data.LevelElements;
 
 namespace NewtonLevel
@@ -70,11 +70,11 @@ namespace NewtonLevel
 						{
 							switch (info.Special)
 							{
-								case Object_Definitions.ObjectGeomSetup.GeomInfo.SpecialAttribute.Blade:
+								case Object_Definitions.ObjectGeomSetup.GeomInfo.SpecialAttribute.Slicing:
 									m_BladeGeometries.Add(geom);
 									break;
 
-								case Object_Definitions.ObjectGeomSetup.GeomInfo.SpecialAttribute.Spear:
+								case Object_Definitions.ObjectGeomSetup.GeomInfo.SpecialAttribute.Spearing:
 									m_SpearGeometries.Add(geom);
 									break;
 							}
@@ -502,7 +502,7 @@ namespace NewtonLevel
 
 				if (speedInEnemyDirection >= 160f)
 				{
-					m_Level.PlaySound( SoundType.Big_Impact_01 );
+					m_Level.PlaySound( SoundType.StrongKill );
 				}
 
 				// Blade and spear hits return false after a kill.
@@ -776,7 +776,7 @@ namespace NewtonLevel
 			}
 			m_PowerUpEmitter.Emitting = true;
 
-			m_Level.PlaySound( SoundType.lanvavikboost, m_PhysicsBody.Position );
+			m_Level.PlaySound( SoundType.LanvaVikPowerUp, m_PhysicsBody.Position );
 		}
 		
 		internal void DestroyNextFrame()

@@ -155,7 +155,7 @@ namespace NewtonLevel
 			Level.Enemies.Add(newEnemy);
 
 			//	Play the sound
-			Level.PlaySound(Sounds.SoundType.PortalSpawn, m_Body.Position);
+			Level.PlaySound(Sounds.SoundType.EnemySpawn, m_Body.Position);
 
 			// Returns 0 when nothing can spawn, so an enemy type with ID 0 can't be told apart
 			// from no spawn.
@@ -207,7 +207,7 @@ namespace NewtonLevel
 				m_Destroyed					= true;
 
 				//	Play a closing sound
-				m_Level.PlaySound(Sounds.SoundType.PortalClose, m_Body.Position);
+				m_Level.PlaySound(Sounds.SoundType.LanvaVikHitPortal, m_Body.Position);
 			}
 		}
 	}

@@ -8,7 +8,7 @@ using FarseerGames.FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Object_Definitions.Sounds;
+using SoundType = Object_Definitions.Sounds.SoundType;
 #endregion
 
 namespace NewtonLevel
@@ -165,7 +165,7 @@ namespace NewtonLevel
                 m_Emitter.MinParticleScale = 0.003f;
                 m_Emitter.MaxParticleSpeed = 150;
                 m_Emitter.MinParticleSpeed = 100;
-                m_Level.PlaySound(SoundType.GelSplat, m_PhysicsBody.Position);
+                m_Level.PlaySound(SoundType.LanvaVikHit, m_PhysicsBody.Position);
             }
         }
 

@@ -43,15 +43,15 @@ namespace NewtonLevel
         //! Vertex declaration for particle rendering.
         public static VertexElement[] VertexElements = new VertexElement[]
             {
-                new VertexElement(0, 0,  VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.Position, 0),
-                new VertexElement(0, 16, VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0),
+                new VertexElement(0, VertexElementFormat.Vector4, VertexElementUsage.Position, 0),
+                new VertexElement(16, VertexElementFormat.Vector4, VertexElementUsage.TextureCoordinate, 0),
 
-                new VertexElement(0, 32, VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 1),
-                new VertexElement(0, 48, VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 2),
+                new VertexElement(32, VertexElementFormat.Vector4, VertexElementUsage.TextureCoordinate, 1),
+                new VertexElement(48, VertexElementFormat.Vector4, VertexElementUsage.TextureCoordinate, 2),
 
-                new VertexElement(0, 64, VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.Color, 0),
-                new VertexElement(0, 80, VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.Color, 1),
-                new VertexElement(0, 96, VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.Color, 2)
+                new VertexElement(64, VertexElementFormat.Vector4, VertexElementUsage.Color, 0),
+                new VertexElement(80, VertexElementFormat.Vector4, VertexElementUsage.Color, 1),
+                new VertexElement(96, VertexElementFormat.Vector4, VertexElementUsage.Color, 2)
             };
        
     }

@@ -178,10 +178,10 @@ namespace NewtonLevel
             switch (m_Type)
             {
                 case Object.SuspendZoneType.Bomb:
-                    Level.PlaySound(Object_Definitions.Sounds.SoundType.Bomb_Explode, m_Body.Position);
+                    Level.PlaySound(Object_Definitions.Sounds.SoundType.Explosion, m_Body.Position);
                     break;
                 case Object.SuspendZoneType.Spring:
-                    Level.PlaySound(Object_Definitions.Sounds.SoundType.Jump_Medium, m_Body.Position);
+                    Level.PlaySound(Object_Definitions.Sounds.SoundType.Spring, m_Body.Position);
                     break;
             }
 
