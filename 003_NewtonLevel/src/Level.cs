@@ -308,9 +308,6 @@ namespace NewtonLevel
 			CurrentLevelType = Type;
 			this.LevelIndex = LevelIndex;
 
-			// Every block and object keeps a List<Geom> in its body's Tag, which only the SAT
-			// collider builds.
-			PhysicsSimulator.NarrowPhaseCollider = NarrowPhaseCollider.SAT;
 			PhysicsSimulator = new PhysicsSimulator( kGravity );
 
 			ObjectTypes = Object.GetObjectTypes();
