@@ -336,15 +336,11 @@ namespace NewtonLevel
 			{
 				foreach (LevelData.Block block in data.Blocks)
 				{
-					LevelBlock definition;
-					if (m_BlockTypes.TryGetValue( block.TypeID, out definition ))
+					m_Blocks.Add( new GameLevelBlock( this, m_BlockTypes[block.TypeID], block.Vertices, block.ExplosionPoints ) );
+					foreach (Vector2 vertex in block.Vertices)
 					{
-						m_Blocks.Add( new GameLevelBlock( this, definition, block.Vertices, block.ExplosionPoints ) );
-						foreach (Vector2 vertex in block.Vertices)
-						{
-							min = Vector2.Min( min, vertex );
-							max = Vector2.Max( max, vertex );
-						}
+						min = Vector2.Min( min, vertex );
+						max = Vector2.Max( max, vertex );
 					}
 				}
 			}
@@ -354,12 +350,9 @@ namespace NewtonLevel
 			{
 				foreach (LevelData.Object obj in data.Objects)
 				{
-					if (ObjectTypes.ContainsKey( obj.TypeID ))
-					{
-						CreateObject( obj.TypeID, obj.Position, obj.Rotation );
-						min = Vector2.Min( min, obj.Position );
-						max = Vector2.Max( max, obj.Position );
-					}
+					CreateObject( obj.TypeID, obj.Position, obj.Rotation );
+					min = Vector2.Min( min, obj.Position );
+					max = Vector2.Max( max, obj.Position );
 				}
 			}
 
@@ -369,13 +362,10 @@ namespace NewtonLevel
 			{
 				foreach (LevelData.Connector connectorData in data.Connectors)
 				{
-					if (ConnectorTypes.ContainsKey( connectorData.TypeID ))
+					GameLevelConnector connector = CreateConnector( connectorData.TypeID, connectorData.EndPos1, connectorData.EndPos2, connectorData.Tension );
+					if (connector.Path.ConnectedBody1 != null && connector.Path.ConnectedBody2 != null)
 					{
-						GameLevelConnector connector = CreateConnector( connectorData.TypeID, connectorData.EndPos1, connectorData.EndPos2, connectorData.Tension );
-						if (connector.Path.ConnectedBody1 != null && connector.Path.ConnectedBody2 != null)
-						{
-							connector.Activate();
-						}
+						connector.Activate();
 					}
 				}
 			}
@@ -384,17 +374,13 @@ namespace NewtonLevel
 			{
 				foreach (LevelData.Portal portalData in data.Portals)
 				{
-					Portal definition;
-					if (m_PortalTypes.TryGetValue( portalData.TypeID, out definition ))
-					{
-						GameLevelPortal portal = new GameLevelPortal( Sprites, PhysicsSimulator, this );
-						portal.Position = portalData.Position;
-						portal.TypeID = portalData.TypeID;
-						m_Portals.Add( portal );
-						m_SpawnTimers[portal] = definition.IsGrey ? data.DelayBeforeSpawningGrey : data.DelayBeforeSpawning;
-						min = Vector2.Min( min, portalData.Position );
-						max = Vector2.Max( max, portalData.Position );
-					}
+					GameLevelPortal portal = new GameLevelPortal( Sprites, PhysicsSimulator, this );
+					portal.Position = portalData.Position;
+					portal.TypeID = portalData.TypeID;
+					m_Portals.Add( portal );
+					m_SpawnTimers[portal] = m_PortalTypes[portal.TypeID].IsGrey ? data.DelayBeforeSpawningGrey : data.DelayBeforeSpawning;
+					min = Vector2.Min( min, portalData.Position );
+					max = Vector2.Max( max, portalData.Position );
 				}
 			}
 			Progress( 0.6f );
@@ -405,21 +391,16 @@ namespace NewtonLevel
 			{
 				foreach (KeyValuePair<int, Dictionary<int, int>> portalType in data.PortalTypeEnemyCounts)
 				{
-					Dictionary<int, int> counts = new Dictionary<int, int>();
 					bool portalInLevel = m_Portals.Exists( p => p.TypeID == portalType.Key );
 					foreach (KeyValuePair<int, int> enemyType in portalType.Value)
 					{
-						if (EnemyTypes.ContainsKey( enemyType.Key ))
+						if (portalInLevel && enemyType.Value > 0)
 						{
-							counts[enemyType.Key] = enemyType.Value;
-							if (portalInLevel && enemyType.Value > 0)
-							{
-								NumEnemiesInLevel += enemyType.Value;
-							}
-							LoadEnemy( EnemyTypes[enemyType.Key].GetModelName() );
+							NumEnemiesInLevel += enemyType.Value;
 						}
+						LoadEnemy( EnemyTypes[enemyType.Key].GetModelName() );
 					}
-					PortalEnemyTypes[portalType.Key] = counts;
+					PortalEnemyTypes[portalType.Key] = new Dictionary<int, int>( portalType.Value );
 				}
 			}
 			Progress( 0.9f );
@@ -428,13 +409,10 @@ namespace NewtonLevel
 			{
 				foreach (KeyValuePair<int, int> item in data.Inventory)
 				{
-					if (ObjectTypes.ContainsKey( item.Key ))
+					// A count of -1 is an endless supply, shown as one slot that never empties.
+					for (int i = 0; i < item.Value || (item.Value < 0 && i == 0); i++)
 					{
-						// A count of -1 is an endless supply, shown as one slot that never empties.
-						for (int i = 0; i < item.Value || (item.Value < 0 && i == 0); i++)
-						{
-							m_AvailableObjects.Add( new InventoryItem { TypeID = item.Key, IsInfinite = item.Value < 0 } );
-						}
+						m_AvailableObjects.Add( new InventoryItem { TypeID = item.Key, IsInfinite = item.Value < 0 } );
 					}
 				}
 			}
