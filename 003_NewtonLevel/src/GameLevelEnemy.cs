@@ -9,7 +9,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Object_Definitions;
 using Object_Definitions.Enemies;
-using Object_Definitions.Sounds;
+using SoundType = Object_Definitions.Sounds.SoundType;
 using SpriteSheetRuntime;
 using SkinnedModel;
 
@@ -294,7 +294,7 @@ namespace NewtonLevel
                 if (m_HitByLanvaVikTimer >= kHitByLanvaVikExplodeSound && startValue < kHitByLanvaVikExplodeSound)
                 {
                     // Just past half-way, play the giggle sound
-                    m_Level.PlaySound(SoundType.EnemyHitByLanvaVik, m_PhysicsBody.Position);
+                    m_Level.PlaySound(SoundType.LanvaVikHitEnemy, m_PhysicsBody.Position);
                 }
                 if (m_HitByLanvaVikTimer >= kHitByLanvaVikDelay)
                 {
@@ -918,7 +918,7 @@ namespace NewtonLevel
             m_HitByLanvaVik = true;
 
             // Play the zap sound
-            m_Level.PlaySound(SoundType.EnemyHitByLanvaVik, m_PhysicsBody.Position);
+            m_Level.PlaySound(SoundType.LanvaVikHitEnemy, m_PhysicsBody.Position);
         }
     }
 }
