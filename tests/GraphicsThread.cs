@@ -37,6 +37,14 @@ namespace Game.Tests
             thread.Start();
         }
 
+        /// <summary>
+        /// The running game; read it only inside Run.
+        /// </summary>
+        public static Microsoft.Xna.Framework.Game Game
+        {
+            get { return s_Game; }
+        }
+
         public static void Run(Action<Microsoft.Xna.Framework.Game> Work)
         {
             ExceptionDispatchInfo failure = null;

@@ -30,8 +30,6 @@ namespace Game.Tests
         static readonly int kPortal = ObjectDefinition.HashString("Black Portal");
         static readonly int kZombie = ObjectDefinition.HashString("Zombie");
 
-        static Microsoft.Xna.Framework.Game s_Game;
-
         /// <summary>
         /// Serves the level and the zombie's ragdoll from memory, the rest from the built content.
         /// </summary>
@@ -110,14 +108,8 @@ namespace Game.Tests
 
         static Level Load(LevelData Data)
         {
-            if (s_Game == null)
-            {
-                s_Game = new Microsoft.Xna.Framework.Game();
-                new GraphicsDeviceManager(s_Game);
-                s_Game.RunOneFrame();
-            }
             Level Level = new Level();
-            Level.Load("Test", new TestContent(s_Game.Services, Data), s_Game.GraphicsDevice, Level.LevelType.Denali, 0, Amount => { });
+            Level.Load("Test", new TestContent(GraphicsThread.Game.Services, Data), GraphicsThread.Game.GraphicsDevice, Level.LevelType.Denali, 0, Amount => { });
             return Level;
         }
 
@@ -129,213 +121,237 @@ namespace Game.Tests
         [Fact]
         public void LoadBuildsBlocksObjectsConnectorsAndPortals()
         {
-            LevelData Data = NewHangingTreeData();
-            Data.Objects.Add(NewObject(kBomb, 60, 8));
-            Data.Portals = NewLevelData(300).Portals;
-            Level Level = Load(Data);
+            GraphicsThread.Run(Game =>
+            {
+                LevelData Data = NewHangingTreeData();
+                Data.Objects.Add(NewObject(kBomb, 60, 8));
+                Data.Portals = NewLevelData(300).Portals;
+                Level Level = Load(Data);
 
-            Assert.Equal(2, Level.Blocks.Count);
-            Assert.Same(Level.Blocks[1], Level.CursorOverBlock(new Vector2(130, 95)));
-            Assert.Equal(new[] { kTree, kBomb }, Level.Objects.Select(Object => Object.ObjectDefinition.ID));
-            GameLevelConnector Rope = Assert.Single(Level.Connectors);
-            Assert.Same(Level.Blocks[1].PhysicsBody, Rope.Path.ConnectedBody1);
-            Assert.Same(Level.Objects[0].PhysicsBody, Rope.Path.ConnectedBody2);
-            Assert.Equal(new Vector2(300, 15), Assert.Single(Level.Portals).Position);
+                Assert.Equal(2, Level.Blocks.Count);
+                Assert.Same(Level.Blocks[1], Level.CursorOverBlock(new Vector2(130, 95)));
+                Assert.Equal(new[] { kTree, kBomb }, Level.Objects.Select(Object => Object.ObjectDefinition.ID));
+                GameLevelConnector Rope = Assert.Single(Level.Connectors);
+                Assert.Same(Level.Blocks[1].PhysicsBody, Rope.Path.ConnectedBody1);
+                Assert.Same(Level.Objects[0].PhysicsBody, Rope.Path.ConnectedBody2);
+                Assert.Equal(new Vector2(300, 15), Assert.Single(Level.Portals).Position);
 
-            // The rope holds the tree under the block; the bomb rests on the floor.
-            Run(Level, 2);
-            Assert.InRange(Level.Objects[0].PhysicsBody.Position.Y, 40, 60);
-            Assert.InRange(Level.Objects[1].PhysicsBody.Position.Y, 6, 10);
-            Level.Dispose();
+                // The rope holds the tree under the block; the bomb rests on the floor.
+                Run(Level, 2);
+                Assert.InRange(Level.Objects[0].PhysicsBody.Position.Y, 40, 60);
+                Assert.InRange(Level.Objects[1].PhysicsBody.Position.Y, 6, 10);
+                Level.Dispose();
+            });
         }
 
         [Fact]
         public void PortalSpawnsByTheLevelTimingUntilItsEnemiesRunOut()
         {
-            LevelData Data = NewLevelData(300);
-            Data.DelayBeforeSpawning = 1;
-            Data.PortalTypeEnemyCounts[kPortal][kZombie] = 2;
-            Level Level = Load(Data);
-            int Spawned = 0;
-            Level.OnEnemySpawned += Enemy => { Assert.Same(Level.Enemies.Last(), Enemy); Spawned++; };
-            Assert.Equal(2, Level.NumEnemiesInLevel);
+            GraphicsThread.Run(Game =>
+            {
+                LevelData Data = NewLevelData(300);
+                Data.DelayBeforeSpawning = 1;
+                Data.PortalTypeEnemyCounts[kPortal][kZombie] = 2;
+                Level Level = Load(Data);
+                int Spawned = 0;
+                Level.OnEnemySpawned += Enemy => { Assert.Same(Level.Enemies.Last(), Enemy); Spawned++; };
+                Assert.Equal(2, Level.NumEnemiesInLevel);
 
-            Run(Level, 0.9f);
-            Assert.Empty(Level.Enemies);
-            Run(Level, 0.2f);
-            Assert.Single(Level.Enemies);
+                Run(Level, 0.9f);
+                Assert.Empty(Level.Enemies);
+                Run(Level, 0.2f);
+                Assert.Single(Level.Enemies);
 
-            // Held, the portal waits; then two seconds bring the second and last zombie.
-            Run(Level, 3, true);
-            Assert.Single(Level.Enemies);
-            Run(Level, 2);
-            Assert.Equal(2, Level.Enemies.Count);
-            Run(Level, 3);
-            Assert.Equal(2, Level.Enemies.Count);
-            Assert.Equal(2, Spawned);
-            Level.Dispose();
+                // Held, the portal waits; then two seconds bring the second and last zombie.
+                Run(Level, 3, true);
+                Assert.Single(Level.Enemies);
+                Run(Level, 2);
+                Assert.Equal(2, Level.Enemies.Count);
+                Run(Level, 3);
+                Assert.Equal(2, Level.Enemies.Count);
+                Assert.Equal(2, Spawned);
+                Level.Dispose();
+            });
         }
 
         [Fact]
         public void EnemyHitByFallingObjectBecomesRagdollAndCountsAKill()
         {
-            LevelData Data = NewLevelData(150);
-            Data.Objects.Add(NewObject(kTree, -100, 10));
-            Data.Win_SurviveXSeconds = 0;
-            Data.Win_KillXEnemies = 1;
-            Level Level = Load(Data);
-            Run(Level, 1);
-            GameLevelEnemy Zombie = Assert.Single(Level.Enemies);
-            int Ragdolls = RagDoll.s_NumPhysicsRagdolls;
+            GraphicsThread.Run(Game =>
+            {
+                LevelData Data = NewLevelData(150);
+                Data.Objects.Add(NewObject(kTree, -100, 10));
+                Data.Win_SurviveXSeconds = 0;
+                Data.Win_KillXEnemies = 1;
+                Level Level = Load(Data);
+                Run(Level, 1);
+                GameLevelEnemy Zombie = Assert.Single(Level.Enemies);
+                int Ragdolls = RagDoll.s_NumPhysicsRagdolls;
 
-            // The tree drops onto the zombie's head.
-            GameLevelObject Tree = Level.Objects[0];
-            Tree.PhysicsBody.Position = Zombie.PhysicsBody.Position + new Vector2(0, 20.5f);
-            Tree.PhysicsBody.LinearVelocity = new Vector2(0, -100);
-            Run(Level, 0.25f);
+                // The tree drops onto the zombie's head.
+                GameLevelObject Tree = Level.Objects[0];
+                Tree.PhysicsBody.Position = Zombie.PhysicsBody.Position + new Vector2(0, 20.5f);
+                Tree.PhysicsBody.LinearVelocity = new Vector2(0, -100);
+                Run(Level, 0.25f);
 
-            Assert.True(Zombie.IsDead);
-            Assert.Empty(Level.Enemies);
-            Assert.Equal(Ragdolls + 1, RagDoll.s_NumPhysicsRagdolls);
-            Assert.True(Level.LevelCompleted);
-            Level.Dispose();
-            Assert.Equal(Ragdolls, RagDoll.s_NumPhysicsRagdolls);
+                Assert.True(Zombie.IsDead);
+                Assert.Empty(Level.Enemies);
+                Assert.Equal(Ragdolls + 1, RagDoll.s_NumPhysicsRagdolls);
+                Assert.True(Level.LevelCompleted);
+                Level.Dispose();
+                Assert.Equal(Ragdolls, RagDoll.s_NumPhysicsRagdolls);
+            });
         }
 
         [Fact]
         public void ConnectorSnapsWhenPulledPastItsLength()
         {
-            Level Level = Load(NewHangingTreeData());
-            GameLevelConnector Rope = Level.Connectors[0];
-            GameLevelObject Tree = Level.Objects[0];
-            Run(Level, 2);
-            Assert.False(Rope.Snapped);
+            GraphicsThread.Run(Game =>
+            {
+                Level Level = Load(NewHangingTreeData());
+                GameLevelConnector Rope = Level.Connectors[0];
+                GameLevelObject Tree = Level.Objects[0];
+                Run(Level, 2);
+                Assert.False(Rope.Snapped);
 
-            Tree.PhysicsBody.Position -= new Vector2(0, 30);
-            Run(Level, 0.1f);
-            Assert.True(Rope.Snapped);
-            Assert.Empty(Level.Connectors);
+                Tree.PhysicsBody.Position -= new Vector2(0, 30);
+                Run(Level, 0.1f);
+                Assert.True(Rope.Snapped);
+                Assert.Empty(Level.Connectors);
 
-            // Let go, the tree falls to the floor.
-            Run(Level, 2);
-            Assert.InRange(Tree.PhysicsBody.Position.Y, 8, 12);
-            Level.Dispose();
+                // Let go, the tree falls to the floor.
+                Run(Level, 2);
+                Assert.InRange(Tree.PhysicsBody.Position.Y, 8, 12);
+                Level.Dispose();
+            });
         }
 
         [Fact]
         public void BlastedBombPushesObjectsAndKillsEnemiesInItsZone()
         {
-            LevelData Data = NewLevelData(130);
-            Data.Objects.Add(NewObject(kBomb, 100, 8));
-            Data.Objects.Add(NewObject(kTree, 80, 10));
-            Level Level = Load(Data);
-            Run(Level, 0.6f);
-            GameLevelObject Bomb = Level.Objects[0];
-            GameLevelObject Tree = Level.Objects[1];
-            Assert.Single(Level.Enemies);
+            GraphicsThread.Run(Game =>
+            {
+                LevelData Data = NewLevelData(130);
+                Data.Objects.Add(NewObject(kBomb, 100, 8));
+                Data.Objects.Add(NewObject(kTree, 80, 10));
+                Level Level = Load(Data);
+                Run(Level, 0.6f);
+                GameLevelObject Bomb = Level.Objects[0];
+                GameLevelObject Tree = Level.Objects[1];
+                Assert.Single(Level.Enemies);
 
-            Assert.True(Level.FireKineticBlaster(Bomb.PhysicsBody.Position));
-            Level.Update(kDt, false);
+                Assert.True(Level.FireKineticBlaster(Bomb.PhysicsBody.Position));
+                Level.Update(kDt, false);
 
-            Assert.True(Level.ExplosionHappenedThisFrame);
-            Assert.Equal(new[] { Tree }, Level.Objects);
-            Assert.True(Tree.PhysicsBody.LinearVelocity.X < -100);
-            Assert.Empty(Level.Enemies);
-            Level.Dispose();
+                Assert.True(Level.ExplosionHappenedThisFrame);
+                Assert.Equal(new[] { Tree }, Level.Objects);
+                Assert.True(Tree.PhysicsBody.LinearVelocity.X < -100);
+                Assert.Empty(Level.Enemies);
+                Level.Dispose();
+            });
         }
 
         [Fact]
         public void SurvivalGoalCompletesTheLevelAndAnEnemyReachingTheLabFailsIt()
         {
-            LevelData Data = NewLevelData(null);
-            Data.Win_SurviveXSeconds = 2;
-            Level Level = Load(Data);
-            Run(Level, 1);
-            // Held, the clock stops.
-            Run(Level, 3, true);
-            Assert.False(Level.LevelCompleted);
-            Run(Level, 1.1f);
-            Assert.True(Level.LevelCompleted);
-            Assert.False(Level.HasEnded);
-            Run(Level, 2.1f);
-            Assert.True(Level.HasEnded);
-            Assert.False(Level.LevelFailed);
-            Level.Dispose();
+            GraphicsThread.Run(Game =>
+            {
+                LevelData Data = NewLevelData(null);
+                Data.Win_SurviveXSeconds = 2;
+                Level Level = Load(Data);
+                Run(Level, 1);
+                // Held, the clock stops.
+                Run(Level, 3, true);
+                Assert.False(Level.LevelCompleted);
+                Run(Level, 1.1f);
+                Assert.True(Level.LevelCompleted);
+                Assert.False(Level.HasEnded);
+                Run(Level, 2.1f);
+                Assert.True(Level.HasEnded);
+                Assert.False(Level.LevelFailed);
+                Level.Dispose();
 
-            Level = Load(NewLevelData(60));
-            Run(Level, 2);
-            Assert.False(Level.LevelFailed);
-            Run(Level, 4);
-            Assert.True(Level.LevelFailed);
-            Assert.False(Level.LevelCompleted);
-            Level.Dispose();
+                Level = Load(NewLevelData(60));
+                Run(Level, 2);
+                Assert.False(Level.LevelFailed);
+                Run(Level, 4);
+                Assert.True(Level.LevelFailed);
+                Assert.False(Level.LevelCompleted);
+                Level.Dispose();
+            });
         }
 
         [Fact]
         public void PlacingFromTheInventoryUsesUpTheSlot()
         {
-            LevelData Data = NewLevelData(null);
-            Data.Objects.Add(NewObject(kBomb, 50, 8));
-            Data.Inventory = new Dictionary<int, int> { { kTree, 2 }, { kBomb, -1 } };
-            Level Level = Load(Data);
-            Assert.Equal(new[] { kTree, kTree, kBomb }, Level.AvailableObjects.Select(Item => Item.TypeID));
-            Assert.True(Level.CanPlaceObject(new Vector2(-50, 50)));
-            Assert.False(Level.CanPlaceObject(new Vector2(300, 50)));
+            GraphicsThread.Run(Game =>
+            {
+                LevelData Data = NewLevelData(null);
+                Data.Objects.Add(NewObject(kBomb, 50, 8));
+                Data.Inventory = new Dictionary<int, int> { { kTree, 2 }, { kBomb, -1 } };
+                Level Level = Load(Data);
+                Assert.Equal(new[] { kTree, kTree, kBomb }, Level.AvailableObjects.Select(Item => Item.TypeID));
+                Assert.True(Level.CanPlaceObject(new Vector2(-50, 50)));
+                Assert.False(Level.CanPlaceObject(new Vector2(300, 50)));
 
-            // Placed, a tree's slot goes and the next item moves up; the endless bombs stay.
-            Level.CreateObject(kTree, new Vector2(-50, 50), 0);
-            Level.RemoveAvailableObject(0);
-            Level.RemoveAvailableObject(1);
-            Assert.Equal(new[] { kTree, kBomb }, Level.AvailableObjects.Take(2).Select(Item => Item.TypeID));
-            Assert.Null(Level.AvailableObjects[2]);
+                // Placed, a tree's slot goes and the next item moves up; the endless bombs stay.
+                Level.CreateObject(kTree, new Vector2(-50, 50), 0);
+                Level.RemoveAvailableObject(0);
+                Level.RemoveAvailableObject(1);
+                Assert.Equal(new[] { kTree, kBomb }, Level.AvailableObjects.Take(2).Select(Item => Item.TypeID));
+                Assert.Null(Level.AvailableObjects[2]);
 
-            // Dropped in the bomb's zone, the last tree is made there and hangs in it.
-            Assert.True(Level.ObjectWillBeInSuspendZone(kTree, new Vector2(50, 30), 0, true));
-            Assert.Equal(kBomb, Level.AvailableObjects[0].TypeID);
-            Assert.Null(Level.AvailableObjects[1]);
-            Run(Level, 1);
-            Assert.InRange(Level.Objects[2].PhysicsBody.Position.Y, 28, 32);
-            Level.Dispose();
+                // Dropped in the bomb's zone, the last tree is made there and hangs in it.
+                Assert.True(Level.ObjectWillBeInSuspendZone(kTree, new Vector2(50, 30), 0, true));
+                Assert.Equal(kBomb, Level.AvailableObjects[0].TypeID);
+                Assert.Null(Level.AvailableObjects[1]);
+                Run(Level, 1);
+                Assert.InRange(Level.Objects[2].PhysicsBody.Position.Y, 28, 32);
+                Level.Dispose();
+            });
         }
 
         [Fact]
         public void DrawsBlocksInTheirColourAndBlastsInTheDistortionPass()
         {
-            LevelData Data = NewLevelData(null);
-            Data.Objects.Add(NewObject(kBomb, 100, 8));
-            Level Level = Load(Data);
-            Run(Level, 0.5f);
-            Level.FireKineticBlaster(Level.Objects[0].PhysicsBody.Position);
-            Run(Level, 0.1f);
+            GraphicsThread.Run(Game =>
+            {
+                LevelData Data = NewLevelData(null);
+                Data.Objects.Add(NewObject(kBomb, 100, 8));
+                Level Level = Load(Data);
+                Run(Level, 0.5f);
+                Level.FireKineticBlaster(Level.Objects[0].PhysicsBody.Position);
+                Run(Level, 0.1f);
 
-            // The camera looks at (100, 50) at 3.2 pixels a unit: the bomb was at (640, 495) on
-            // screen, on the floor's top edge at y = 520.
-            GraphicsDevice Device = s_Game.GraphicsDevice;
-            SpriteBatch SpriteBatch = new SpriteBatch(Device);
-            RenderTarget2D Target = new RenderTarget2D(Device, 1280, 720, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8);
-            Matrix View = Matrix.CreateTranslation(-100, -50, -10);
-            Matrix Projection = Matrix.CreateOrthographic(400, 225, 0.1f, 100);
-            Color[] Pixel = new Color[1];
-            Device.SetRenderTarget(Target);
-            Device.Clear(Color.White);
-            Level.Draw(Device, SpriteBatch, View, Projection, 3.2f);
-            Device.SetRenderTarget(null);
-            Target.GetData(0, new Rectangle(640, 530, 1, 1), Pixel, 0, 1);
-            Assert.Equal(Color.Black, Pixel[0]);
+                // The camera looks at (100, 50) at 3.2 pixels a unit: the bomb was at (640, 495) on
+                // screen, on the floor's top edge at y = 520.
+                GraphicsDevice Device = GraphicsThread.Game.GraphicsDevice;
+                SpriteBatch SpriteBatch = new SpriteBatch(Device);
+                RenderTarget2D Target = new RenderTarget2D(Device, 1280, 720, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8);
+                Matrix View = Matrix.CreateTranslation(-100, -50, -10);
+                Matrix Projection = Matrix.CreateOrthographic(400, 225, 0.1f, 100);
+                Color[] Pixel = new Color[1];
+                Device.SetRenderTarget(Target);
+                Device.Clear(Color.White);
+                Level.Draw(Device, SpriteBatch, View, Projection, 3.2f);
+                Device.SetRenderTarget(null);
+                Target.GetData(0, new Rectangle(640, 530, 1, 1), Pixel, 0, 1);
+                Assert.Equal(Color.Black, Pixel[0]);
 
-            CustomSpriteBatch Distortion = new CustomSpriteBatch(Device, new TestContent(s_Game.Services, null).Load<Effect>("Shaders\\DistortionSpriteBatch"));
-            Device.SetRenderTarget(Target);
-            Device.Clear(Color.Black);
-            Distortion.SetTexture(Level.Sprites.Texture, 0);
-            Distortion.Begin();
-            Level.DrawDistortion(Device, Distortion, SpriteBatch, View, Projection, 3.2f);
-            Distortion.End();
-            Device.SetRenderTarget(null);
-            Target.GetData(0, new Rectangle(640, 495, 1, 1), Pixel, 0, 1);
-            Assert.True(Pixel[0].R > 32);
-            Target.GetData(0, new Rectangle(640, 200, 1, 1), Pixel, 0, 1);
-            Assert.Equal(Color.Black, Pixel[0]);
-            Level.Dispose();
+                CustomSpriteBatch Distortion = new CustomSpriteBatch(Device, new TestContent(GraphicsThread.Game.Services, null).Load<Effect>("Shaders\\DistortionSpriteBatch"));
+                Device.SetRenderTarget(Target);
+                Device.Clear(Color.Black);
+                Distortion.SetTexture(Level.Sprites.Texture, 0);
+                Distortion.Begin();
+                Level.DrawDistortion(Device, Distortion, SpriteBatch, View, Projection, 3.2f);
+                Distortion.End();
+                Device.SetRenderTarget(null);
+                Target.GetData(0, new Rectangle(640, 495, 1, 1), Pixel, 0, 1);
+                Assert.True(Pixel[0].R > 32);
+                Target.GetData(0, new Rectangle(640, 200, 1, 1), Pixel, 0, 1);
+                Assert.Equal(Color.Black, Pixel[0]);
+                Level.Dispose();
+            });
         }
     }
 }
