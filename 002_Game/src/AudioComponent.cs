@@ -189,7 +189,7 @@ namespace Game
             }
         }
 
-        public AudioComponent(Game game)
+        public AudioComponent(Microsoft.Xna.Framework.Game game)
             : base(game)
         {
             m_AudioListener.Forward = new Vector3(0, 0, -1);

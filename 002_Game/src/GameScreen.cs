@@ -7,14 +7,6 @@ using Microsoft.Xna.Framework.Content;
 
 namespace Game
 {
-    public enum ScreenState
-    {
-        TransitionOn,
-        Active,
-        TransitionOff,
-        Hidden,
-    }
-
     public abstract class GameScreen
     {
         #region Properties

@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using Object_Definitions.Objects;
-using Object_Definitions.Sounds;
+using SoundType = Object_Definitions.Sounds.SoundType;
 using FarseerGames.FarseerPhysics.Collisions;
 using FarseerGames.FarseerPhysics.Dynamics;
 using FarseerGames.FarseerPhysics.Factories;
@@ -281,6 +281,8 @@ namespace Game
         private const float kMinXOffsetForDangerFlash = -22f;
         private const float kMinTimeBetweenHeySound = 1f;
         private const float kPlayerDangerDistance = 150f;
+        private const int kBackBufferWidth = 1280;
+        private const int kBackBufferHeight = 720;
         private struct DangerPointer
         {
             public Vector2 ScreenPos;
@@ -534,7 +536,7 @@ namespace Game
                         if (ScientistPowerupAABB.Contains(CursorPos))
                         {
                             //Power up the scientist
-                            m_Level.CreateLanvaVikPowerup(PoweringUpLanvaVik.LanvaVikPowerupType.Scientist);
+                            m_Level.CreateLanvaVikPowerup(PoweringUpLanvaVik.LanvaVikPowerupType.PowerupKineticBlaster);
                             m_ScientistModel.AnimPlayer.SetNextClip(m_ScientistModel.AnimPlayer.SkinningData.AnimationClips["Powerup"]);
                         }
                         else if (DenaliPowerAABB.Contains(CursorPos))
@@ -544,7 +546,7 @@ namespace Game
                             if (!m_DrDenaliThrowing)
                             {
                                 //Power up the dr. denali
-                                m_Level.CreateLanvaVikPowerup(PoweringUpLanvaVik.LanvaVikPowerupType.Denali);
+                                m_Level.CreateLanvaVikPowerup(PoweringUpLanvaVik.LanvaVikPowerupType.IncreaseFreshnessRadius);
                                 m_DrDenaliModel.AnimPlayer.SetNextClip(m_DrDenaliModel.AnimPlayer.SkinningData.AnimationClips["Powerup"]);
                             }
                         }
@@ -665,7 +667,7 @@ namespace Game
 
                 switch (CurrentLanvaVik.CurrentState)
                 {
-                    case PoweringUpLanvaVik.State.AtStart:
+                    case PoweringUpLanvaVik.State.MovingFromHud:
                         f1 = hudStart;
                         f2 = new Vector2(kBackBufferWidth / 2, kBackBufferHeight / 2);
                         v1 = kLanvaVikBottleInventoryScale * DrawScale;
@@ -674,7 +676,7 @@ namespace Game
                         r1 = (float)Math.Sin(m_LanvaVikBottleWobble) * kLanvaVikBottleWobbleAmount + kLanvaVikSpinOnscreenRotations;
                         r2 = 0;
                         break;
-                    case PoweringUpLanvaVik.State.Hovering:
+                    case PoweringUpLanvaVik.State.ShowingOnScreen:
                         f1 = new Vector2(kBackBufferWidth / 2, kBackBufferHeight / 2);
                         f2 = f1;
                         v1 = kLanvaVikOnScreenScale1;
@@ -683,7 +685,7 @@ namespace Game
                         
                         r1 = r2 = 0;
                         break;
-                    case PoweringUpLanvaVik.State.ApplyPowerup:
+                    case PoweringUpLanvaVik.State.GoingToTarget:
                         f1 = new Vector2(kBackBufferWidth / 2, kBackBufferHeight / 2);
                         f2 = GetScreenPos(CurrentLanvaVik.TargetPosition);
                         v1 = kLanvaVikOnScreenScale1;
@@ -692,7 +694,7 @@ namespace Game
                         r1 = 0;
                         r2 = -((float)Math.Sin(m_LanvaVikBottleWobble) * kLanvaVikBottleWobbleAmount + kLanvaVikSpinOnscreenRotations);
                         break;
-                    case PoweringUpLanvaVik.State.Finished:
+                    case PoweringUpLanvaVik.State.ReadyToUse:
                         show = false;
                         break;
                     default:
@@ -2072,12 +2074,12 @@ namespace Game
                             m_CursorInnerSpriteRect = m_Sprites.SourceRectangle(CursorObject.PushCursorName);
                             m_CursorTooltip = kCursorTooltipPushObject;
                         }
-                        if (CursorObject.DestroyedType == Object_Definitions.Objects.Object.DestroyedType.Explosive)
+                        if (CursorObject.DestroyedType == Object_Definitions.Objects.Object.DestroyedType.Bomb)
                         {
                             // Bomb
                             m_CursorTooltip = kCursorTooltipExplodeBomb;
                         }
-                        if (CursorObject.DestroyedType == Object_Definitions.Objects.Object.DestroyedType.Elastic)
+                        if (CursorObject.DestroyedType == Object_Definitions.Objects.Object.DestroyedType.Spring)
                         {
                             // Catapult
                             m_CursorTooltip = kCursorTooltipActivateSpring;
@@ -2181,7 +2183,7 @@ namespace Game
                             // Connect the free end to the object
                             m_DraggingConnector.ConnectBody2(CursorObject);
                             m_Level.CreateConnectEffect(((Body)m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1]).Position);
-                            m_Level.PlaySound(SoundType.Connect);
+                            m_Level.PlaySound(SoundType.ConnectorJoin);
                         }
                         else{
                             GameLevelBlock CursorBlock = m_Level.CursorOverBlock(((Body)m_DraggingConnector.Path.Bodies[
@@ -2190,7 +2192,7 @@ namespace Game
                             {
                                 m_DraggingConnector.ConnectBody2(CursorBlock);
                                 m_Level.CreateConnectEffect(((Body)m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1]).Position);
-                                m_Level.PlaySound(SoundType.Connect);
+                                m_Level.PlaySound(SoundType.ConnectorJoin);
                             }
                         }
                     }
@@ -2359,7 +2361,7 @@ namespace Game
                 {
                     m_DraggingConnector.ConnectBody2(CursorObject);
                     m_Level.CreateConnectEffect(((Body)m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1]).Position);
-                    m_Level.PlaySound(SoundType.Connect);
+                    m_Level.PlaySound(SoundType.ConnectorJoin);
                 }
                 else
                 {
@@ -2369,7 +2371,7 @@ namespace Game
                     {
                         m_DraggingConnector.ConnectBody2(CursorBlock);
                         m_Level.CreateConnectEffect(((Body)m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1]).Position);
-                        m_Level.PlaySound(SoundType.Connect);
+                        m_Level.PlaySound(SoundType.ConnectorJoin);
                     }
                 }
             }
@@ -2493,18 +2495,18 @@ namespace Game
             m_MainRenderTarget = new RenderTarget2D(ScreenManager.GraphicsDevice,
                 ScreenManager.GraphicsDevice.PresentationParameters.BackBufferWidth,
                 ScreenManager.GraphicsDevice.PresentationParameters.BackBufferHeight,
-                0,
+                false,
                 SurfaceFormat.Color,
-                ScreenManager.GraphicsDevice.PresentationParameters.MultiSampleType, 
-                ScreenManager.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+                DepthFormat.Depth24Stencil8, 
+                ScreenManager.GraphicsDevice.PresentationParameters.MultiSampleCount, RenderTargetUsage.DiscardContents);
 
             m_DistortionRenderTarget = new RenderTarget2D(ScreenManager.GraphicsDevice,
                 ScreenManager.GraphicsDevice.PresentationParameters.BackBufferWidth,
                 ScreenManager.GraphicsDevice.PresentationParameters.BackBufferHeight,
-                0,
+                false,
                 SurfaceFormat.Color,
-                ScreenManager.GraphicsDevice.PresentationParameters.MultiSampleType, 
-                ScreenManager.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+                DepthFormat.Depth24Stencil8, 
+                ScreenManager.GraphicsDevice.PresentationParameters.MultiSampleCount, RenderTargetUsage.DiscardContents);
 
             m_HudFont = content.Load<SpriteFont>("Fonts\\menuFont");
             m_PopupFont = content.Load<SpriteFont>("Fonts\\bigFont");
@@ -2577,7 +2579,7 @@ namespace Game
 
         void DrDenaliUsingComputer(string Anim)
         {
-            PlaySound(SoundType.Computer_use, true, new Vector2(0, 0), 1, 0);
+            PlaySound(SoundType.ComputerUse, true, new Vector2(0, 0), 1, 0);
         }
         void DrDenaliPowerupFinished(string Anim)
         {
@@ -2964,7 +2966,7 @@ namespace Game
                 && !m_PlayedHighScoreSound)
             {
                 m_PlayedHighScoreSound = true;
-                PlaySound(SoundType.HighScore, false, new Vector2(), 1, 0);
+                PlaySound(SoundType.Highscore, false, new Vector2(), 1, 0);
             }
 
             //Bonus score
@@ -3854,8 +3856,8 @@ namespace Game
         void SetupSoundMap()
         {
             m_SFXMap[SoundType.Censored_01] = AudioComponent.SFX.Censored_01;
-            m_SFXMap[SoundType.Connect] = AudioComponent.SFX.Connect;
-            m_SFXMap[SoundType.Explosion_01] = AudioComponent.SFX.Explosion_01;
+            m_SFXMap[SoundType.ConnectorJoin] = AudioComponent.SFX.Connect;
+            m_SFXMap[SoundType.Explosion] = AudioComponent.SFX.Explosion_01;
             m_SFXMap[SoundType.Impact_01] = AudioComponent.SFX.Impact_01;
             m_SFXMap[SoundType.Impact_02] = AudioComponent.SFX.Impact_02;
             m_SFXMap[SoundType.Impact_03] = AudioComponent.SFX.Impact_03;
@@ -3915,13 +3917,13 @@ namespace Game
             m_SFXMap[SoundType.Thud] = AudioComponent.SFX.Impact_01;
             m_SFXMap[SoundType.Laser1] = AudioComponent.SFX.Laser1;
             m_SFXMap[SoundType.Laser2] = AudioComponent.SFX.Laser2;
-            m_SFXMap[SoundType.Computer_use] = AudioComponent.SFX.Computer_use;
+            m_SFXMap[SoundType.ComputerUse] = AudioComponent.SFX.Computer_use;
             m_SFXMap[SoundType.BonusKill2] = AudioComponent.SFX.BonusKill2;
             m_SFXMap[SoundType.BonusKill3] = AudioComponent.SFX.BonusKill3;
             m_SFXMap[SoundType.BonusKill4] = AudioComponent.SFX.BonusKill4;
             m_SFXMap[SoundType.BonusKill5] = AudioComponent.SFX.BonusKill5;
-            m_SFXMap[SoundType.HardKill] = AudioComponent.SFX.HardKill;
-            m_SFXMap[SoundType.HighScore] = AudioComponent.SFX.HighScore;
+            m_SFXMap[SoundType.StrongKill] = AudioComponent.SFX.HardKill;
+            m_SFXMap[SoundType.Highscore] = AudioComponent.SFX.HighScore;
         }
 
 
@@ -3933,7 +3935,7 @@ namespace Game
         void PlaySound(SoundType SFX, bool UsePosition, Vector2 Position, float Volume, int ChannelID)
         {
             NewtonGame game = (NewtonGame)this.ScreenManager.Game;
-            if (SFX == SoundType.LevelCompleteFanfare)
+            if (SFX == SoundType.LevelComplete)
             {
                 game.Audio.FadeMusicOut("Level Complete");
             }

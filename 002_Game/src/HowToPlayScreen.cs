@@ -62,7 +62,7 @@ namespace Game
             // draw the image
             ScreenManager.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
             // Drawn at the top-left, fading with the transition.
-            ScreenManager.SpriteBatch.Draw(m_HowToPlayTexture, new Vector2(), new Color(255, 255, 255, TransitionAlpha));
+            ScreenManager.SpriteBatch.Draw(m_HowToPlayTexture, new Vector2(), new Color(255, 255, 255, (int)TransitionAlpha));
             ScreenManager.SpriteBatch.End();
 
             // The select/back prompt appears only once the screen is fully on (TransitionPosition

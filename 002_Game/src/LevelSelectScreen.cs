@@ -411,7 +411,7 @@ namespace Game
         {
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
 
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
             spriteBatch.Draw(m_BGTexture, new Vector2(0, 0), Color.White);
 

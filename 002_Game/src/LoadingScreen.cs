@@ -199,7 +199,7 @@ namespace Game
             if (loadingIsSlow && otherScreensAreGone)
             {
                 // Draw "Loading..."
-                ScreenManager.SpriteBatch.Begin();
+                ScreenManager.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
                 // The back image rises as the percent grows. For example, with Height 200 and
                 // percent 0.5 it is drawn at y 260. At percent 1 it lines up with the front image.
                 // Both are centred on x 640 using the back image's width.

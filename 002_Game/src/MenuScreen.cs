@@ -175,7 +175,7 @@ namespace Game
 			else
 				position.X += transitionOffset * 512;
 
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
 			// Draw each menu entry in turn.
 			for (int i = 0; i < menuEntries.Count; i++)
@@ -195,14 +195,14 @@ namespace Game
             // the movement slow down as it nears the end).
             position = new Vector2(400, 250);
             Vector2 offset = new Vector2(0, 0);
-            Color titleColor = new Color(192, 0, 0, TransitionAlpha);
+            Color titleColor = new Color(192, 0, 0, (int)TransitionAlpha);
             float titleScale = 1.25f;
 
             // The title rises by up to 100 px during transitions.
             position.Y -= transitionOffset * 100;
 
             // Draw the menu title centered on the screen
-            spriteBatch.DrawString(font, menuTitle, position + new Vector2(1, 1), new Color(0, 0, 0, TransitionAlpha), 0, offset, titleScale, SpriteEffects.None, 0);
+            spriteBatch.DrawString(font, menuTitle, position + new Vector2(1, 1), new Color(0, 0, 0, (int)TransitionAlpha), 0, offset, titleScale, SpriteEffects.None, 0);
             // The black copy at (+1, +1) is drawn first, so it shows as a drop shadow under the
             // red title.
             spriteBatch.DrawString(font, menuTitle, position, titleColor, 0, offset, titleScale, SpriteEffects.None, 0);

@@ -107,17 +107,17 @@ namespace Game
 																(int)textPosition.Y - 16 - 1,
 																(int)textSize.X + 32 * 2 + 2,
 																(int)textSize.Y + 16 * 2 + 2);
-			Color gradientColour = new Color(255, 255, 255, TransitionAlpha);
-			Color outlineColour = new Color(0, 0, 0, TransitionAlpha);
+			Color gradientColour = new Color(255, 255, 255, (int)TransitionAlpha);
+			Color outlineColour = new Color(0, 0, 0, (int)TransitionAlpha);
 			// Begin the sprite batch effect.
-			spriteBatch.Begin();
+			spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 			
 			// Draw the background rectangle.
 			spriteBatch.Draw(whiteTexture, outlineBackgroundRectangle, outlineColour);	
 			spriteBatch.Draw(gradientTexture, backgroundRectangle, gradientColour);
 
 			// Draw the message box text.
-			spriteBatch.DrawString(font, message, textPosition + new Vector2(1,1), new Color ( 0, 0, 0, TransitionAlpha ) );
+			spriteBatch.DrawString(font, message, textPosition + new Vector2(1,1), new Color ( 0, 0, 0, (int)TransitionAlpha ) );
 			spriteBatch.DrawString(font, message, textPosition, gradientColour );
 			
 			// End the sprite batch effect.

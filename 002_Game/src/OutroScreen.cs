@@ -147,7 +147,7 @@ namespace Game
 			m_LanvaVikImages[2] = ScreenManager.Game.Content.Load<Texture2D>("Sprites\\FE_LanvaVik_Fiji");
 			m_LanvaVikImages[3] = ScreenManager.Game.Content.Load<Texture2D>("Sprites\\FE_LanvaVik_Cyprus");
 
-			m_SpeechBoxTexture = ScreenManager.Game.Content.Load<Texture2D>("Sprites\\Speech_Box");
+			m_SpeechBoxTexture = ScreenManager.Game.Content.Load<Texture2D>("Sprites\\Speech_box");
 			m_DrDenaliSprite = ScreenManager.Game.Content.Load<Texture2D>("Sprites\\HUD_Dr_Denali");
 			m_DrScientistSprite = ScreenManager.Game.Content.Load<Texture2D>("Sprites\\HUD_Dr_Scientist");
 

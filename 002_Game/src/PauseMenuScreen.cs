@@ -76,7 +76,7 @@ namespace Game
         {
             NewtonGame Game = (NewtonGame)ScreenManager.Game;
             // Music fades out before loading. Level select opens at the current stage and level.
-            Game.Audio.FadeMusicOut();
+            Game.Audio.FadeMusicOut(null);
             ScreenManager.CompleteMenuSFX();
             LoadingScreen.Load(ScreenManager, false, ControllingPlayer, new BackgroundScreen(), new LevelSelectScreen(m_StageIndex, m_LevelIndex));
         }

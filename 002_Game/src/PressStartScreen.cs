@@ -110,13 +110,13 @@ namespace Game
             // this black copy, one pixel down-right, is the shadow.
             ScreenManager.SpriteBatch.DrawString(m_Font, strStart,
                                                  new Vector2(640f, kPressStartHeight) - (0.5f * startSize) + new Vector2(1f, 1f),
-                                                    new Color(0, 0, 0, TransitionAlpha));
+                                                    new Color(0, 0, 0, (int)TransitionAlpha));
 
             // Drawn after the shadow, fading with TransitionAlpha rather than with the backdrop
             // fade.
             ScreenManager.SpriteBatch.DrawString(m_Font, strStart,
                                                  new Vector2(640f, kPressStartHeight) - (0.5f * startSize),
-                                                    new Color(255, 255, 255, TransitionAlpha));
+                                                    new Color(255, 255, 255, (int)TransitionAlpha));
             
             ScreenManager.SpriteBatch.End();
         }

@@ -36,7 +36,7 @@ namespace Game
             // null and Dispose throws.
             foreach( GameLevelObject obj in Level.Objects )
             {
-                if( obj.IsExplosive && obj.DestroyedType == Object_Definitions.Objects.Object.DestroyedType.OnContact )
+                if( obj.IsExplosive && obj.DestroyedType == Object_Definitions.Objects.Object.DestroyedType.Spring )
                 {
                     m_ObjectToActivate = obj;
                     obj.OnActivate += SpringActivated;

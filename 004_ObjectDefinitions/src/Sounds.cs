@@ -97,7 +97,15 @@ namespace Object_Definitions
             BonusKill4,
             BonusKill5,
             StrongKill,
-            LevelComplete
+            LevelComplete,
+            Open,
+            Close,
+            Fanfare,
+            Boom,
+            RockPane,
+            ZombSplat,
+            ZopExplode,
+            Thud
         }
     }
 }

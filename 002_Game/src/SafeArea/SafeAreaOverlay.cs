@@ -56,7 +56,7 @@ namespace SafeArea
             Color color = new Color(Color.Red, 0.5f);
 
             // The default Begin alpha-blends, so the game shows through at half strength.
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
 
             spriteBatch.Draw(dummyTexture, leftBorder, color);
             spriteBatch.Draw(dummyTexture, rightBorder, color);
