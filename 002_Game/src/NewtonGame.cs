@@ -101,7 +101,9 @@ namespace Game
             graphics.PreferredBackBufferWidth = 1280;
             graphics.PreferredBackBufferHeight = 720;
             graphics.PreferredDepthStencilFormat = DepthFormat.Depth24Stencil8;
-            graphics.PreferMultiSampling = true;
+            // Off: where no multisampled GL visual exists (as under Xvfb) MonoGame fails to create
+            // the device instead of falling back as XNA did.
+            graphics.PreferMultiSampling = false;
             Content.RootDirectory = "Content";
             // Guide and Gamer calls used in Update depend on this component being registered.
             Components.Add(new GamerServicesComponent(this));
