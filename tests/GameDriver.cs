@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Game;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Runs the whole game a frame at a time, with the controller stand-in pressing player one's
+    /// buttons, and saves into a folder of its own.
+    /// </summary>
+    sealed class GameDriver : IDisposable
+    {
+        /// <summary>
+        /// Twenty seconds of frames at the game's fixed 60 a second.
+        /// </summary>
+        const int kMaxFrames = 1200;
+
+        /// <summary>
+        /// The platform's loop runs the work other threads queue for the graphics thread after
+        /// each frame (the loading screen builds levels on a worker); RunOneFrame does not.
+        /// </summary>
+        static readonly MethodInfo s_RunQueuedGraphicsWork = typeof(Microsoft.Xna.Framework.Game).Assembly
+            .GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+
+        public NewtonGame Game { get; }
+        public ScreenManager ScreenManager { get; }
+
+        public GameDriver(string StorageRoot)
+        {
+            Environment.SetEnvironmentVariable("GAME_STORAGE_ROOT", StorageRoot);
+            Game = new NewtonGame();
+            Frame();
+            ScreenManager = Game.Components.OfType<ScreenManager>().Single();
+        }
+
+        public static string NewStorageRoot()
+        {
+            return Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+        }
+
+        public void Frame()
+        {
+            Game.RunOneFrame();
+            s_RunQueuedGraphicsWork.Invoke(null, null);
+        }
+
+        /// <summary>
+        /// Holds the button down for one frame, then lets go for one.
+        /// </summary>
+        public void Press(Buttons Button)
+        {
+            GamePad.SetState(PlayerIndex.One, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Button));
+            Frame();
+            GamePad.SetState(PlayerIndex.One, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0));
+            Frame();
+        }
+
+        /// <summary>
+        /// The topmost screen that is not on its way out.
+        /// </summary>
+        public GameScreen Top
+        {
+            get { return ScreenManager.GetScreens().Last(Screen => !Screen.IsExiting); }
+        }
+
+        /// <summary>
+        /// Runs frames until a screen of type T is on top and fully on.
+        /// </summary>
+        public T WaitFor<T>() where T : GameScreen
+        {
+            for (int i = 0; i < kMaxFrames; i++)
+            {
+                if (Top is T Screen && Screen.ScreenState == ScreenState.Active)
+                {
+                    return Screen;
+                }
+                Frame();
+            }
+            throw new TimeoutException("No " + typeof(T).Name + " on top; the stack is " +
+                string.Join(", ", ScreenManager.GetScreens().Select(Screen => Screen.GetType().Name)));
+        }
+
+        /// <summary>
+        /// Skips the intro and presses start, which picks the storage device and loads progress.
+        /// </summary>
+        public MainMenuScreen StartToMainMenu()
+        {
+            WaitFor<IntroScreen>();
+            Press(Buttons.A);
+            WaitFor<PressStartScreen>();
+            Press(Buttons.Start);
+            return WaitFor<MainMenuScreen>();
+        }
+
+        public void Dispose()
+        {
+            GamePad.SetState(PlayerIndex.One, null);
+            Game.Dispose();
+        }
+    }
+}
