@@ -1,9 +1,12 @@
+extern alias Program;
+
 using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using Game;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 
 namespace Game.Tests
@@ -26,12 +29,17 @@ namespace Game.Tests
         static readonly MethodInfo s_RunQueuedGraphicsWork = typeof(Microsoft.Xna.Framework.Game).Assembly
             .GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
 
+        static readonly FieldInfo s_SoundSystemState = typeof(SoundEffect).GetField("_systemState", BindingFlags.Static | BindingFlags.NonPublic);
+
         public NewtonGame Game { get; }
         public ScreenManager ScreenManager { get; }
 
         public GameDriver(string StorageRoot)
         {
             Environment.SetEnvironmentVariable("GAME_STORAGE_ROOT", StorageRoot);
+            // Disposing a game shuts OpenAL down but leaves MonoGame's sound marked as started,
+            // so a later game in the same process would have none: mark it unstarted again.
+            s_SoundSystemState.SetValue(null, Enum.ToObject(s_SoundSystemState.FieldType, 0));
             Game = new NewtonGame();
             Frame();
             ScreenManager = Game.Components.OfType<ScreenManager>().Single();
@@ -53,10 +61,25 @@ namespace Game.Tests
         /// </summary>
         public void Press(Buttons Button)
         {
-            GamePad.SetState(PlayerIndex.One, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Button));
+            SetPad(Button);
             Frame();
-            GamePad.SetState(PlayerIndex.One, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0));
+            SetPad(0);
             Frame();
+        }
+
+        /// <summary>
+        /// Player one's pad, connected, with only that button (or none) down.
+        /// </summary>
+        static void SetPad(Buttons Button)
+        {
+            Program::Microsoft.Xna.Framework.Input.GamePad.SetState(PlayerIndex.One, new GamePadState(
+                new GamePadThumbSticks(), new GamePadTriggers(), new GamePadButtons(Button),
+                new GamePadDPad(DPad(Button, Buttons.DPadUp), DPad(Button, Buttons.DPadDown), DPad(Button, Buttons.DPadLeft), DPad(Button, Buttons.DPadRight))));
+        }
+
+        static ButtonState DPad(Buttons Button, Buttons Direction)
+        {
+            return Button == Direction ? ButtonState.Pressed : ButtonState.Released;
         }
 
         /// <summary>
@@ -98,7 +121,7 @@ namespace Game.Tests
 
         public void Dispose()
         {
-            GamePad.SetState(PlayerIndex.One, null);
+            Program::Microsoft.Xna.Framework.Input.GamePad.SetState(PlayerIndex.One, null);
             Game.Dispose();
         }
     }
