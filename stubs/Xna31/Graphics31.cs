@@ -132,7 +132,7 @@ namespace Microsoft.Xna.Framework.Graphics
             {
                 lock (s_RasterizerStates)
                 {
-                    if (!s_RasterizerStates.TryGetValue(value, out RasterizerState State))
+                    if (!s_RasterizerStates.TryGetValue(value, out RasterizerState State) || State.IsDisposed)
                     {
                         State = new RasterizerState { CullMode = value };
                         s_RasterizerStates[value] = State;
@@ -159,7 +159,7 @@ namespace Microsoft.Xna.Framework.Graphics
             lock (s_BlendStates)
             {
                 var Key = (Function, Source, Destination);
-                if (!s_BlendStates.TryGetValue(Key, out BlendState State))
+                if (!s_BlendStates.TryGetValue(Key, out BlendState State) || State.IsDisposed)
                 {
                     State = new BlendState
                     {
@@ -181,7 +181,7 @@ namespace Microsoft.Xna.Framework.Graphics
             lock (s_DepthStates)
             {
                 var Key = (Enable, WriteEnable);
-                if (!s_DepthStates.TryGetValue(Key, out DepthStencilState State))
+                if (!s_DepthStates.TryGetValue(Key, out DepthStencilState State) || State.IsDisposed)
                 {
                     State = new DepthStencilState { DepthBufferEnable = Enable, DepthBufferWriteEnable = WriteEnable };
                     s_DepthStates[Key] = State;
