@@ -123,6 +123,7 @@ namespace Game.Tests
         {
             Program::Microsoft.Xna.Framework.Input.GamePad.SetState(PlayerIndex.One, null);
             Game.Dispose();
+
         }
     }
 }

@@ -18,13 +18,7 @@ namespace Game.Tests
         static GraphicsThread()
         {
             // Queued, not awaited: the thread can't read these fields until this constructor ends.
-            s_Work.Add(() =>
-            {
-                s_Game = new Microsoft.Xna.Framework.Game();
-                new GraphicsDeviceManager(s_Game);
-                s_Game.Content.RootDirectory = "Content";
-                s_Game.RunOneFrame();
-            });
+            s_Work.Add(StartGame);
 
             Thread thread = new Thread(() =>
             {
@@ -35,6 +29,35 @@ namespace Game.Tests
             });
             thread.IsBackground = true;
             thread.Start();
+        }
+
+        static void StartGame()
+        {
+            s_Game = new Microsoft.Xna.Framework.Game();
+            new GraphicsDeviceManager(s_Game);
+            s_Game.Content.RootDirectory = "Content";
+            s_Game.RunOneFrame();
+        }
+
+        /// <summary>
+        /// MonoGame shares shaders and sound between the games of a process, so only one game may
+        /// run at a time: Work runs (on this thread) while the tests' own game is stopped, and it
+        /// starts again afterwards.
+        /// </summary>
+        public static void RunWithoutGame(Action Work)
+        {
+            Run(Game =>
+            {
+                s_Game.Dispose();
+                try
+                {
+                    Work();
+                }
+                finally
+                {
+                    StartGame();
+                }
+            });
         }
 
         /// <summary>

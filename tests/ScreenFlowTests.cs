@@ -14,7 +14,7 @@ namespace Game.Tests
         [Fact]
         public void StartShowsIntroThenPressStartThenMainMenu()
         {
-            GraphicsThread.Run(Unused =>
+            GraphicsThread.RunWithoutGame(() =>
             {
                 using (GameDriver Driver = new GameDriver(GameDriver.NewStorageRoot()))
                 {
@@ -34,7 +34,7 @@ namespace Game.Tests
         [Fact]
         public void OptionsAndProgressPersistThroughSaveAndLoad()
         {
-            GraphicsThread.Run(Unused =>
+            GraphicsThread.RunWithoutGame(() =>
             {
                 string StorageRoot = GameDriver.NewStorageRoot();
                 using (GameDriver Driver = new GameDriver(StorageRoot))
@@ -84,7 +84,7 @@ namespace Game.Tests
         [Fact]
         public void LevelSelectRefusesTrialLockedStageAndOpensFreeOne()
         {
-            GraphicsThread.Run(Unused =>
+            GraphicsThread.RunWithoutGame(() =>
             {
                 using (GameDriver Driver = new GameDriver(GameDriver.NewStorageRoot()))
                 {
@@ -112,7 +112,7 @@ namespace Game.Tests
         [Fact]
         public void PauseAndQuitReturnToLevelSelect()
         {
-            GraphicsThread.Run(Unused =>
+            GraphicsThread.RunWithoutGame(() =>
             {
                 using (GameDriver Driver = new GameDriver(GameDriver.NewStorageRoot()))
                 {
