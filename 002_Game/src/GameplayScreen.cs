@@ -3483,7 +3483,7 @@ namespace Game
             spriteBatch.End();
 
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend,
-                       SpriteSortMode.Deferred,
+                       SpriteSortMode.Immediate,
                        SaveStateMode.None);
 
             // Multiplicative blend: the final image is the destination colour times the source
