@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using Object_Definitions.Objects;
-using Object_Definitions.Sounds;
+using SoundType = Object_Definitions.Sounds.SoundType;
 using FarseerGames.FarseerPhysics.Collisions;
 using FarseerGames.FarseerPhysics.Dynamics;
 using FarseerGames.FarseerPhysics.Factories;
@@ -281,6 +281,8 @@ namespace Game
         private const float kMinXOffsetForDangerFlash = -22f;
         private const float kMinTimeBetweenHeySound = 1f;
         private const float kPlayerDangerDistance = 150f;
+        private const int kBackBufferWidth = 1280;
+        private const int kBackBufferHeight = 720;
         private struct DangerPointer
         {
             public Vector2 ScreenPos;
@@ -2181,7 +2183,7 @@ namespace Game
                             // Connect the free end to the object
                             m_DraggingConnector.ConnectBody2(CursorObject);
                             m_Level.CreateConnectEffect(((Body)m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1]).Position);
-                            m_Level.PlaySound(SoundType.Connect);
+                            m_Level.PlaySound(SoundType.ConnectorJoin);
                         }
                         else{
                             GameLevelBlock CursorBlock = m_Level.CursorOverBlock(((Body)m_DraggingConnector.Path.Bodies[
@@ -2190,7 +2192,7 @@ namespace Game
                             {
                                 m_DraggingConnector.ConnectBody2(CursorBlock);
                                 m_Level.CreateConnectEffect(((Body)m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1]).Position);
-                                m_Level.PlaySound(SoundType.Connect);
+                                m_Level.PlaySound(SoundType.ConnectorJoin);
                             }
                         }
                     }
@@ -2359,7 +2361,7 @@ namespace Game
                 {
                     m_DraggingConnector.ConnectBody2(CursorObject);
                     m_Level.CreateConnectEffect(((Body)m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1]).Position);
-                    m_Level.PlaySound(SoundType.Connect);
+                    m_Level.PlaySound(SoundType.ConnectorJoin);
                 }
                 else
                 {
@@ -2369,7 +2371,7 @@ namespace Game
                     {
                         m_DraggingConnector.ConnectBody2(CursorBlock);
                         m_Level.CreateConnectEffect(((Body)m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1]).Position);
-                        m_Level.PlaySound(SoundType.Connect);
+                        m_Level.PlaySound(SoundType.ConnectorJoin);
                     }
                 }
             }
@@ -2493,18 +2495,18 @@ namespace Game
             m_MainRenderTarget = new RenderTarget2D(ScreenManager.GraphicsDevice,
                 ScreenManager.GraphicsDevice.PresentationParameters.BackBufferWidth,
                 ScreenManager.GraphicsDevice.PresentationParameters.BackBufferHeight,
-                0,
+                false,
                 SurfaceFormat.Color,
-                ScreenManager.GraphicsDevice.PresentationParameters.MultiSampleType, 
-                ScreenManager.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+                DepthFormat.Depth24Stencil8, 
+                ScreenManager.GraphicsDevice.PresentationParameters.MultiSampleCount, RenderTargetUsage.DiscardContents);
 
             m_DistortionRenderTarget = new RenderTarget2D(ScreenManager.GraphicsDevice,
                 ScreenManager.GraphicsDevice.PresentationParameters.BackBufferWidth,
                 ScreenManager.GraphicsDevice.PresentationParameters.BackBufferHeight,
-                0,
+                false,
                 SurfaceFormat.Color,
-                ScreenManager.GraphicsDevice.PresentationParameters.MultiSampleType, 
-                ScreenManager.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+                DepthFormat.Depth24Stencil8, 
+                ScreenManager.GraphicsDevice.PresentationParameters.MultiSampleCount, RenderTargetUsage.DiscardContents);
 
             m_HudFont = content.Load<SpriteFont>("Fonts\\menuFont");
             m_PopupFont = content.Load<SpriteFont>("Fonts\\bigFont");
@@ -2577,7 +2579,7 @@ namespace Game
 
         void DrDenaliUsingComputer(string Anim)
         {
-            PlaySound(SoundType.Computer_use, true, new Vector2(0, 0), 1, 0);
+            PlaySound(SoundType.ComputerUse, true, new Vector2(0, 0), 1, 0);
         }
         void DrDenaliPowerupFinished(string Anim)
         {
@@ -2964,7 +2966,7 @@ namespace Game
                 && !m_PlayedHighScoreSound)
             {
                 m_PlayedHighScoreSound = true;
-                PlaySound(SoundType.HighScore, false, new Vector2(), 1, 0);
+                PlaySound(SoundType.Highscore, false, new Vector2(), 1, 0);
             }
 
             //Bonus score
@@ -3481,7 +3483,7 @@ namespace Game
             spriteBatch.End();
 
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend,
-                       SpriteSortMode.Deferred,
+                       SpriteSortMode.Immediate,
                        SaveStateMode.None);
 
             // Multiplicative blend: the final image is the destination colour times the source
@@ -3854,8 +3856,8 @@ namespace Game
         void SetupSoundMap()
         {
             m_SFXMap[SoundType.Censored_01] = AudioComponent.SFX.Censored_01;
-            m_SFXMap[SoundType.Connect] = AudioComponent.SFX.Connect;
-            m_SFXMap[SoundType.Explosion_01] = AudioComponent.SFX.Explosion_01;
+            m_SFXMap[SoundType.ConnectorJoin] = AudioComponent.SFX.Connect;
+            m_SFXMap[SoundType.Explosion] = AudioComponent.SFX.Explosion_01;
             m_SFXMap[SoundType.Impact_01] = AudioComponent.SFX.Impact_01;
             m_SFXMap[SoundType.Impact_02] = AudioComponent.SFX.Impact_02;
             m_SFXMap[SoundType.Impact_03] = AudioComponent.SFX.Impact_03;
@@ -3915,13 +3917,13 @@ namespace Game
             m_SFXMap[SoundType.Thud] = AudioComponent.SFX.Impact_01;
             m_SFXMap[SoundType.Laser1] = AudioComponent.SFX.Laser1;
             m_SFXMap[SoundType.Laser2] = AudioComponent.SFX.Laser2;
-            m_SFXMap[SoundType.Computer_use] = AudioComponent.SFX.Computer_use;
+            m_SFXMap[SoundType.ComputerUse] = AudioComponent.SFX.Computer_use;
             m_SFXMap[SoundType.BonusKill2] = AudioComponent.SFX.BonusKill2;
             m_SFXMap[SoundType.BonusKill3] = AudioComponent.SFX.BonusKill3;
             m_SFXMap[SoundType.BonusKill4] = AudioComponent.SFX.BonusKill4;
             m_SFXMap[SoundType.BonusKill5] = AudioComponent.SFX.BonusKill5;
-            m_SFXMap[SoundType.HardKill] = AudioComponent.SFX.HardKill;
-            m_SFXMap[SoundType.HighScore] = AudioComponent.SFX.HighScore;
+            m_SFXMap[SoundType.StrongKill] = AudioComponent.SFX.HardKill;
+            m_SFXMap[SoundType.Highscore] = AudioComponent.SFX.HighScore;
         }
 
 
@@ -3933,7 +3935,7 @@ namespace Game
         void PlaySound(SoundType SFX, bool UsePosition, Vector2 Position, float Volume, int ChannelID)
         {
             NewtonGame game = (NewtonGame)this.ScreenManager.Game;
-            if (SFX == SoundType.LevelCompleteFanfare)
+            if (SFX == SoundType.LevelComplete)
             {
                 game.Audio.FadeMusicOut("Level Complete");
             }
