@@ -4,7 +4,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 blank() { convert -size "$2" "xc:#$3" -strip "PNG8:$1.png"; }
 blank FE_Splash 1280x720 2a3a4a
-blank gradient 128x128 ffffff
+blank gradient 128x128 303848
 blank blank 4x4 ffffff
 cd Sprites
 blank WhiteSquare 4x4 ffffff
