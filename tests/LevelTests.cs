@@ -252,7 +252,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SurvivalGoalCompletesTheLevelAndAnEnemyReachingTheLabFailsIt()
+        public void SurvivalGoalCompletesTheLevelAndTheFailRulesFailIt()
         {
             GraphicsThread.Run(Game =>
             {
@@ -277,6 +277,19 @@ namespace Game.Tests
                 Run(Level, 4);
                 Assert.True(Level.LevelFailed);
                 Assert.False(Level.LevelCompleted);
+                Level.Dispose();
+
+                // A portal closed before it sent the enemies a kill goal needs fails it too.
+                Data = NewLevelData(300);
+                Data.Win_SurviveXSeconds = 0;
+                Data.Win_KillXEnemies = 2;
+                Data.PortalTypeEnemyCounts[kPortal][kZombie] = 2;
+                Level = Load(Data);
+                Run(Level, 0.5f);
+                Assert.False(Level.LevelFailed);
+                Level.Portals[0].Close();
+                Run(Level, 0.1f);
+                Assert.True(Level.LevelFailed);
                 Level.Dispose();
             });
         }

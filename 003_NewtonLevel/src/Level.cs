@@ -877,7 +877,7 @@ namespace NewtonLevel
 
 		/// <summary>
 		/// The level is completed when every goal it sets is met, and failed when an enemy reaches
-		/// the scientists or more attacks are used than it allows.
+		/// the scientists, more attacks are used than it allows, or too few enemies are left to kill.
 		/// </summary>
 		private void UpdateOutcome( float DeltaTime, bool Hold )
 		{
@@ -908,11 +908,49 @@ namespace NewtonLevel
 				EndCombo();
 				PlaySound( SoundType.LevelComplete );
 			}
-			else if (m_EnemyReachedLab || (Win_WithXAttacks > 0 && m_NumAttacks > Win_WithXAttacks))
+			else if (m_EnemyReachedLab || (Win_WithXAttacks > 0 && m_NumAttacks > Win_WithXAttacks) || IsKillGoalOutOfReach())
 			{
 				m_LevelFailed = true;
 				EndCombo();
 			}
+		}
+
+		/// <summary>
+		/// True when the kills still to be had, from the live enemies and those the open portals
+		/// can still send, fall short of the kill goal, as when a portal is closed early.
+		/// </summary>
+		private bool IsKillGoalOutOfReach()
+		{
+			int goal = Win_KillXEnemies;
+			if (goal <= 0 && Win_SurviveXSeconds <= 0 && Win_DestroyXPortals <= 0 && Win_BreakXBones <= 0)
+			{
+				goal = NumEnemiesInLevel;
+			}
+			if (goal <= 0)
+			{
+				return false;
+			}
+
+			int possible = m_NumKills + m_Enemies.Count;
+			List<int> typesCounted = new List<int>();
+			foreach (GameLevelPortal portal in m_Portals)
+			{
+				Dictionary<int, int> counts;
+				if (typesCounted.Contains( portal.TypeID ) || !PortalEnemyTypes.TryGetValue( portal.TypeID, out counts ))
+				{
+					continue;
+				}
+				typesCounted.Add( portal.TypeID );
+				foreach (int count in counts.Values)
+				{
+					if (count < 0)
+					{
+						return false;
+					}
+					possible += count;
+				}
+			}
+			return possible < goal;
 		}
 		#endregion
 
