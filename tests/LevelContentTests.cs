@@ -124,7 +124,15 @@ namespace Game.Tests
                     PressAt(Driver, Screen, new Vector2(295, 30), Buttons.A);
                     Popup(Driver);
                     PressAt(Driver, Screen, new Vector2(245, 85), Buttons.A);
+                    GameLevelConnector Pinned = Level.Connectors.Last();
                     Popup(Driver);
+                    // The pinned rope holds the tree up.
+                    for (int i = 0; i < 120; i++)
+                    {
+                        Driver.Frame();
+                    }
+                    Assert.False(Pinned.Snapped);
+                    Assert.True(Tree.PhysicsBody.Position.Y > 15);
                     Quit(Driver);
 
                     // Stage 3: bottles at a zombie, at the shielded portal and to the left; the

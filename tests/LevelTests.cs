@@ -25,6 +25,7 @@ namespace Game.Tests
 
         static readonly int kBlackBlock = ObjectDefinition.HashString("Black Block");
         static readonly int kTree = ObjectDefinition.HashString("Block_Treecross1");
+        static readonly int kBoat = ObjectDefinition.HashString("Block_Boat_01");
         static readonly int kBomb = ObjectDefinition.HashString("Bomb_Bomb_01");
         static readonly int kRope = ObjectDefinition.HashString("Rope");
         static readonly int kPortal = ObjectDefinition.HashString("Black Portal");
@@ -208,20 +209,26 @@ namespace Game.Tests
         {
             GraphicsThread.Run(Game =>
             {
-                Level Level = Load(NewHangingTreeData());
+                // The heaviest object the game offers hangs well inside the rope's snap length.
+                LevelData Data = NewHangingTreeData();
+                Data.Objects[0].TypeID = kBoat;
+                Level Level = Load(Data);
                 GameLevelConnector Rope = Level.Connectors[0];
-                GameLevelObject Tree = Level.Objects[0];
+                GameLevelObject Boat = Level.Objects[0];
                 Run(Level, 2);
                 Assert.False(Rope.Snapped);
+                float Ends = Vector2.Distance(Rope.Path.Bodies[0].Position, Rope.Path.Bodies.Last().Position);
+                Assert.True(Ends - Rope.Length < 0.5f * (Rope.SnapLength - Rope.Length));
 
-                Tree.PhysicsBody.Position -= new Vector2(0, 30);
+                // Yanked down as by a close blast, it pulls the rope past its length.
+                Boat.PhysicsBody.LinearVelocity = new Vector2(0, -300);
                 Run(Level, 0.1f);
                 Assert.True(Rope.Snapped);
                 Assert.Empty(Level.Connectors);
 
-                // Let go, the tree falls to the floor.
+                // Let go, the boat falls to the floor.
                 Run(Level, 2);
-                Assert.InRange(Tree.PhysicsBody.Position.Y, 8, 12);
+                Assert.InRange(Boat.PhysicsBody.Position.Y, 8, 12);
                 Level.Dispose();
             });
         }

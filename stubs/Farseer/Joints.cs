@@ -1,7 +1,8 @@
 // Stand-in for Farseer Physics 2.x's joints and springs (FarseerGames.FarseerPhysics.Dynamics.Joints,
 // .Dynamics.Springs), written from the game's calls. Joints are velocity constraints solved by
 // sequential impulses: BiasFactor is the share of the position error corrected per step, Softness
-// adds a compliance proportional to the constraint's inverse mass (0 rigid, 1 half as stiff).
+// adds a compliance proportional to the inverse mass the constraint moves (0 rigid, 1 half as
+// stiff); for distance joints that is the mass of the jointed structures on either side.
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
@@ -18,6 +19,12 @@ namespace FarseerGames.FarseerPhysics.Dynamics.Joints
         internal bool m_IsDisposed;
         internal bool m_WasActive;
         private bool m_IsBroken;
+
+        /// <summary>
+        /// Inverse mass of the structures the joint moves over that of its own two bodies (1 for
+        /// a lone pair), set by the simulator each step; scales the softness.
+        /// </summary>
+        internal float m_LoadScale = 1.0f;
 
         public bool Enabled { get; set; } = true;
         public object Tag { get; set; }
@@ -77,7 +84,7 @@ namespace FarseerGames.FarseerPhysics.Dynamics.Joints
         /// </summary>
         internal float SoftImpulse(float K, float Bias, float RelativeVelocity, float Accumulated)
         {
-            float Gamma = Softness * K;
+            float Gamma = Softness * m_LoadScale * K;
             return (Bias - RelativeVelocity - Gamma * Accumulated) / (K + Gamma);
         }
     }
@@ -171,7 +178,7 @@ namespace FarseerGames.FarseerPhysics.Dynamics.Joints
             if (IsPoint)
             {
                 // Solves the 2x2 system (K + gamma) P = bias - v - gamma * accumulated.
-                float Gamma = Softness * 0.5f * (m_K11 + m_K22);
+                float Gamma = Softness * m_LoadScale * 0.5f * (m_K11 + m_K22);
                 Vector2 Rhs = m_PointBias - RelativeVelocity - Gamma * m_PointImpulse;
                 float A = m_K11 + Gamma, B = m_K12, D = m_K22 + Gamma;
                 float Det = A * D - B * B;

@@ -18,6 +18,12 @@ namespace FarseerGames.FarseerPhysics
     {
         const int kIterations = 10;
         /// <summary>
+        /// Joints are solved this many times in each iteration: a chain of light links holding a
+        /// body about a hundred times heavier (a rope and its load) needs some forty passes to
+        /// settle, and bounces ever higher with ten.
+        /// </summary>
+        const int kJointPasses = 4;
+        /// <summary>
         /// Share of contact penetration beyond kAllowedPenetration pushed out per step.
         /// </summary>
         const float kContactBiasFactor = 0.2f;
@@ -153,12 +159,16 @@ namespace FarseerGames.FarseerPhysics
                 }
                 CurJoint.m_WasActive = Active;
             }
+            MeasureLoads(Joints);
             foreach (Arbiter CurArbiter in Arbiters) CurArbiter.PreStep(InverseDt);
 
             for (int i = 0; i < kIterations; i++)
             {
                 foreach (Arbiter CurArbiter in Arbiters) CurArbiter.Solve();
-                foreach (Joint CurJoint in Joints) CurJoint.Solve();
+                for (int Pass = 0; Pass < kJointPasses; Pass++)
+                {
+                    foreach (Joint CurJoint in Joints) CurJoint.Solve();
+                }
             }
 
             foreach (Body CurBody in Bodies)
@@ -171,6 +181,66 @@ namespace FarseerGames.FarseerPhysics
             }
 
             foreach (Joint CurJoint in Joints) CurJoint.CheckBreak();
+        }
+
+        /// <summary>
+        /// A distance joint inside a jointed structure moves more than its own two bodies: a rope
+        /// link holding a load from a block moves the load. Each soft distance joint finds the
+        /// dynamic mass it reaches through the other joints on either side (a side that reaches a
+        /// static body cannot move) and scales its softness by that pair of masses' inverse over
+        /// its own bodies'. Angle joints keep their bodies' own inertia.
+        /// </summary>
+        private static void MeasureLoads(List<Joint> Joints)
+        {
+            Dictionary<Body, List<Joint>> Links = null;
+            foreach (Joint CurJoint in Joints)
+            {
+                CurJoint.m_LoadScale = 1.0f;
+                if (CurJoint.Softness == 0.0f || !(CurJoint is PinJoint || CurJoint is SliderJoint)) continue;
+                float Own = CurJoint.BodyA.InverseMass + CurJoint.BodyB.InverseMass;
+                if (Own == 0.0f) continue;
+                if (Links == null)
+                {
+                    Links = new Dictionary<Body, List<Joint>>();
+                    foreach (Joint Link in Joints)
+                    {
+                        AddLink(Links, Link.BodyA, Link);
+                        AddLink(Links, Link.BodyB, Link);
+                    }
+                }
+                CurJoint.m_LoadScale = (SideInverseMass(Links, CurJoint.BodyA, CurJoint) + SideInverseMass(Links, CurJoint.BodyB, CurJoint)) / Own;
+            }
+        }
+
+        private static void AddLink(Dictionary<Body, List<Joint>> Links, Body Body, Joint Link)
+        {
+            List<Joint> BodyLinks;
+            if (Body == null) return;
+            if (!Links.TryGetValue(Body, out BodyLinks)) Links[Body] = BodyLinks = new List<Joint>();
+            BodyLinks.Add(Link);
+        }
+
+        /// <summary>
+        /// The inverse of the dynamic mass reached from Start through joints other than Skip, or 0
+        /// once a static body is reached.
+        /// </summary>
+        private static float SideInverseMass(Dictionary<Body, List<Joint>> Links, Body Start, Joint Skip)
+        {
+            HashSet<Body> Seen = new HashSet<Body> { Start };
+            Queue<Body> Open = new Queue<Body>(Seen);
+            float Mass = 0.0f;
+            while (Open.Count > 0)
+            {
+                Body CurBody = Open.Dequeue();
+                if (CurBody.InverseMass == 0.0f) return 0.0f;
+                Mass += 1.0f / CurBody.InverseMass;
+                foreach (Joint CurJoint in Links[CurBody])
+                {
+                    Body Other = CurJoint.BodyA == CurBody ? CurJoint.BodyB : CurJoint.BodyA;
+                    if (CurJoint != Skip && Other != null && Seen.Add(Other)) Open.Enqueue(Other);
+                }
+            }
+            return 1.0f / Mass;
         }
 
         private static void ClearForces(Body Body)
