@@ -204,6 +204,45 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>
+        /// Draws the level with the camera on At, at 3.2 pixels a unit, and reads the pixels of the
+        /// 10 x 20 units an enemy's body takes there.
+        /// </summary>
+        static Color[] DrawAround(Level Level, Vector2 At)
+        {
+            GraphicsDevice Device = GraphicsThread.Game.GraphicsDevice;
+            using RenderTarget2D Target = new RenderTarget2D(Device, 1280, 720, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8);
+            Color[] Pixels = new Color[32 * 64];
+            Device.SetRenderTarget(Target);
+            Device.Clear(Color.White);
+            Level.Draw(Device, new SpriteBatch(Device), Matrix.CreateTranslation(-At.X, -At.Y, -10), Matrix.CreateOrthographic(400, 225, 0.1f, 100), 3.2f);
+            Device.SetRenderTarget(null);
+            Target.GetData(0, new Rectangle(624, 328, 32, 64), Pixels, 0, Pixels.Length);
+            return Pixels;
+        }
+
+        [Fact]
+        public void DrawsEnemiesAndTheirRagdollsInTheModelColour()
+        {
+            GraphicsThread.Run(Game =>
+            {
+                // The model effect draws a flat 0.6 grey, with the glow added; nothing else in
+                // the level has that colour.
+                Color Grey = new Color(153, 153, 153);
+                Level Level = Load(NewLevelData(150));
+                Level.SetModelShader(new TestContent(Game.Services, null).Load<Effect>("Shaders\\SkinnedModel"));
+                Run(Level, 1);
+                GameLevelEnemy Zombie = Assert.Single(Level.Enemies);
+                Assert.Contains(Grey, DrawAround(Level, Zombie.PhysicsBody.Position));
+
+                Zombie.Kill(GameLevelEnemy.DeathMethod.Normal);
+                Run(Level, 1);
+                Vector3 Pelvis = Zombie.Model.AnimPlayer.GetWorldTransforms()[0].Translation;
+                Assert.Contains(Grey, DrawAround(Level, new Vector2(Pelvis.X, Pelvis.Y)));
+                Level.Dispose();
+            });
+        }
+
         [Fact]
         public void ConnectorSnapsWhenPulledPastItsLength()
         {

@@ -1664,6 +1664,7 @@ namespace NewtonLevel
 
 			if (m_ModelEffect != null)
 			{
+				Device.BlendState = BlendState.Opaque;
 				Device.RasterizerState = RasterizerState.CullCounterClockwise;
 				Device.DepthStencilState = DepthStencilState.Default;
 				m_ModelView.SetValue( View );

@@ -1,13 +1,16 @@
 // Stand-in for the XNA "Skinned Model" sample's content pipeline, and for the model art the
 // content tool can't import here: imports a plain skeleton-and-clips description into a bone tree
-// with animations and no mesh, and processes it into a Model whose Tag is the SkinningData the
-// SkinnedModel runtime reads (clips with their named, timed events, bind pose, hierarchy, names).
+// with animations and a one-colour mesh of a box per bone, and processes it into a Model whose Tag
+// is the SkinningData the SkinnedModel runtime reads (clips with their named, timed events, bind
+// pose, hierarchy, names).
 //
 // A .model file has these lines ("#" starts a comment):
 //   include FILE                     read FILE's lines here (a shared skeleton)
 //   bone NAME PARENT X Y Z           a bone, its parent ("-" for the root, listed first) and its
 //                                    bind-pose offset from the parent; parents come before children
 //   clip NAME SECONDS                a clip of that length, holding the bind pose
+//   key CLIP SECONDS BONE X Y Z      from that time on (until the bone's next key), the bone turns
+//                                    by those degrees about X, then Y, then Z at its joint
 //   event CLIP SECONDS NAME          an event of that clip, fired when play passes that time
 using System;
 using System.Collections.Generic;
@@ -33,6 +36,15 @@ namespace Pipeline
     [ContentImporter(".model", DisplayName = "Skeleton and Clips Description", DefaultProcessor = "SkinnedModelProcessor")]
     public class SkeletonImporter : ContentImporter<NodeContent>
     {
+        const float kHalfWidth = 1.25f;
+        const float kHalfLeafSize = 1.5f;
+
+        /// <summary>
+        /// Each box's corners, a face at a time, clockwise seen from outside. Corner i lies at the
+        /// high end of X if i &amp; 1 is set, of Y if i &amp; 2 is, of Z if i &amp; 4 is.
+        /// </summary>
+        static readonly int[] kBoxFaces = { 4, 6, 7, 5, 0, 1, 3, 2, 1, 5, 7, 3, 0, 2, 6, 4, 2, 3, 7, 6, 0, 4, 5, 1 };
+
         public override NodeContent Import(string Filename, ContentImporterContext Context)
         {
             Dictionary<string, BoneContent> bones = new Dictionary<string, BoneContent>();
@@ -70,6 +82,20 @@ namespace Pipeline
                         root.Animations.Add(clip.Name, clip);
                         break;
 
+                    case "key":
+                        AnimationChannel keys = root.Animations[words[1]].Channels[words[3]];
+                        TimeSpan time = TimeSpan.FromSeconds(ParseFloat(words[2]));
+                        if (keys[0].Time == time)
+                        {
+                            // A key at the clip's start takes the place of the bind pose there.
+                            keys.RemoveAt(0);
+                        }
+                        Matrix turn = Matrix.CreateRotationX(MathHelper.ToRadians(ParseFloat(words[4])))
+                            * Matrix.CreateRotationY(MathHelper.ToRadians(ParseFloat(words[5])))
+                            * Matrix.CreateRotationZ(MathHelper.ToRadians(ParseFloat(words[6])));
+                        keys.Add(new AnimationKeyframe(time, turn * bones[words[3]].Transform));
+                        break;
+
                     case "event":
                         ((List<AnimationEventContent>)root.Animations[words[1]].OpaqueData["Events"]).Add(
                             new AnimationEventContent { Time = TimeSpan.FromSeconds(ParseFloat(words[2])), Name = words[3] });
@@ -80,7 +106,58 @@ namespace Pipeline
                 }
             }
 
-            return root;
+            NodeContent model = new NodeContent { Name = "Model", Identity = identity };
+            model.Children.Add(root);
+            model.Children.Add(BuildMesh(root));
+            return model;
+        }
+
+        /// <summary>
+        /// A box from each bone to each of its children, or a cube on a bone with none, in the
+        /// bind pose and weighted wholly to that bone.
+        /// </summary>
+        static MeshContent BuildMesh(BoneContent Root)
+        {
+            List<(Vector3 Min, Vector3 Max, string Bone)> boxes = new List<(Vector3, Vector3, string)>();
+            foreach (BoneContent bone in MeshHelper.FlattenSkeleton(Root))
+            {
+                Vector3 start = bone.AbsoluteTransform.Translation;
+                if (bone.Children.Count == 0)
+                {
+                    boxes.Add((start - new Vector3(kHalfLeafSize), start + new Vector3(kHalfLeafSize), bone.Name));
+                }
+                foreach (NodeContent child in bone.Children)
+                {
+                    Vector3 end = child.AbsoluteTransform.Translation;
+                    boxes.Add((Vector3.Min(start, end) - new Vector3(kHalfWidth), Vector3.Max(start, end) + new Vector3(kHalfWidth), bone.Name));
+                }
+            }
+
+            // The builder takes every position before any triangle.
+            MeshBuilder builder = MeshBuilder.StartMesh("Body");
+            foreach ((Vector3 Min, Vector3 Max, string Bone) box in boxes)
+            {
+                for (int corner = 0; corner < 8; ++corner)
+                {
+                    builder.CreatePosition((corner & 1) != 0 ? box.Max.X : box.Min.X, (corner & 2) != 0 ? box.Max.Y : box.Min.Y, (corner & 4) != 0 ? box.Max.Z : box.Min.Z);
+                }
+            }
+
+            int weights = builder.CreateVertexChannel<BoneWeightCollection>(VertexChannelNames.Weights(0));
+            builder.SetMaterial(new BasicMaterialContent());
+            for (int i = 0; i < boxes.Count; ++i)
+            {
+                BoneWeightCollection weight = new BoneWeightCollection { new BoneWeight(boxes[i].Bone, 1.0f) };
+                for (int face = 0; face < kBoxFaces.Length; face += 4)
+                {
+                    foreach (int corner in new int[] { 0, 1, 2, 0, 2, 3 })
+                    {
+                        builder.SetVertexChannelData(weights, weight);
+                        builder.AddTriangleVertex(8 * i + kBoxFaces[face + corner]);
+                    }
+                }
+            }
+            return builder.FinishMesh();
         }
 
         static IEnumerable<string[]> ReadLines(string Filename, ContentImporterContext Context)
