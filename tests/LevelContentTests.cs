@@ -1,9 +1,11 @@
 extern alias Program;
 
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using NewtonLevel;
@@ -162,6 +164,37 @@ namespace Game.Tests
                     Driver.WaitFor<LevelCompleteScreen>();
                 }
             });
+        }
+
+        [Fact]
+        public void EnemyComingOutOfAPortalPlaysTheSpawnSound()
+        {
+            GraphicsThread.RunWithoutGame(() =>
+            {
+                using (GameDriver Driver = new GameDriver(GameDriver.NewStorageRoot()))
+                {
+                    Driver.StartToMainMenu();
+                    Level Level = LevelOf(Open(Driver, 3));
+                    Assert.False(HasPlayed(Driver.Game.Audio, AudioComponent.SFX.Moster_spawn));
+                    Until(Driver, () => Level.Enemies.Count > 0);
+                    // The audio component's thread plays the sounds queued in a frame, and its
+                    // next update waits till it has.
+                    Driver.Frame();
+                    Assert.True(HasPlayed(Driver.Game.Audio, AudioComponent.SFX.Moster_spawn));
+                }
+            });
+        }
+
+        static readonly FieldInfo s_LoadedSFX = typeof(AudioComponent).GetField("m_LoadedSFX", BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly FieldInfo s_PlayingSFX = typeof(AudioComponent).GetField("m_PlayingSFX", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        /// <summary>
+        /// Whether the audio component has started that sound; it keeps a cue for each one it has.
+        /// </summary>
+        static bool HasPlayed(AudioComponent Audio, AudioComponent.SFX Sound)
+        {
+            SoundEffect Effect = ((List<SoundEffect>)s_LoadedSFX.GetValue(Audio))[(int)Sound];
+            return ((List<AudioComponent.PlayingAudioCue>)s_PlayingSFX.GetValue(Audio)).Any(Cue => Cue.Effect == Effect);
         }
 
         static readonly FieldInfo s_Level = typeof(GameplayScreen).GetField("m_Level", BindingFlags.NonPublic | BindingFlags.Instance);

@@ -230,9 +230,11 @@ namespace Game
         protected override void Dispose(bool disposing)
         {
             // The flag is set before the wait handle is signalled so that the woken thread sees it
-            // and leaves its loop. A batch it had already picked up still plays.
+            // and leaves its loop. A batch it had already picked up still plays, so the thread is
+            // waited for: no sound may start once the game has shut its audio down.
             m_ShutdownThread = true;
             m_CueToPlayThreadWait.Set();
+            m_CueToPlayThread.Join();
             base.Dispose(disposing);
         }
 

@@ -22,8 +22,7 @@ using NewtonLevel;
 namespace Game
 {
     /// <summary>
-    /// Satisfied the first time an enemy sets off the first explosive, on-contact object in the
-    /// level.
+    /// Satisfied the first time an enemy sets off the first explosive spring in the level.
     /// </summary>
     class ZombieActivateSpringCondition : TutorialCondition
     {

@@ -97,15 +97,7 @@ namespace Object_Definitions
             BonusKill4,
             BonusKill5,
             StrongKill,
-            LevelComplete,
-            Open,
-            Close,
-            Fanfare,
-            Boom,
-            RockPane,
-            ZombSplat,
-            ZopExplode,
-            Thud
+            LevelComplete
         }
     }
 }
