@@ -231,7 +231,8 @@ namespace Game.Tests
                 Color Grey = new Color(153, 153, 153);
                 Level Level = Load(NewLevelData(150));
                 Level.SetModelShader(new TestContent(Game.Services, null).Load<Effect>("Shaders\\SkinnedModel"));
-                Run(Level, 1);
+                // Drawn in the frame it comes out of the portal.
+                while (Level.Enemies.Count == 0) Level.Update(kDt, false);
                 GameLevelEnemy Zombie = Assert.Single(Level.Enemies);
                 Assert.Contains(Grey, DrawAround(Level, Zombie.PhysicsBody.Position));
 

@@ -541,8 +541,9 @@ namespace NewtonLevel
 			UpdateObjects( DeltaTime );
 			UpdateBlocks();
 			UpdateConnectors( DeltaTime );
-			UpdateEnemies( DeltaTime );
+			// An enemy a portal lets out is posed by its first update before it is drawn.
 			UpdatePortals( DeltaTime, Hold );
+			UpdateEnemies( DeltaTime );
 			UpdateLanvaVik( DeltaTime );
 			UpdateEffects( DeltaTime );
 			UpdateOutcome( DeltaTime, Hold );
