@@ -1,9 +1,11 @@
 extern alias Program;
 
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Game;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -50,8 +52,30 @@ namespace Game.Tests
             return Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
         }
 
+        /// <summary>
+        /// The game's clock, set before each frame so that it runs exactly one update of 1/60 s:
+        /// left to itself, a slow frame is followed by catch-up updates and no two runs see the
+        /// same frames. Each frame still takes 1/60 s of real time at least, as in the game's own
+        /// loop, so that work on other threads (the loading screen's) gets as long as in play.
+        /// </summary>
+        static readonly FieldInfo s_AccumulatedTime = typeof(Microsoft.Xna.Framework.Game).GetField("_accumulatedElapsedTime", BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly FieldInfo s_PreviousTicks = typeof(Microsoft.Xna.Framework.Game).GetField("_previousTicks", BindingFlags.NonPublic | BindingFlags.Instance);
+        static readonly FieldInfo s_Timer = typeof(Microsoft.Xna.Framework.Game).GetField("_gameTimer", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        readonly Stopwatch m_FrameClock = Stopwatch.StartNew();
+
         public void Frame()
         {
+            while (m_FrameClock.Elapsed < Game.TargetElapsedTime)
+            {
+                Thread.Sleep(1);
+            }
+            m_FrameClock.Restart();
+            if (s_Timer.GetValue(Game) is Stopwatch Timer)
+            {
+                s_AccumulatedTime.SetValue(Game, TimeSpan.Zero);
+                s_PreviousTicks.SetValue(Game, Timer.Elapsed.Ticks - Game.TargetElapsedTime.Ticks);
+            }
             Game.RunOneFrame();
             s_RunQueuedGraphicsWork.Invoke(null, null);
         }
