@@ -181,6 +181,23 @@ namespace Game.Tests
                     // next update waits till it has.
                     Driver.Frame();
                     Assert.True(HasPlayed(Driver.Game.Audio, AudioComponent.SFX.Moster_spawn));
+
+                    // A sound's free instance, last played far to the left, plays centred at full
+                    // volume when played plain, and at the volume asked when given one.
+                    AudioComponent Audio = Driver.Game.Audio;
+                    foreach (float Volume in new[] { 1f, 0.5f })
+                    {
+                        SoundEffectInstance Cue = Audio.PlayCue(AudioComponent.SFX.Censored_01, new Vector2(-10000, 0));
+                        Assert.Equal(-1f, Cue.Pan);
+                        Until(Driver, () => Cue.State == SoundState.Stopped);
+                        Driver.Frame();
+                        if (Volume == 1f) Audio.PlayCue(AudioComponent.SFX.Censored_01);
+                        else Assert.Same(Cue, Audio.PlayCue(AudioComponent.SFX.Censored_01, Volume));
+                        Assert.Equal(Volume, Cue.Volume);
+                        Assert.Equal(0f, Cue.Pan);
+                        Until(Driver, () => Cue.State == SoundState.Stopped);
+                        Driver.Frame();
+                    }
                 }
             });
         }

@@ -803,8 +803,11 @@ namespace Game
                 if (CurrCue.Effect == soundEffect &&
                     CurrCue.PlayingCue.State == SoundState.Stopped && !CurrCue.NeedsReset)
                 {
-                    // Reusing counts as a new play time
+                    // Reusing counts as a new play time, and the volume and pan a positional
+                    // play left on the instance go back to full and centred.
                     CurrCue.PlayTime = m_LastGameTime;
+                    CurrCue.PlayingCue.Volume = 1f;
+                    CurrCue.PlayingCue.Pan = 0f;
                     // NeedsReset marks the slot as handed out until Update sees it stop.
                     CurrCue.NeedsReset = true;
                     return  CurrCue;

@@ -1800,7 +1800,7 @@ namespace Game
                         if (m_SelectingConnectorGetOutTimer > 0)
                         {
                             Color drawColour = Color.White;
-                            if (m_CurrentPlayState != PlayState.SelectingObject)
+                            if (m_CurrentPlayState != PlayState.SelectingConnector)
                             {
                                 drawColour = Color.Gray;
                             }
@@ -1838,7 +1838,7 @@ namespace Game
                     if (m_Level.AvailableConnectors[m_LastSelectedConnector] != -1)
                     {
                         Color drawColour = Color.White;
-                        if (m_CurrentPlayState != PlayState.SelectingObject)
+                        if (m_CurrentPlayState != PlayState.SelectingConnector)
                         {
                             drawColour = Color.Gray;
                         }
@@ -1872,7 +1872,7 @@ namespace Game
 
                     float BackboardAlpha = 1;
                     Color drawColour = Color.White;
-                    if (m_CurrentPlayState != PlayState.SelectingObject)
+                    if (m_CurrentPlayState != PlayState.SelectingConnector)
                     {
                         drawColour = Color.Gray;
                     }
@@ -2602,6 +2602,10 @@ namespace Game
         {
             m_Level.Dispose();
             m_Level = null;
+
+            m_MainRenderTarget.Dispose();
+            m_DistortionRenderTarget.Dispose();
+            m_DistortionSpiteBatch.Dispose();
 
             content.Dispose();
         }

@@ -52,5 +52,10 @@ namespace Game
 		{
 			m_SpriteBatch.End();
 		}
+
+		public void Dispose()
+		{
+			m_SpriteBatch.Dispose();
+		}
 	}
 }
