@@ -30,6 +30,8 @@ namespace Game.Tests
         static readonly int kRope = ObjectDefinition.HashString("Rope");
         static readonly int kPortal = ObjectDefinition.HashString("Black Portal");
         static readonly int kZombie = ObjectDefinition.HashString("Zombie");
+        static readonly int kRunner = ObjectDefinition.HashString("Runner");
+        static readonly int kFlyer = ObjectDefinition.HashString("Flyer");
 
         /// <summary>
         /// Serves the level and the zombie's ragdoll from memory, the rest from the built content.
@@ -198,6 +200,9 @@ namespace Game.Tests
                 Assert.True(Zombie.IsDead);
                 Assert.Empty(Level.Enemies);
                 Assert.Equal(Ragdolls + 1, RagDoll.s_NumPhysicsRagdolls);
+                // Each bone body of mass 10 turns as its size gives: the 8 by 8 boxes of the 0.8
+                // bones.
+                Assert.Contains(Level.PhysicsSimulator.BodyList, Body => Body.Mass == 10 && Math.Abs(Body.InverseMomentOfInertia - 12 / (10 * 128f)) < 0.00001f);
                 Assert.True(Level.LevelCompleted);
                 Level.Dispose();
                 Assert.Equal(Ragdolls, RagDoll.s_NumPhysicsRagdolls);
@@ -294,7 +299,60 @@ namespace Game.Tests
                 Assert.Equal(new[] { Tree }, Level.Objects);
                 Assert.True(Tree.PhysicsBody.LinearVelocity.X < -100);
                 Assert.Empty(Level.Enemies);
+
+                // A blast pushes hardest at its centre: 2 units off more than 15.
+                Func<float, float> PushAt = Distance =>
+                {
+                    Tree.PhysicsBody.Position = new Vector2(0, 100);
+                    Tree.PhysicsBody.LinearVelocity = Vector2.Zero;
+                    Level.CreateExplosion(new Vector2(-Distance, 100), 30, 0.25f, 1000);
+                    Level.Update(kDt, false);
+                    return Tree.PhysicsBody.LinearVelocity.X;
+                };
+                Assert.True(PushAt(2) > PushAt(15));
                 Level.Dispose();
+            });
+        }
+
+        [Fact]
+        public void ThrownBottleBurstsOnceOnWhatItHits()
+        {
+            GraphicsThread.Run(Game =>
+            {
+                Level Level = Load(NewLevelData(null));
+                Level.ThrowLanvaVikToPoint(new Vector2(100, 0));
+                // Slow frames step the world several times while the bottle passes into the floor.
+                for (int i = 0; i < 30; i++) Level.Update(8 * kDt, false);
+                Assert.Equal(1, Level.NumAttacks);
+                Level.Dispose();
+            });
+        }
+
+        [Fact]
+        public void FlyersHoldTheirHeightFromEitherSideAndRunnersTakeTheirSensorsAlong()
+        {
+            GraphicsThread.Run(Game =>
+            {
+                float[] Heights = new float[2];
+                for (int Side = 0; Side < 2; Side++)
+                {
+                    LevelData Data = NewLevelData(Side == 0 ? -300 : 300);
+                    Data.PortalTypeEnemyCounts[kPortal] = new Dictionary<int, int> { { kFlyer, 1 } };
+                    Level Level = Load(Data);
+                    Run(Level, 3);
+                    Heights[Side] = Assert.Single(Level.Enemies).PhysicsBody.Position.Y;
+                    Level.Dispose();
+                }
+                Assert.Equal(Heights[1], Heights[0], 1);
+
+                LevelData RunnerData = NewLevelData(150);
+                RunnerData.PortalTypeEnemyCounts[kPortal] = new Dictionary<int, int> { { kRunner, 1 } };
+                Level RunnerLevel = Load(RunnerData);
+                Run(RunnerLevel, 1);
+                Assert.Single(RunnerLevel.Enemies).Kill(GameLevelEnemy.DeathMethod.Normal);
+                Run(RunnerLevel, 0.1f);
+                Assert.DoesNotContain(RunnerLevel.PhysicsSimulator.GeomList, Geom => Geom.Body.IsDisposed);
+                RunnerLevel.Dispose();
             });
         }
 

@@ -55,9 +55,12 @@ namespace NewtonLevel
 
                     Power = Math.Max(Power, m_MinPower);
 
-                    // Offset is not normalised and mass is ignored, so the impulse grows with
-                    // distance before Power shrinks it. At a distance of 0 there is no push at
-                    // all.
+                    // Offset is normalised, so the push falls with Power; mass is ignored. At a
+                    // distance of 0 there is no direction and no push at all.
+                    if (Distance > 0)
+                    {
+                        Offset /= Distance;
+                    }
                     Object.PhysicsBody.ApplyImpulse(Offset * Power * m_Force);
                     Object.PhysicsBody.Enabled = true;
                     Object.PhysicsBody.IdleTime = 0.0f;
@@ -75,6 +78,10 @@ namespace NewtonLevel
 
                     Power = Math.Max(Power, m_MinPower);
 
+                    if (Distance > 0)
+                    {
+                        Offset /= Distance;
+                    }
                     Enemy.PhysicsBody.ApplyImpulse(Offset * Power * m_Force);
                     // Every enemy within the radius is killed, whatever power it received.
                     Enemy.Kill(GameLevelEnemy.DeathMethod.Throw);

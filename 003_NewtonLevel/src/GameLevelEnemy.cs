@@ -499,9 +499,9 @@ namespace NewtonLevel
                 GroundVelocity.X = kFlySpeed;
             }
 
-            // Beyond x = 150 the follower keeps Y velocity at 0. Closer in, it is driven toward y
-            // = 0.
-            if (m_GoundFollowingPhysicsBody.Position.X > kMinDistanceForFlyAttack)
+            // More than 150 from x = 0, on either side, the follower keeps Y velocity at 0. Closer
+            // in, it is driven toward y = 0.
+            if (Math.Abs(m_GoundFollowingPhysicsBody.Position.X) > kMinDistanceForFlyAttack)
             {
                 GroundVelocity.Y = 0.0f;
             }
@@ -784,6 +784,7 @@ namespace NewtonLevel
                 {
                     Model.AnimPlayer.RegisteredEvents.Remove("AttackFinished");
                     Model.AnimPlayer.RegisteredEvents.Remove("DestroyObject");
+                    Model.AnimPlayer.RegisteredEvents.Remove("DodgeFinished");
                 }
 
                 // An attack is only counted when the death follows a LanvaVik hit.
@@ -805,6 +806,14 @@ namespace NewtonLevel
                 geom.Dispose();
                 m_GoundFollowingPhysicsBody.Dispose();
                 m_GoundFollowingPhysicsBody = null;
+            }
+            // A running enemy made its ground sensors on its first update.
+            if (m_GroundFeelerGeometry != null)
+            {
+                m_GroundFeelerGeometry.Dispose();
+                m_GroundFeelerGeometry = null;
+                m_GroundAreaGeometry.Dispose();
+                m_GroundAreaGeometry = null;
             }
             // Requires the attack range to exist, so the PhysicsBody setter must have run first.
             m_AttackRangeGeometry.Dispose();

@@ -890,7 +890,7 @@ namespace NewtonLevel
 		{
 			Vector2 direction = Zone.m_Position - m_Position;
 			// This compares squared distances, so no square root is taken.
-			float distanceSquared = Zone.m_Radius + (m_Radius - m_ShrinkAmount);
+			float distanceSquared = (Zone.m_Radius - Zone.m_ShrinkAmount) + (m_Radius - m_ShrinkAmount);
 			distanceSquared *= distanceSquared;
 			return direction.LengthSquared() < distanceSquared;
 		}

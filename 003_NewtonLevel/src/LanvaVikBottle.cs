@@ -107,14 +107,13 @@ namespace NewtonLevel
             // and the bottle passes through what it hits.
             bool collision = false;
 
-            // Object
-            if (Geometry2.Tag != null)
+            // Object. A burst bottle still overlaps what it hit until it is removed, and only its
+            // first contact counts.
+            if (Geometry2.Tag != null && !m_IsDestroyed)
             {
                 GameLevelObject obj = Geometry2.Tag as GameLevelObject;
                 if (obj != null)
                 {
-                    // Several branches can match one tag, but Destroy guards itself, so the burst
-                    // and sound happen once per bottle.
                     obj.HitByLanvaVik();
                     Destroy();
                     m_Level.AddAttack();
@@ -150,8 +149,8 @@ namespace NewtonLevel
 
         internal void Destroy()
         {
-            // Later collisions land here repeatedly, so only the first one reconfigures the
-            // emitter and plays the sound.
+            // A bottle leaving the play area lands here as well, so only the first call
+            // reconfigures the emitter and plays the sound.
             if ( !m_IsDestroyed )
             {
                 m_IsDestroyed = true;

@@ -121,9 +121,9 @@ namespace NewtonLevel
 
                     RagDollSetup.GetBodyDimensions(Model, i, ref width, ref length);
 
-                    // The body is created from kLanvaVikExplodeSpeedForNonPhysics for all three
-                    // arguments; width and length from GetBodyDimensions are not passed in here.
-                    Body body = BodyFactory.Instance.CreateRectangleBody(Simulator, kLanvaVikExplodeSpeedForNonPhysics, kLanvaVikExplodeSpeedForNonPhysics, kLanvaVikExplodeSpeedForNonPhysics);
+                    // Every bone body has the same mass and the size of its template geom, ten
+                    // times the unscaled size GetBodyDimensions gives.
+                    Body body = BodyFactory.Instance.CreateRectangleBody(Simulator, width * 10f, length * 10f, kLanvaVikExplodeSpeedForNonPhysics);
                     body.LinearDragCoefficient = 0.5f;
                     body.RotationalDragCoefficient = 0.5f;
                     body.IsAutoIdle = true;
@@ -616,7 +616,7 @@ namespace NewtonLevel
                 {
                     // Category 1 is removed from every part so further contacts of that kind stop
                     // triggering slices or skewers.
-                    geometry.CollidesWith = CollisionCategory.All & ~CollisionCategory.Cat1;
+                    geometry.CollidesWith &= ~CollisionCategory.Cat1;
                 }
             }
 

@@ -193,6 +193,7 @@ namespace NewtonLevel
                 suspendedObject.Object.PhysicsBody.IdleTime = 0f;
                 suspendedObject.Object.PhysicsBody.Enabled = true;
             }
+            m_Objects.Clear();
 
             foreach (GameLevelObject Object in Level.Objects)
             {
