@@ -107,7 +107,7 @@ namespace Object_Definitions.Connectors
                 if (joint.GetType() == typeof(SliderJoint))
                 {
                     SliderJoint slider = (SliderJoint)joint;
-                    slider.Min *= Power * 1.0f + Power * (kMaxSpringPower - 1.0f);
+                    slider.Min *= 1.0f + Power * (kMaxSpringPower - 1.0f);
                 }
             }
         }
