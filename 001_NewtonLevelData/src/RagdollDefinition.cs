@@ -23,14 +23,18 @@ namespace NewtonLevelData
         /// </summary>
         public void SetupTemplateGeoms()
         {
-            Body b = BodyFactory.Instance.CreateBody(1.0f, 1.0f);
+            Body templateBody = BodyFactory.Instance.CreateBody(1.0f, 1.0f);
             for (int i = 0; i < Bones.Count; i++)
             {
                 // Sizes are scaled by ten, so a 0.5 by 2 bone gives a 5 by 20 rectangle.
-                TemplateGeoms.Add(GeomFactory.Instance.CreateRectangleGeom(b, Bones[i].Size.X * 10.0f, Bones[i].Size.Y * 10.0f));
+                TemplateGeoms.Add(GeomFactory.Instance.CreateRectangleGeom(templateBody, Bones[i].Size.X * 10.0f, Bones[i].Size.Y * 10.0f));
             }
         }
 
+        /// <summary>
+        /// Returns null and leaves Offset unchanged when no bone definition has this name; only
+        /// the first match is used.
+        /// </summary>
         public Geom SetupForBone(SkinnedModel.SkinnedModel Model, int BoneIndex, ref Vector2 Offset, FarseerGames.FarseerPhysics.PhysicsSimulator Simulator, Body BoneBody)
         {
             Geom geom = null;
@@ -42,8 +46,6 @@ namespace NewtonLevelData
             {
                 if (bd.BoneName == BoneName)
                 {
-                    // Returns null and leaves Offset unchanged when no bone definition has this
-                    // name; only the first match is used.
                     geom = GeomFactory.Instance.CreateGeom(Simulator, BoneBody, TemplateGeoms[i]);
                     geom.MaxContactsToDetect = 1;
                     geom.Iterations = 1;
