@@ -91,7 +91,7 @@ namespace Game
 
         public const float kMinConnectorLength = 2.5f;
 
-        private float m_ObjectSelectDrawScale = 0.75f;
+        private float m_ObjectSelectDrawColour = 0.75f;
         private bool m_CanSelectNextObject = true;
         private float m_SelectingObjectGetOutTimer = 1f;
 
@@ -101,9 +101,9 @@ namespace Game
         private const float kObjectSelectObjectSize = 64;
         private const float kObjectSelectDrawOffset = -192;
         private const float kObjectSelectMinScrollSpeed = 0.2f;
-        private const float kObjectSelectDeselectDrawScale = 0.75f;
-        private const float kObjectSelectDeselectDrawScaleSpeed = 10f;
-        private const float kObjectSelectMinDrawScaleChange = 0.05f;
+        private const float kObjectSelectDeselectColour = 0.75f;
+        private const float kObjectSelectDeselectDrawColourSpeed = 10f;
+        private const float kObjectSelectMinDrawColourChange = 0.05f;
 
         private const float kObjectGetOutSpeed = 4.5f;
         private const float kUnselectedObjectScale = 0.8f;
@@ -141,9 +141,9 @@ namespace Game
         private const float kConnectorSelectConnectorSize = 64;
         private const float kConnectorSelectDrawOffset = -192;
 
-        private const float kConnectorSelectDeselectDrawScale = 0.75f;
-        private const float kConnectorSelectDeselectDrawScaleSpeed = 10f;
-        private const float kConnectorSelectMinDrawScaleChange = 0.05f;
+        private const float kConnectorSelectDeselectColour = 0.75f;
+        private const float kConnectorSelectDeselectDrawColourSpeed = 10f;
+        private const float kConnectorSelectMinDrawColourChange = 0.05f;
         private const float kConnectorGetOutSpeed = 4.5f;
 
         private const float kConnectorNameScale = 0.75f;
@@ -159,7 +159,7 @@ namespace Game
         private float m_SelectingObjectPutBackTimer = 0f;
         private float m_SelectingConnectorPutBackTimer = 0f;
         private Rectangle m_SelectConnectorBGSprite;
-        private float m_ConnectorSelectDrawScale = 0.75f;
+        private float m_ConnectorSelectDrawColour = 0.75f;
 
         /// <summary>
         /// One click area per half of the connector panel.
@@ -260,14 +260,14 @@ namespace Game
         private const float kDrawScale1 = 3.2f;
         private const float kDrawScale2 = 6.4f;
         private const float kBaseDrawScale = 6.4f;
-        private const float kDrawScallZoomSpeed = 10f;
-        private const float kMinDrawScallZoom = 2;
+        private const float kDrawScaleZoomSpeed = 10f;
+        private const float kMinDrawScaleZoom = 2;
         private const float kBGDrawScale1 = 0.667f;
         private const float kBGDrawScale2 = 1f;
 
         Effect m_DistortionShader;
 
-        CustomSpriteBatch m_DistortionSpiteBatch;
+        CustomSpriteBatch m_DistortionSpriteBatch;
 
         Effect m_ModelEffect;
         EffectParameter m_ModelView;
@@ -403,12 +403,12 @@ namespace Game
             m_LanvaVikBGSprite = m_Sprites.SourceRectangle("Spice Select BG");
 
             m_LanvaVikBottleSpriteRect = m_Sprites.SourceRectangle(m_Level.LanvaVikBottleSpriteName);
-            Vector2 objectHudSize = new Vector2(m_LanvaVikBGSprite.Width, m_LanvaVikBGSprite.Height);
+            Vector2 lanvaVikHudSize = new Vector2(m_LanvaVikBGSprite.Width, m_LanvaVikBGSprite.Height);
             m_LanvaVikHudAABB = new Rectangle(
-                (int)(kLanvaVikHudPos.X - 0.5f * objectHudSize.X), 
-                (int)(kLanvaVikHudPos.Y - 0.5f * objectHudSize.Y), 
-                (int)(objectHudSize.X),
-                (int)(objectHudSize.Y));
+                (int)(kLanvaVikHudPos.X - 0.5f * lanvaVikHudSize.X), 
+                (int)(kLanvaVikHudPos.Y - 0.5f * lanvaVikHudSize.Y), 
+                (int)(lanvaVikHudSize.X),
+                (int)(lanvaVikHudSize.Y));
         }
         /// <summary>
         /// Picks the lanvavik cursor. Over an object, or over the powerup box around either
@@ -439,18 +439,18 @@ namespace Game
                     Vector2 MinPowerOffset = new Vector2(-0.5f, -1) * 10f;
                     Vector2 MaxPowerOffset = new Vector2(0.5f, 1) * 10f;
 
-                    Vector2 ScientistPow = new Vector2(m_ScientistModel.WorldPosition.Translation.X, m_ScientistModel.WorldPosition.Translation.Y);
-                    Vector2 MinPower = MinPowerOffset + ScientistPow;
-                    Vector2 MaxPower = MaxPowerOffset + ScientistPow;
+                    Vector2 ScientistPos = new Vector2(m_ScientistModel.WorldPosition.Translation.X, m_ScientistModel.WorldPosition.Translation.Y);
+                    Vector2 MinPower = MinPowerOffset + ScientistPos;
+                    Vector2 MaxPower = MaxPowerOffset + ScientistPos;
 
                     AABB ScientistPowerupAABB = new AABB(ref MinPower, ref MaxPower);
 
                     Vector2 MinPowerOffsetD = new Vector2(-1.5f, -1f) * 10f;
                     Vector2 MaxPowerOffsetD = new Vector2(2.5f, 1.5f) * 10f;
 
-                    Vector2 DenaliPow = new Vector2(m_DrDenaliModel.WorldPosition.Translation.X, m_DrDenaliModel.WorldPosition.Translation.Y);
-                    Vector2 MinPowerD = MinPowerOffsetD + DenaliPow;
-                    Vector2 MaxPowerD = MaxPowerOffsetD + DenaliPow;
+                    Vector2 DenaliPos = new Vector2(m_DrDenaliModel.WorldPosition.Translation.X, m_DrDenaliModel.WorldPosition.Translation.Y);
+                    Vector2 MinPowerD = MinPowerOffsetD + DenaliPos;
+                    Vector2 MaxPowerD = MaxPowerOffsetD + DenaliPos;
 
 
                     AABB DenaliPowerAABB = new AABB(ref MinPowerD, ref MaxPowerD);
@@ -519,18 +519,18 @@ namespace Game
                         Vector2 MinPowerOffset = new Vector2(-0.5f, -1) * 10f;
                         Vector2 MaxPowerOffset = new Vector2(0.5f, 1) * 10f;
 
-                        Vector2 ScientistPow = new Vector2(m_ScientistModel.WorldPosition.Translation.X, m_ScientistModel.WorldPosition.Translation.Y);
-                        Vector2 MinPower = MinPowerOffset + ScientistPow;
-                        Vector2 MaxPower = MaxPowerOffset + ScientistPow;
+                        Vector2 ScientistPos = new Vector2(m_ScientistModel.WorldPosition.Translation.X, m_ScientistModel.WorldPosition.Translation.Y);
+                        Vector2 MinPower = MinPowerOffset + ScientistPos;
+                        Vector2 MaxPower = MaxPowerOffset + ScientistPos;
 
                         AABB ScientistPowerupAABB = new AABB(ref MinPower, ref MaxPower);
 
                         Vector2 MinPowerOffsetD = new Vector2(-1.5f, -1f) * 10f;
                         Vector2 MaxPowerOffsetD = new Vector2(2.5f, 1.5f) * 10f;
 
-                        Vector2 DenaliPow = new Vector2(m_DrDenaliModel.WorldPosition.Translation.X, m_DrDenaliModel.WorldPosition.Translation.Y);
-                        Vector2 MinPowerD = MinPowerOffsetD + DenaliPow;
-                        Vector2 MaxPowerD = MaxPowerOffsetD + DenaliPow;
+                        Vector2 DenaliPos = new Vector2(m_DrDenaliModel.WorldPosition.Translation.X, m_DrDenaliModel.WorldPosition.Translation.Y);
+                        Vector2 MinPowerD = MinPowerOffsetD + DenaliPos;
+                        Vector2 MaxPowerD = MaxPowerOffsetD + DenaliPos;
 
                         AABB DenaliPowerAABB = new AABB(ref MinPowerD, ref MaxPowerD);
                         if (ScientistPowerupAABB.Contains(CursorPos))
@@ -650,49 +650,49 @@ namespace Game
 
             foreach (PoweringUpLanvaVik CurrentLanvaVik in m_Level.LanvaVikPowerups)
             {
-                Vector2 f1 = new Vector2();
-                Vector2 f2 = new Vector2();
+                Vector2 StartPos = new Vector2();
+                Vector2 EndPos = new Vector2();
 
-                float v1 = 1;
-                float v2 = 1;
+                float StartScale = 1;
+                float EndScale = 1;
 
-                float r1 = 0;
-                float r2 = 0;
+                float StartRotation = 0;
+                float EndRotation = 0;
 
                 bool show = true;
                 // Each powerup bottle flies from the HUD to the screen centre while spinning,
                 // hovers there and grows, then flies to its target and shrinks. Each stage eases
                 // on its own timer.
-                float const_Pow = (float)Math.Sin(CurrentLanvaVik.Timer * 0.5f * Math.PI);
+                float LerpAmount = (float)Math.Sin(CurrentLanvaVik.Timer * 0.5f * Math.PI);
 
                 switch (CurrentLanvaVik.CurrentState)
                 {
                     case PoweringUpLanvaVik.State.MovingFromHud:
-                        f1 = hudStart;
-                        f2 = new Vector2(kBackBufferWidth / 2, kBackBufferHeight / 2);
-                        v1 = kLanvaVikBottleInventoryScale * DrawScale;
-                        v2 = kLanvaVikOnScreenScale1;
+                        StartPos = hudStart;
+                        EndPos = new Vector2(kBackBufferWidth / 2, kBackBufferHeight / 2);
+                        StartScale = kLanvaVikBottleInventoryScale * DrawScale;
+                        EndScale = kLanvaVikOnScreenScale1;
 
-                        r1 = (float)Math.Sin(m_LanvaVikBottleWobble) * kLanvaVikBottleWobbleAmount + kLanvaVikSpinOnscreenRotations;
-                        r2 = 0;
+                        StartRotation = (float)Math.Sin(m_LanvaVikBottleWobble) * kLanvaVikBottleWobbleAmount + kLanvaVikSpinOnscreenRotations;
+                        EndRotation = 0;
                         break;
                     case PoweringUpLanvaVik.State.ShowingOnScreen:
-                        f1 = new Vector2(kBackBufferWidth / 2, kBackBufferHeight / 2);
-                        f2 = f1;
-                        v1 = kLanvaVikOnScreenScale1;
-                        v2 = kLanvaVikOnScreenScale2;
-                        const_Pow = (float)Math.Sin(CurrentLanvaVik.Timer * (float)Math.PI);
+                        StartPos = new Vector2(kBackBufferWidth / 2, kBackBufferHeight / 2);
+                        EndPos = StartPos;
+                        StartScale = kLanvaVikOnScreenScale1;
+                        EndScale = kLanvaVikOnScreenScale2;
+                        LerpAmount = (float)Math.Sin(CurrentLanvaVik.Timer * (float)Math.PI);
                         
-                        r1 = r2 = 0;
+                        StartRotation = EndRotation = 0;
                         break;
                     case PoweringUpLanvaVik.State.GoingToTarget:
-                        f1 = new Vector2(kBackBufferWidth / 2, kBackBufferHeight / 2);
-                        f2 = GetScreenPos(CurrentLanvaVik.TargetPosition);
-                        v1 = kLanvaVikOnScreenScale1;
-                        v2 = kLanvaVikBottleInventoryScale * DrawScale;
+                        StartPos = new Vector2(kBackBufferWidth / 2, kBackBufferHeight / 2);
+                        EndPos = GetScreenPos(CurrentLanvaVik.TargetPosition);
+                        StartScale = kLanvaVikOnScreenScale1;
+                        EndScale = kLanvaVikBottleInventoryScale * DrawScale;
 
-                        r1 = 0;
-                        r2 = -((float)Math.Sin(m_LanvaVikBottleWobble) * kLanvaVikBottleWobbleAmount + kLanvaVikSpinOnscreenRotations);
+                        StartRotation = 0;
+                        EndRotation = -((float)Math.Sin(m_LanvaVikBottleWobble) * kLanvaVikBottleWobbleAmount + kLanvaVikSpinOnscreenRotations);
                         break;
                     case PoweringUpLanvaVik.State.ReadyToUse:
                         show = false;
@@ -703,10 +703,10 @@ namespace Game
 
                 if (show)
                 {
-                    spriteBatch.Draw(m_Sprites.Texture, Vector2.Lerp(f1, f2, const_Pow), m_LanvaVikBottleSpriteRect,
-                            Color.White, MathHelper.Lerp(r1, r2, const_Pow),
+                    spriteBatch.Draw(m_Sprites.Texture, Vector2.Lerp(StartPos, EndPos, LerpAmount), m_LanvaVikBottleSpriteRect,
+                            Color.White, MathHelper.Lerp(StartRotation, EndRotation, LerpAmount),
                             new Vector2(0.5f * m_LanvaVikBottleSpriteRect.Width, 0.5f * m_LanvaVikBottleSpriteRect.Height),
-                            MathHelper.Lerp(v1, v2, const_Pow), SpriteEffects.None, 0);
+                            MathHelper.Lerp(StartScale, EndScale, LerpAmount), SpriteEffects.None, 0);
                 }
             }
 
@@ -936,7 +936,7 @@ namespace Game
                 Body ObjectBody = null;
                 // A rope that starts on a block cannot end on one, so the block cursor is skipped
                 // here.
-                bool bOverriddenBlock = (m_ConnectorStartAttachedBlock != null);
+                bool bStartedOnBlock = (m_ConnectorStartAttachedBlock != null);
                 if (m_ConnectorStartAttachedObject != null)
                 {
                     ObjectBody = m_ConnectorStartAttachedObject.PhysicsBody;
@@ -951,7 +951,7 @@ namespace Game
                     return;
                 }
                 else if (m_Level.CursorOverBlock(CursorPosInWorldSpace()) != null
-                        && !bOverriddenBlock)
+                        && !bStartedOnBlock)
                 {
                     // We will be hanging from a block so we should show a good cursor here
                     m_CursorInnerSpriteRect = m_Sprites.SourceRectangle("Cursor_Connect");
@@ -999,18 +999,18 @@ namespace Game
 
                 Vector2 Step = Difference * fTimeBetween;
 
-                Vector2 Box = (m_ConnectorStartPos);
+                Vector2 SegmentStart = m_ConnectorStartPos;
 
                 // The loop steps by a float fraction. Rounding can add one extra segment past the
                 // end.
                 for (float Time = 0; Time < 1.0f; Time += fTimeBetween)
                 {
-                    Vector2 Scale = new Vector2((m_DrawScale * fTimeBetween) * Length / (float)theBox.Width, (m_DrawScale / kObjectUnitSize * 10f));
-                    spriteBatch.Draw(m_Sprites.Texture, GetScreenPos(Box + 0.5f*Step), theBox, Color.White, -rotation,
+                    Vector2 Scale = new Vector2((m_DrawScale * fTimeBetween) * Length / theBox.Width, (m_DrawScale / kObjectUnitSize * 10f));
+                    spriteBatch.Draw(m_Sprites.Texture, GetScreenPos(SegmentStart + 0.5f*Step), theBox, Color.White, -rotation,
                     new Vector2(0.5f * theBox.Width, 0.5f * theBox.Height), 
                     Scale, SpriteEffects.None, 0);
 
-                    Box += Step;
+                    SegmentStart += Step;
                 }
 
                 spriteBatch.Draw(m_Sprites.Texture, GetScreenPos(m_ConnectorStartPos), endBox, Color.White, MathHelper.PiOver2 - rotation,
@@ -1133,15 +1133,15 @@ namespace Game
                 }
                 // Tutorial permission depends on which connector, if any, the object would hang
                 // from.
-                GameLevelConnector body = m_Level.ObjectWillBeUnderConnector(m_Level.AvailableObjects[m_CurrentlySelectedObject].TypeID, CursorPosInWorldSpace(), m_ObjectRotation);
+                GameLevelConnector HangingConnector = m_Level.ObjectWillBeUnderConnector(m_Level.AvailableObjects[m_CurrentlySelectedObject].TypeID, CursorPosInWorldSpace(), m_ObjectRotation);
 
-                if (m_TutorialPause != null && !m_TutorialPause.CanPlaceObject(body))
+                if (m_TutorialPause != null && !m_TutorialPause.CanPlaceObject(HangingConnector))
                 {
                     m_CursorInnerSpriteRect = m_CursorNoRect;
                     return;
                 }
 
-                if (body != null)
+                if (HangingConnector != null)
                 {
                     // We will be hanging from the connector so we should show a good cursor here
                     m_CursorInnerSpriteRect = m_Sprites.SourceRectangle("Cursor_Connect");
@@ -1204,11 +1204,11 @@ namespace Game
                         do
                         {
                             m_CurrentlySelectedObject++;
-                        } while (m_CurrentlySelectedObject < (int)NewtonLevel.Level.kMaxObjectsAvailable 
+                        } while (m_CurrentlySelectedObject < NewtonLevel.Level.kMaxObjectsAvailable 
                         && m_Level.AvailableObjects[m_CurrentlySelectedObject] == null 
                         && m_CurrentlySelectedObject != m_LastSelectedObject);
 
-                        if (m_CurrentlySelectedObject >= (int)NewtonLevel.Level.kMaxObjectsAvailable
+                        if (m_CurrentlySelectedObject >= NewtonLevel.Level.kMaxObjectsAvailable
                         || m_CurrentlySelectedObject == 0)
                         {
                             SetPlayState(PlayState.Main);
@@ -1245,9 +1245,9 @@ namespace Game
                     {
                         m_ObjectTypeToPlace = m_Level.AvailableObjects[m_CurrentlySelectedObject];
 
-                        // An object is not placed when it would fall into a suspend zone with the
-                        // commit flag set. Because this check also takes true, the call may act on
-                        // the zone.
+                        // With Commit true, ObjectWillBeInSuspendZone itself creates the object
+                        // held in the zone and takes a slot of its type out of the inventory. Only
+                        // the plain placement below is then skipped.
                         if (m_Level.CanPlaceObject(CursorPosInWorldSpace())
                             && !m_Level.ObjectWillBeInSuspendZone(m_Level.AvailableObjects[m_CurrentlySelectedObject].TypeID, CursorPosInWorldSpace(), m_ObjectRotation, true))
                         {
@@ -1321,27 +1321,27 @@ namespace Game
                 m_CurrentlyViewedObject = m_CurrentlySelectedObject;
             }
 
-            float target = kObjectSelectDeselectDrawScale;
+            float target = kObjectSelectDeselectColour;
             if (m_CurrentPlayState == PlayState.SelectingObject)
             {
                 target = 1;
             }
             // The panel brightness, between 0.75 and 1, eases toward 1 while this mode is active.
             // A minimum step of 0.05 keeps it from stalling before the target.
-            float drawScaleChange = target - m_ObjectSelectDrawScale;
+            float drawColourChange = target - m_ObjectSelectDrawColour;
 
-            if (drawScaleChange < 0 && drawScaleChange > -kObjectSelectMinDrawScaleChange)
-                drawScaleChange = -kObjectSelectMinDrawScaleChange;
-            if (drawScaleChange > 0 && drawScaleChange < kObjectSelectMinDrawScaleChange)
-                drawScaleChange = kObjectSelectMinDrawScaleChange;
+            if (drawColourChange < 0 && drawColourChange > -kObjectSelectMinDrawColourChange)
+                drawColourChange = -kObjectSelectMinDrawColourChange;
+            if (drawColourChange > 0 && drawColourChange < kObjectSelectMinDrawColourChange)
+                drawColourChange = kObjectSelectMinDrawColourChange;
 
 
-            m_ObjectSelectDrawScale += drawScaleChange * DeltaTime * kObjectSelectDeselectDrawScaleSpeed;
+            m_ObjectSelectDrawColour += drawColourChange * DeltaTime * kObjectSelectDeselectDrawColourSpeed;
 
-            if (m_ObjectSelectDrawScale < kObjectSelectDeselectDrawScale)
-                m_ObjectSelectDrawScale = kObjectSelectDeselectDrawScale;
-            if (m_ObjectSelectDrawScale > 1)
-                m_ObjectSelectDrawScale = 1;
+            if (m_ObjectSelectDrawColour < kObjectSelectDeselectColour)
+                m_ObjectSelectDrawColour = kObjectSelectDeselectColour;
+            if (m_ObjectSelectDrawColour > 1)
+                m_ObjectSelectDrawColour = 1;
         }
         void DrawSelectingObject()
         {
@@ -1354,17 +1354,17 @@ namespace Game
                        SpriteSortMode.Deferred,
                        SaveStateMode.None);
 
-            spriteBatch.Draw(m_Sprites.Texture, hudStart, m_SelectObjectBGSprite, new Color(m_ObjectSelectDrawScale, m_ObjectSelectDrawScale, m_ObjectSelectDrawScale, 1), 0,
+            spriteBatch.Draw(m_Sprites.Texture, hudStart, m_SelectObjectBGSprite, new Color(m_ObjectSelectDrawColour, m_ObjectSelectDrawColour, m_ObjectSelectDrawColour, 1), 0,
                 new Vector2(0.5f * m_SelectObjectBGSprite.Width, 0.5f * m_SelectObjectBGSprite.Height), DrawScale, SpriteEffects.None, 0);
 
             spriteBatch.Draw(m_Sprites.Texture, hudStart + kAvailableObjectsButtonHudPos, m_ButtonSprites[2], Color.White);
                     
             // The highlighted button fades in as the panel brightness runs from 0.75 to 1; 0.875,
             // for example, gives half alpha.
-            float ButtonFade = (m_ObjectSelectDrawScale - kObjectSelectDeselectDrawScale) / (1f - kObjectSelectDeselectDrawScale);
+            float ButtonFade = (m_ObjectSelectDrawColour - kObjectSelectDeselectColour) / (1f - kObjectSelectDeselectColour);
             spriteBatch.Draw(m_Sprites.Texture, hudStart + kAvailableObjectsButtonHudPos, m_ButtonSpritesOn[2], new Color(1, 1, 1, ButtonFade));
 
-            for (int i = 0; i < m_Level.AvailableObjects.Count && i < (int)NewtonLevel.Level.kMaxObjectsAvailable; i++)
+            for (int i = 0; i < m_Level.AvailableObjects.Count && i < NewtonLevel.Level.kMaxObjectsAvailable; i++)
             {
                 if (i == m_CurrentlySelectedObject)
                 {
@@ -1381,19 +1381,19 @@ namespace Game
                         }
                         // A sine ease on the get-out timer. At 1 the object is still in its HUD
                         // slot, and at 0 it is at the cursor at world scale and rotation.
-                        float const_Pow = (float)Math.Sin(m_SelectingObjectGetOutTimer * 0.5f * Math.PI);
+                        float LerpAmount = (float)Math.Sin(m_SelectingObjectGetOutTimer * 0.5f * Math.PI);
 
                         Vector2 startPos = hudStart;
                         // Slots are centred on the panel with slot 1 in the middle, so slot 0 is
                         // 72 pixels left.
                         startPos.X += (m_CurrentlySelectedObject - 1) * kObjectSelectSpacing;
 
-                        Vector2 thePos = Vector2.Lerp(m_CursorPos, startPos, const_Pow);
+                        Vector2 thePos = Vector2.Lerp(m_CursorPos, startPos, LerpAmount);
 
-                        float rot = MathHelper.Lerp(m_ObjectRotation, 0, const_Pow);
+                        float rot = MathHelper.Lerp(m_ObjectRotation, 0, LerpAmount);
 
                         Rectangle theBox;
-                        if (const_Pow < 1)
+                        if (LerpAmount < 1)
                         {
                             theBox = m_Sprites.SourceRectangle(m_Level.ObjectTypes[m_Level.AvailableObjects[m_CurrentlySelectedObject].TypeID].GetInHandRenderName());
                         }
@@ -1419,7 +1419,7 @@ namespace Game
 
                         // In the world an object is 10 units across, so its pixel scale is 10 *
                         // drawScale / 64.
-                        Scale = MathHelper.Lerp(10f * m_DrawScale / kObjectUnitSize, Scale, const_Pow);
+                        Scale = MathHelper.Lerp(10f * m_DrawScale / kObjectUnitSize, Scale, LerpAmount);
 
                         spriteBatch.Draw(m_Sprites.Texture, thePos, theBox,
                             drawColour, rot,
@@ -1436,17 +1436,17 @@ namespace Game
                         {
                             drawColour = Color.Gray;
                         }
-                        float const_Pow = (float)Math.Sin(m_SelectingObjectPutBackTimer * 0.5f * Math.PI);
+                        float LerpAmount = (float)Math.Sin(m_SelectingObjectPutBackTimer * 0.5f * Math.PI);
 
                         Vector2 startPos = hudStart;
                         startPos.X += (m_LastSelectedObject - 1) * kObjectSelectSpacing;
 
-                        Vector2 thePos = Vector2.Lerp(startPos, m_CursorPos, const_Pow);
+                        Vector2 thePos = Vector2.Lerp(startPos, m_CursorPos, LerpAmount);
 
-                        float rot = MathHelper.Lerp(0, m_ObjectRotation, const_Pow);
+                        float rot = MathHelper.Lerp(0, m_ObjectRotation, LerpAmount);
 
                         Rectangle theBox;
-                        if (const_Pow > 0)
+                        if (LerpAmount > 0)
                         {
                             theBox = m_Sprites.SourceRectangle(m_Level.ObjectTypes[m_Level.AvailableObjects[m_LastSelectedObject].TypeID].GetInHandRenderName());
                         }
@@ -1468,7 +1468,7 @@ namespace Game
                             Scale = ScaleY;
                         }
 
-                        Scale = MathHelper.Lerp(Scale, 10f * m_DrawScale / kObjectUnitSize, const_Pow);
+                        Scale = MathHelper.Lerp(Scale, 10f * m_DrawScale / kObjectUnitSize, LerpAmount);
 
                         spriteBatch.Draw(m_Sprites.Texture, thePos, theBox,
                             drawColour, rot,
@@ -1515,7 +1515,7 @@ namespace Game
                         );
 
                         spriteBatch.Draw(m_Sprites.Texture, objectHudAABB, theBox,
-                            new Color(m_ObjectSelectDrawScale, m_ObjectSelectDrawScale, m_ObjectSelectDrawScale, BackboardAlpha));
+                            new Color(m_ObjectSelectDrawColour, m_ObjectSelectDrawColour, m_ObjectSelectDrawColour, BackboardAlpha));
                     }
                 }
             }
@@ -1543,7 +1543,7 @@ namespace Game
             // so kMaxConnectorsAvailable must not be above 2.
             Vector2 connectorSectionSize = new Vector2(connectorHudSize.X * 0.5f, connectorHudSize.Y);
 
-            for (int i = 0; i < (int)NewtonLevel.Level.kMaxConnectorsAvailable; i++)
+            for (int i = 0; i < NewtonLevel.Level.kMaxConnectorsAvailable; i++)
             {
                 m_ConnectorHudAABB[i] = new Rectangle(
                     (int)(kAvailableConnectorsHudPos.X - 0.5f * connectorHudSize.X + i * connectorSectionSize.X),
@@ -1750,25 +1750,25 @@ namespace Game
                 m_CurrentlyViewedConnector = m_CurrentlySelectedConnector;
             }
 
-            float target = kConnectorSelectDeselectDrawScale;
+            float target = kConnectorSelectDeselectColour;
             if (m_CurrentPlayState == PlayState.SelectingConnector)
             {
                 target = 1;
             }
-            float drawScaleChange = target - m_ConnectorSelectDrawScale;
+            float drawColourChange = target - m_ConnectorSelectDrawColour;
 
-            if (drawScaleChange < 0 && drawScaleChange > -kConnectorSelectMinDrawScaleChange)
-                drawScaleChange = -kConnectorSelectMinDrawScaleChange;
-            if (drawScaleChange > 0 && drawScaleChange < kConnectorSelectMinDrawScaleChange)
-                drawScaleChange = kConnectorSelectMinDrawScaleChange;
+            if (drawColourChange < 0 && drawColourChange > -kConnectorSelectMinDrawColourChange)
+                drawColourChange = -kConnectorSelectMinDrawColourChange;
+            if (drawColourChange > 0 && drawColourChange < kConnectorSelectMinDrawColourChange)
+                drawColourChange = kConnectorSelectMinDrawColourChange;
 
 
-            m_ConnectorSelectDrawScale += drawScaleChange * DeltaTime * kConnectorSelectDeselectDrawScaleSpeed;
+            m_ConnectorSelectDrawColour += drawColourChange * DeltaTime * kConnectorSelectDeselectDrawColourSpeed;
 
-            if (m_ConnectorSelectDrawScale < kConnectorSelectDeselectDrawScale)
-                m_ConnectorSelectDrawScale = kConnectorSelectDeselectDrawScale;
-            if (m_ConnectorSelectDrawScale > 1)
-                m_ConnectorSelectDrawScale = 1;
+            if (m_ConnectorSelectDrawColour < kConnectorSelectDeselectColour)
+                m_ConnectorSelectDrawColour = kConnectorSelectDeselectColour;
+            if (m_ConnectorSelectDrawColour > 1)
+                m_ConnectorSelectDrawColour = 1;
         }
         void DrawSelectingConnector()
         {
@@ -1781,15 +1781,15 @@ namespace Game
                        SpriteSortMode.Deferred,
                        SaveStateMode.None);
 
-            spriteBatch.Draw(m_Sprites.Texture, hudStart, m_SelectConnectorBGSprite, new Color(m_ConnectorSelectDrawScale, m_ConnectorSelectDrawScale, m_ConnectorSelectDrawScale, 1), 0,
+            spriteBatch.Draw(m_Sprites.Texture, hudStart, m_SelectConnectorBGSprite, new Color(m_ConnectorSelectDrawColour, m_ConnectorSelectDrawColour, m_ConnectorSelectDrawColour, 1), 0,
                 new Vector2(0.5f * m_SelectConnectorBGSprite.Width, 0.5f * m_SelectConnectorBGSprite.Height), DrawScale, SpriteEffects.None, 0);
 
             spriteBatch.Draw(m_Sprites.Texture, hudStart + kAvailableConnectorButtonHudPos, m_ButtonSprites[1], Color.White);
 
-            float ButtonFade = (m_ConnectorSelectDrawScale - kConnectorSelectDeselectDrawScale) / (1f - kConnectorSelectDeselectDrawScale);
+            float ButtonFade = (m_ConnectorSelectDrawColour - kConnectorSelectDeselectColour) / (1f - kConnectorSelectDeselectColour);
             spriteBatch.Draw(m_Sprites.Texture, hudStart + kAvailableConnectorButtonHudPos, m_ButtonSpritesOn[1], new Color(1, 1, 1, ButtonFade));
 
-            for (int i = 0; i < m_Level.AvailableConnectors.Count && i < (int)NewtonLevel.Level.kMaxObjectsAvailable; i++)
+            for (int i = 0; i < m_Level.AvailableConnectors.Count && i < NewtonLevel.Level.kMaxObjectsAvailable; i++)
             {
                 bool DrawNameTag = true;
                 int ConnectorID = m_Level.AvailableConnectors[i];
@@ -1804,14 +1804,14 @@ namespace Game
                             {
                                 drawColour = Color.Gray;
                             }
-                            float const_Pow = (float)Math.Sin(m_SelectingConnectorGetOutTimer * 0.5f * Math.PI);
+                            float LerpAmount = (float)Math.Sin(m_SelectingConnectorGetOutTimer * 0.5f * Math.PI);
 
                             Vector2 startPos = hudStart;
                             // Connector slots sit half a spacing either side of the panel centre:
                             // slot 0 at -47 pixels and slot 1 at +47.
                             startPos.X += (m_CurrentlySelectedConnector - 0.5f) * kConnectorSelectSpacing;
 
-                            Vector2 thePos = Vector2.Lerp(m_CursorPos, startPos, const_Pow);
+                            Vector2 thePos = Vector2.Lerp(m_CursorPos, startPos, LerpAmount);
 
                             Rectangle theBox = m_Sprites.SourceRectangle(m_Level.ConnectorTypes[m_Level.AvailableConnectors[m_CurrentlySelectedConnector]].GetSelectorSpriteName());
 
@@ -1822,7 +1822,7 @@ namespace Game
 
                             // The name tag appears only once the selector sprite is fully back in
                             // its slot.
-                            if (const_Pow != 1)
+                            if (LerpAmount != 1)
                             {
                                 DrawNameTag = false;
                             }
@@ -1842,12 +1842,12 @@ namespace Game
                         {
                             drawColour = Color.Gray;
                         }
-                        float const_Pow = (float)Math.Sin(m_SelectingConnectorPutBackTimer * 0.5f * Math.PI);
+                        float LerpAmount = (float)Math.Sin(m_SelectingConnectorPutBackTimer * 0.5f * Math.PI);
 
                         Vector2 startPos = hudStart;
                         startPos.X += (m_LastSelectedConnector - 0.5f) * kConnectorSelectSpacing;
 
-                        Vector2 thePos = Vector2.Lerp(startPos, m_CursorPos, const_Pow);
+                        Vector2 thePos = Vector2.Lerp(startPos, m_CursorPos, LerpAmount);
 
                         Rectangle theBox = m_Sprites.SourceRectangle(m_Level.ConnectorTypes[m_Level.AvailableConnectors[m_LastSelectedConnector]].GetSelectorSpriteName());
 
@@ -1856,7 +1856,7 @@ namespace Game
                             new Vector2(0.5f * theBox.Width, 0.5f * theBox.Height),
                         1f, SpriteEffects.None, 0);
 
-                        if (const_Pow != 0)
+                        if (LerpAmount != 0)
                         {
                             DrawNameTag = false; 
                         }
@@ -1894,15 +1894,15 @@ namespace Game
                         Scale = ScaleY;
                     }
 
-                    Rectangle objectHudAABB = new Rectangle(
+                    Rectangle connectorHudAABB = new Rectangle(
                         (int)(hudStart.X - 0.5f * theBox.Width * Scale + DrawOffset), 
                         (int)(hudStart.Y - 0.5f * theBox.Height * Scale),
                         (int)(theBox.Width * Scale),
                         (int)(theBox.Height * Scale)
                     );
 
-                    spriteBatch.Draw(m_Sprites.Texture, objectHudAABB, theBox,
-                        new Color(m_ConnectorSelectDrawScale, m_ConnectorSelectDrawScale, m_ConnectorSelectDrawScale, BackboardAlpha));
+                    spriteBatch.Draw(m_Sprites.Texture, connectorHudAABB, theBox,
+                        new Color(m_ConnectorSelectDrawColour, m_ConnectorSelectDrawColour, m_ConnectorSelectDrawColour, BackboardAlpha));
                 }
                 if (ConnectorID != -1)
                 {
@@ -2176,22 +2176,22 @@ namespace Game
                     if (m_DraggingConnector != null
                         && m_DraggingConnector.Path.ConnectedBody2 == null)
                     {
-                        GameLevelObject CursorObject = m_Level.CursorOverObject(((Body)m_DraggingConnector.Path.Bodies[
-                            m_DraggingConnector.Path.Bodies.Count - 1]).Position, m_DraggingConnector.Path.ConnectedBody1);
+                        GameLevelObject CursorObject = m_Level.CursorOverObject(m_DraggingConnector.Path.Bodies[
+                            m_DraggingConnector.Path.Bodies.Count - 1].Position, m_DraggingConnector.Path.ConnectedBody1);
                         if (CursorObject != null)
                         {
                             // Connect the free end to the object
                             m_DraggingConnector.ConnectBody2(CursorObject);
-                            m_Level.CreateConnectEffect(((Body)m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1]).Position);
+                            m_Level.CreateConnectEffect(m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1].Position);
                             m_Level.PlaySound(SoundType.ConnectorJoin);
                         }
                         else{
-                            GameLevelBlock CursorBlock = m_Level.CursorOverBlock(((Body)m_DraggingConnector.Path.Bodies[
-                                m_DraggingConnector.Path.Bodies.Count - 1]).Position);
+                            GameLevelBlock CursorBlock = m_Level.CursorOverBlock(m_DraggingConnector.Path.Bodies[
+                                m_DraggingConnector.Path.Bodies.Count - 1].Position);
                             if (CursorBlock != null)
                             {
                                 m_DraggingConnector.ConnectBody2(CursorBlock);
-                                m_Level.CreateConnectEffect(((Body)m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1]).Position);
+                                m_Level.CreateConnectEffect(m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1].Position);
                                 m_Level.PlaySound(SoundType.ConnectorJoin);
                             }
                         }
@@ -2214,15 +2214,15 @@ namespace Game
                     Vector2 CentrePoint = m_DraggingConnectorCentrePoint;
                     float fDragDistance = m_DraggingConnectorMaxDragDistance;
 
-                    Vector2 Delta = CursorPosInWorldSpace();
-                    Vector2 Offset = Delta - CentrePoint;
+                    Vector2 HandlePos = CursorPosInWorldSpace();
+                    Vector2 Offset = HandlePos - CentrePoint;
                     if (Offset.Length() > fDragDistance)
                     {
                         Offset.Normalize();
                         Offset *= fDragDistance;
-                        Delta = CentrePoint + Offset;
+                        HandlePos = CentrePoint + Offset;
                     }
-                    m_DraggingConnectorCursorBody.Position = Delta;
+                    m_DraggingConnectorCursorBody.Position = HandlePos;
 
                     // Outside a tutorial pause, pulling the handle out of the freshness zone
                     // breaks the rope.
@@ -2263,7 +2263,6 @@ namespace Game
                     }
                 }
 
-                Body Body1 = m_DraggingConnector.Path.ConnectedBody1;
                 for(int i = 0; i < 2; ++i)
                 {
                     if (m_DraggingConnector.Path.ConnectedBody1 != null)
@@ -2278,8 +2277,6 @@ namespace Game
                             }
                         }
                     }
-
-                    Body Body2 = m_DraggingConnector.Path.ConnectedBody2;
                 }
 
                 if (m_DraggingConnector.Path.ConnectedBody1 == null
@@ -2293,7 +2290,7 @@ namespace Game
                     {
                         fStretchAmount = kUnattachedElasticSnapLength;
                     }
-                    float Dist = Vector2.Distance(((Body)m_DraggingConnector.Path.Bodies[0]).Position, ((Body)m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1]).Position);
+                    float Dist = Vector2.Distance(m_DraggingConnector.Path.Bodies[0].Position, m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1].Position);
                     if (m_DraggingConnector.RestLength * fStretchAmount < Dist
                         && m_TutorialPause == null)
                     {
@@ -2320,16 +2317,16 @@ namespace Game
                 }
                 if (m_DraggingConnector != null)
                 {
-                    if (m_Level.CursorOverObject(((Body)m_DraggingConnector.Path.Bodies[
-                        m_DraggingConnector.Path.Bodies.Count - 1]).Position) != null)
+                    if (m_Level.CursorOverObject(m_DraggingConnector.Path.Bodies[
+                        m_DraggingConnector.Path.Bodies.Count - 1].Position) != null)
                     {
                         // We will be hanging from the object so we should show a good cursor here
                         m_CursorInnerSpriteRect = m_Sprites.SourceRectangle("Cursor_Connect");
                         m_CursorTooltip = kCursorTooltipConnectToObject;
                         return;
                     }
-                    else if (m_Level.CursorOverBlock(((Body)m_DraggingConnector.Path.Bodies[
-                        m_DraggingConnector.Path.Bodies.Count - 1]).Position) != null)
+                    else if (m_Level.CursorOverBlock(m_DraggingConnector.Path.Bodies[
+                        m_DraggingConnector.Path.Bodies.Count - 1].Position) != null)
                     {
                         // We will be hanging from the block so we should show a good cursor here
                         m_CursorInnerSpriteRect = m_Sprites.SourceRectangle("Cursor_Connect");
@@ -2355,22 +2352,22 @@ namespace Game
         {
             if (m_DraggingConnector != null && m_DraggingConnector.Path.ConnectedBody2 == null)
             {
-                GameLevelObject CursorObject = m_Level.CursorOverObject(((Body)m_DraggingConnector.Path.Bodies[
-                    m_DraggingConnector.Path.Bodies.Count - 1]).Position, m_DraggingConnector.Path.ConnectedBody1);
+                GameLevelObject CursorObject = m_Level.CursorOverObject(m_DraggingConnector.Path.Bodies[
+                    m_DraggingConnector.Path.Bodies.Count - 1].Position, m_DraggingConnector.Path.ConnectedBody1);
                 if (CursorObject != null)
                 {
                     m_DraggingConnector.ConnectBody2(CursorObject);
-                    m_Level.CreateConnectEffect(((Body)m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1]).Position);
+                    m_Level.CreateConnectEffect(m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1].Position);
                     m_Level.PlaySound(SoundType.ConnectorJoin);
                 }
                 else
                 {
-                    GameLevelBlock CursorBlock = m_Level.CursorOverBlock(((Body)m_DraggingConnector.Path.Bodies[
-                        m_DraggingConnector.Path.Bodies.Count - 1]).Position);
+                    GameLevelBlock CursorBlock = m_Level.CursorOverBlock(m_DraggingConnector.Path.Bodies[
+                        m_DraggingConnector.Path.Bodies.Count - 1].Position);
                     if (CursorBlock != null)
                     {
                         m_DraggingConnector.ConnectBody2(CursorBlock);
-                        m_Level.CreateConnectEffect(((Body)m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1]).Position);
+                        m_Level.CreateConnectEffect(m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1].Position);
                         m_Level.PlaySound(SoundType.ConnectorJoin);
                     }
                 }
@@ -2528,19 +2525,19 @@ namespace Game
             // sheet, starting at frame 0001.
             m_LanvaVikMachineTextures = new Rectangle[30];
 
-            int k0001Index = m_Sprites.GetIndex("lanvavik_machine_0001");
+            int FirstFrameIndex = m_Sprites.GetIndex("lanvavik_machine_0001");
             for (int i = 0; i < 30; ++i)
             {
-                m_LanvaVikMachineTextures[i] = m_Sprites.SourceRectangle(k0001Index + i);
+                m_LanvaVikMachineTextures[i] = m_Sprites.SourceRectangle(FirstFrameIndex + i);
             }
 
 
             m_DistortionShader = content.Load<Effect>("Shaders\\PostProcess");
             // The viewport size is fixed at 1280x720, the same values used for the centre offset
             // in the sprite batch transforms.
-            m_DistortionShader.Parameters["ViewportSize"].SetValue(new Vector2(1280f, 720f));
+            m_DistortionShader.Parameters["ViewportSize"].SetValue(new Vector2(kBackBufferWidth, kBackBufferHeight));
 
-            m_DistortionSpiteBatch = new CustomSpriteBatch(ScreenManager.GraphicsDevice, content.Load<Effect>("Shaders\\DistortionSpriteBatch"));
+            m_DistortionSpriteBatch = new CustomSpriteBatch(ScreenManager.GraphicsDevice, content.Load<Effect>("Shaders\\DistortionSpriteBatch"));
 
             m_DangerTextures[0] = m_Sprites.SourceRectangle("Hey_Left");
             m_DangerTextures[1] = m_Sprites.SourceRectangle("Hey_Right");
@@ -2605,7 +2602,7 @@ namespace Game
 
             m_MainRenderTarget.Dispose();
             m_DistortionRenderTarget.Dispose();
-            m_DistortionSpiteBatch.Dispose();
+            m_DistortionSpriteBatch.Dispose();
 
             content.Dispose();
         }
@@ -2656,7 +2653,7 @@ namespace Game
                         m_UpdateSpeed = kPushScrollSpeed;
                     }
                     float fNextUpdateSpeed = m_UpdateSpeed;
-                    bool NoTutorialPause = false;
+                    bool HoldLevel = false;
                     // A tutorial pause that sets PauseLevelUpdate freezes the level, animations
                     // and shake timers for this frame. Cursor spin and UI timers use the real
                     // elapsed time.
@@ -2668,7 +2665,7 @@ namespace Game
                         }
                         else
                         {
-                            NoTutorialPause = true;
+                            HoldLevel = true;
                         }
                     }
 
@@ -2689,7 +2686,7 @@ namespace Game
                     // from 0 to 999. Any whole seconds in a very long frame are not counted.
                     double ms = gameTime.ElapsedGameTime.Milliseconds;
                     float timePassed = (float)(ms / 1000.0);
-                    float CorrectUpdateSpeed = fNextUpdateSpeed * timePassed;
+                    float LevelTimePassed = fNextUpdateSpeed * timePassed;
 
                     // Danger pointers are rebuilt every frame. Only enemies within 150 units of
                     // the world origin count, and only while they are off screen.
@@ -2714,7 +2711,7 @@ namespace Game
                                 Dir.Normalize();
 
                                 float Dist1 = float.MaxValue;
-                                float Dist1Proj = kBackBufferWidth / 2 - 96;
+                                float Dist1Proj = kBackBufferWidth / 2 - kDangerXOffset;
                                 // Near-zero components keep float.MaxValue, so a straight
                                 // horizontal or vertical direction only uses the other axis.
                                 if (Dir.X < -0.00001)
@@ -2726,7 +2723,7 @@ namespace Game
                                     Dist1 = Dist1Proj / Dir.X;
                                 }
                                 float Dist2 = float.MaxValue;
-                                float Dist2Proj = kBackBufferHeight / 2 - 96;
+                                float Dist2Proj = kBackBufferHeight / 2 - kDangerYOffset;
                                 if (Dir.Y < -0.00001)
                                 {
                                     Dist2 = -Dist2Proj / Dir.Y;
@@ -2755,7 +2752,7 @@ namespace Game
                     // second. The cooldown only runs down while no enemy is off screen.
                     if (m_DangerPointers.Count == 0)
                     {
-                        m_TimeSinceLastDangerSound -= CorrectUpdateSpeed;
+                        m_TimeSinceLastDangerSound -= LevelTimePassed;
                         if (m_TimeSinceLastDangerSound < 0)
                         {
                             m_TimeSinceLastDangerSound = 0;
@@ -2769,7 +2766,7 @@ namespace Game
                             m_TimeSinceLastDangerSound = kMinTimeBetweenHeySound;
                         }
                     }
-                    m_InDangerFlashTimer += CorrectUpdateSpeed * kInDangerFlashSpeed;
+                    m_InDangerFlashTimer += LevelTimePassed * kInDangerFlashSpeed;
                     if (m_InDangerFlashTimer > 1)
                     {
                         m_InDangerFlashTimer = 0;
@@ -2777,9 +2774,9 @@ namespace Game
 
                     m_CursorRotation += timePassed * kCursorSpinSpeed;
 
-                    m_ScientistModel.Update(TimeSpan.FromSeconds(CorrectUpdateSpeed));
-                    m_DrDenaliModel.Update(TimeSpan.FromSeconds(CorrectUpdateSpeed));
-                    m_Level.Update(CorrectUpdateSpeed, NoTutorialPause);
+                    m_ScientistModel.Update(TimeSpan.FromSeconds(LevelTimePassed));
+                    m_DrDenaliModel.Update(TimeSpan.FromSeconds(LevelTimePassed));
+                    m_Level.Update(LevelTimePassed, HoldLevel);
 
                     if (m_Level.ExplosionHappenedThisFrame)
                     {
@@ -2791,7 +2788,7 @@ namespace Game
                         // Handle gameplay input
                         HandleInput(inputState);
                     }
-                    UpdateZoom(CorrectUpdateSpeed);
+                    UpdateZoom(LevelTimePassed);
                     UpdateScrolling(timePassed);
 
                     // While a tutorial pause is active, its wait condition gets the real input and
@@ -2828,19 +2825,19 @@ namespace Game
                     }
                     UpdateCursor();
                     float Target = m_Level.GetProgress();
-                    float RealTarget = (Target - m_StinkometerFillAmount) * kStinkometerFillSpeed;
+                    float FillSpeed = (Target - m_StinkometerFillAmount) * kStinkometerFillSpeed;
 
-                    if (RealTarget < kStinkometerMinFillSpeed && RealTarget > 0)
-                        RealTarget = kStinkometerMinFillSpeed;
+                    if (FillSpeed < kStinkometerMinFillSpeed && FillSpeed > 0)
+                        FillSpeed = kStinkometerMinFillSpeed;
 
-                    m_StinkometerFillAmount += RealTarget * timePassed;
+                    m_StinkometerFillAmount += FillSpeed * timePassed;
 
                     // The gauge fills slowly, at least 0.1 per second, but drops to a lower target
                     // at once.
                     if (m_StinkometerFillAmount > Target)
                         m_StinkometerFillAmount = Target;
 
-                    m_LanvaVikMachineAnimTimer += CorrectUpdateSpeed * kLanvaVikMachineAnimSpeed;
+                    m_LanvaVikMachineAnimTimer += LevelTimePassed * kLanvaVikMachineAnimSpeed;
                     while (m_LanvaVikMachineAnimTimer >= 1)
                     {
                         m_LanvaVikMachineAnimTimer -= 1;
@@ -2854,7 +2851,7 @@ namespace Game
                     // The shake cooldown only starts once the shake itself has ended.
                     if (m_ScreenShakeTimer > 0)
                     {
-                        m_ScreenShakeTimer -= CorrectUpdateSpeed;
+                        m_ScreenShakeTimer -= LevelTimePassed;
                         if (m_ScreenShakeTimer <= 0)
                         {
                             m_ScreenShakeTimer = 0;
@@ -2864,7 +2861,7 @@ namespace Game
                     {
                         if (m_ScreenShakeDelay > 0)
                         {
-                            m_ScreenShakeDelay -= CorrectUpdateSpeed;
+                            m_ScreenShakeDelay -= LevelTimePassed;
                             if (m_ScreenShakeDelay <= 0)
                             {
                                 m_ScreenShakeDelay = 0;
@@ -2948,8 +2945,8 @@ namespace Game
                 {
                     m_TutorialCameraPanTime = 1f;
                 }
-                float const_Pow = (float)Math.Sin(Math.PI * 0.5f * m_TutorialCameraPanTime);
-                m_CurrentLookAtPos = Vector2.Lerp(m_TutorialCameraPos1, m_TutorialCameraPos2.Value, const_Pow);
+                float LerpAmount = (float)Math.Sin(Math.PI * 0.5f * m_TutorialCameraPanTime);
+                m_CurrentLookAtPos = Vector2.Lerp(m_TutorialCameraPos1, m_TutorialCameraPos2.Value, LerpAmount);
                 if(m_TutorialCameraPanTime == 1)
                 {
                     m_TutorialCameraPos2 = null;
@@ -3114,7 +3111,7 @@ namespace Game
             PlayerIndex player;
             if (inputState.IsNewButtonPress(Buttons.A, ControllingPlayer, out player))
             {
-                for (int i = 0; i < (int)NewtonLevel.Level.kMaxConnectorsAvailable; i++)
+                for (int i = 0; i < NewtonLevel.Level.kMaxConnectorsAvailable; i++)
                 {
                     if (m_ConnectorHudAABB[i].Contains((int)m_CursorPos.X, (int)m_CursorPos.Y))
                     {
@@ -3147,7 +3144,7 @@ namespace Game
                     }
                     return true;
                 }
-                for (int i = 0; i < (int)NewtonLevel.Level.kMaxObjectsAvailable; i++)
+                for (int i = 0; i < NewtonLevel.Level.kMaxObjectsAvailable; i++)
                 {
                     if (m_ObjectHudAABB[i].Contains((int)m_CursorPos.X, (int)m_CursorPos.Y))
                     {
@@ -3192,7 +3189,7 @@ namespace Game
             UpdateThrowingLanvaVikCursor();
         }
         /// <summary>
-        /// Moves the zoom toward its target at least kMinDrawScallZoom units per step before the
+        /// Moves the zoom toward its target at least kMinDrawScaleZoom units per step before the
         /// speed factor, so it never creeps in slowly at the end. An overshoot past the target
         /// snaps onto it. Example: from 3.2 to 6.4 at 10x speed, a 0.05 s step adds 3.2*0.05*10 =
         /// 1.6.
@@ -3201,17 +3198,17 @@ namespace Game
         {
             float delta = m_TargetDrawScale - m_DrawScale;
 
-            if (delta > 0 && delta < kMinDrawScallZoom)
+            if (delta > 0 && delta < kMinDrawScaleZoom)
             {
-                delta = kMinDrawScallZoom;
+                delta = kMinDrawScaleZoom;
             }
-            if (delta < 0 && delta > -kMinDrawScallZoom)
+            if (delta < 0 && delta > -kMinDrawScaleZoom)
             {
-                delta = -kMinDrawScallZoom;
+                delta = -kMinDrawScaleZoom;
             }
 
             float OldDrawScale = m_DrawScale;
-            m_DrawScale += delta * DeltaTime * kDrawScallZoomSpeed;
+            m_DrawScale += delta * DeltaTime * kDrawScaleZoomSpeed;
 
             if (m_DrawScale > m_TargetDrawScale && OldDrawScale < m_TargetDrawScale
                 || m_DrawScale < m_TargetDrawScale && OldDrawScale > m_TargetDrawScale)
@@ -3345,13 +3342,13 @@ namespace Game
         /// </summary>
         public Vector2 CursorPosInWorldSpace()
         {
-            Vector2 theScreenPos = m_CurrentLookAtPos;
+            Vector2 CursorWorldPos = m_CurrentLookAtPos;
             Vector2 CursorOffset = m_CursorPos;
             CursorOffset -= 0.5f * m_ScreenSize;
             CursorOffset.Y *= -1;
             CursorOffset /= m_DrawScale;
-            theScreenPos += CursorOffset;
-            return theScreenPos;
+            CursorWorldPos += CursorOffset;
+            return CursorWorldPos;
         }
         /// <summary>
         /// Camera centre including screen shake. Drawing uses this, while cursor picking
@@ -3360,17 +3357,17 @@ namespace Game
         /// </summary>
         private Vector2 GetLookatPos()
         {
-            Vector2 theScreenPos = m_CurrentLookAtPos;
+            Vector2 LookAtPos = m_CurrentLookAtPos;
             if (m_ScreenShakeTimer > 0)
             {
                 // Shake amplitude falls linearly with the remaining timer and is scaled by the
                 // distance factor from ShakeScreen. The two unrelated sine frequencies keep the X
                 // and Y wobble out of step.
                 float Amount = MathHelper.Lerp(0, kScreenShakeAmount, m_ScreenShakeTimer / kScreenShakeTime) * m_ScreenShakeScale;
-                theScreenPos.X += (float)Math.Sin((1f - m_ScreenShakeTimer) * 67.73265f) * Amount;
-                theScreenPos.Y += (float)Math.Sin((1f - m_ScreenShakeTimer) * 59.432034f) * Amount;
+                LookAtPos.X += (float)Math.Sin((1f - m_ScreenShakeTimer) * 67.73265f) * Amount;
+                LookAtPos.Y += (float)Math.Sin((1f - m_ScreenShakeTimer) * 59.432034f) * Amount;
             }
-            return theScreenPos;
+            return LookAtPos;
         }
 
         /// <summary>
@@ -3393,8 +3390,8 @@ namespace Game
             // Depth and stencil are cleared as well, because the skinned models in the level draw
             // use depth testing.
             ScreenManager.GraphicsDevice.Clear(ClearOptions.Target | ClearOptions.Stencil | ClearOptions.DepthBuffer, Color.Black, 1.0f, 0); 
-            Vector2 theScreenPos = GetLookatPos();
-            Matrix ViewMatrix = Matrix.CreateTranslation(-theScreenPos.X, -theScreenPos.Y, -10);
+            Vector2 LookAtPos = GetLookatPos();
+            Matrix ViewMatrix = Matrix.CreateTranslation(-LookAtPos.X, -LookAtPos.Y, -10);
             Matrix ProjectionMatrix;
 
             Viewport theView = ScreenManager.GraphicsDevice.Viewport;
@@ -3412,7 +3409,7 @@ namespace Game
             // The camera position as a fraction of the view bounds, which should lie between -1
             // and 1, moves the oversized background for a parallax effect. At position 0 the
             // background's centre sits at the screen centre.
-            Vector2 pos = new Vector2(theScreenPos.X / m_Level.MaxViewBounds.X, -theScreenPos.Y / m_Level.MaxViewBounds.Y);
+            Vector2 pos = new Vector2(LookAtPos.X / m_Level.MaxViewBounds.X, -LookAtPos.Y / m_Level.MaxViewBounds.Y);
 
             Rectangle bgRect = new Rectangle(0, 
                 0, 
@@ -3456,12 +3453,12 @@ namespace Game
             ScreenManager.GraphicsDevice.SetRenderTarget(0, m_DistortionRenderTarget);
             ScreenManager.GraphicsDevice.Clear(ClearOptions.Target | ClearOptions.Stencil | ClearOptions.DepthBuffer, Color.Gray, 1.0f, 0); 
 
-            m_DistortionSpiteBatch.SetTexture(m_Sprites.Texture, 0);
-            m_DistortionSpiteBatch.Begin();
+            m_DistortionSpriteBatch.SetTexture(m_Sprites.Texture, 0);
+            m_DistortionSpriteBatch.Begin();
 
-            m_Level.DrawDistortion(ScreenManager.GraphicsDevice, m_DistortionSpiteBatch, spriteBatch, ViewMatrix, ProjectionMatrix, m_DrawScale);
+            m_Level.DrawDistortion(ScreenManager.GraphicsDevice, m_DistortionSpriteBatch, spriteBatch, ViewMatrix, ProjectionMatrix, m_DrawScale);
 
-            m_DistortionSpiteBatch.End();
+            m_DistortionSpriteBatch.End();
 
             ScreenManager.GraphicsDevice.SetRenderTarget(0, null);
             ScreenManager.GraphicsDevice.Clear(ClearOptions.Target | ClearOptions.Stencil | ClearOptions.DepthBuffer, Color.Gray, 1.0f, 0); 
@@ -3555,14 +3552,14 @@ namespace Game
                 }
                 Color drawColour = new Color(1, 1, 1, DangerFade);
                 spriteBatch.Draw(m_Sprites.Texture, CurrentPointer.ScreenPos, SpriteRect, drawColour, Rotation + CurrentPointer.Rotation,
-                    new Vector2(0.5f * SpriteRect.Width, 0.5f * SpriteRect.Height), kUnitSize / kUnitSize, SpriteEffects.None, 0);
+                    new Vector2(0.5f * SpriteRect.Width, 0.5f * SpriteRect.Height), 1f, SpriteEffects.None, 0);
             }
 
             spriteBatch.Draw(m_Sprites.Texture, m_CursorPos, m_CursorSpriteRect, Color.White, m_CursorRotation,
-                new Vector2(m_CursorSpriteRect.Width, m_CursorSpriteRect.Height) * 0.5f, kUnitSize / kUnitSize, SpriteEffects.None, 0);
+                new Vector2(m_CursorSpriteRect.Width, m_CursorSpriteRect.Height) * 0.5f, 1f, SpriteEffects.None, 0);
 
             spriteBatch.Draw(m_Sprites.Texture, m_CursorPos, m_CursorInnerSpriteRect, m_CursorInnerColour, 0,
-                new Vector2(m_CursorInnerSpriteRect.Width, m_CursorInnerSpriteRect.Height) * 0.5f, kUnitSize / kUnitSize, SpriteEffects.None, 0);
+                new Vector2(m_CursorInnerSpriteRect.Width, m_CursorInnerSpriteRect.Height) * 0.5f, 1f, SpriteEffects.None, 0);
 
             if (m_CursorTooltip != null)
             {
@@ -3589,7 +3586,7 @@ namespace Game
 
 
                 spriteBatch.Draw(m_Sprites.Texture, tooltipPos + kTooltipButtonOffset, m_ButtonSpritesOn[0], Color.White,
-                    0, new Vector2(), kTooltipButtonSize.X / (float)m_ButtonSpritesOn[0].Width, SpriteEffects.None, 0);
+                    0, new Vector2(), kTooltipButtonSize.X / m_ButtonSpritesOn[0].Width, SpriteEffects.None, 0);
 
                 tooltipPos.X += kTooltipButtonSize.X;
 
@@ -3668,7 +3665,7 @@ namespace Game
             // 15. The modulo covers rounding at the top end.
             int Index = (int)(m_LanvaVikMachineAnimTimer * m_LanvaVikMachineTextures.Length) % m_LanvaVikMachineTextures.Length;
             Rectangle Tex = m_LanvaVikMachineTextures[Index];
-            spriteBatch.Draw(m_Sprites.Texture, Vector2.Zero * DrawScale, Tex, Color.White, 0, new Vector2(0.5f * Tex.Width, Tex.Height),
+            spriteBatch.Draw(m_Sprites.Texture, Vector2.Zero, Tex, Color.White, 0, new Vector2(0.5f * Tex.Width, Tex.Height),
                 DrawScale / kBaseDrawScale, SpriteEffects.None, 0);
 
             spriteBatch.End();
@@ -3719,7 +3716,7 @@ namespace Game
                 // The fixed offsets then place it in sprite-batch space.
                 int HandSocket = 17;
 
-                Vector3 KBlastPos = new Vector3(0, 0, 0) * 10;
+                Vector3 KBlastPos = Vector3.Zero;
                 KBlastPos = Vector3.Transform(KBlastPos, boneTransforms[HandSocket]);
                 KBlastPos.X += 1.5f;
                 KBlastPos.Y -= 26.5f;
@@ -3780,18 +3777,17 @@ namespace Game
                     break;
                 case PlayState.SelectingObject:
                     m_CurrentlySelectedObject = 0;
-                    m_CurrentlySelectedObject = 0;
 
                     // Skip empty inventory slots so the first selected object is a real one. If
                     // every slot up to kMaxObjectsAvailable is empty, go back to Main instead of
                     // showing an empty selector.
-                    while (m_CurrentlySelectedObject < (int)NewtonLevel.Level.kMaxObjectsAvailable
+                    while (m_CurrentlySelectedObject < NewtonLevel.Level.kMaxObjectsAvailable
                        && m_Level.AvailableObjects[m_CurrentlySelectedObject] == null)
                     {
                         m_CurrentlySelectedObject++;
                     }
 
-                    if (m_CurrentlySelectedObject == (int)NewtonLevel.Level.kMaxObjectsAvailable)
+                    if (m_CurrentlySelectedObject == NewtonLevel.Level.kMaxObjectsAvailable)
                     {
                         m_CurrentlySelectedObject = 0;
                         m_NextPlayState = PlayState.Main;
@@ -3824,7 +3820,7 @@ namespace Game
                     // The last body of the rope path becomes the handle. It is made static so that
                     // UpdateDraggingConnector can move it directly to the cursor each frame.
                     // CleanupDraggingConnectorBody turns it dynamic again.
-                    m_DraggingConnectorCursorBody = (Body)m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1];
+                    m_DraggingConnectorCursorBody = m_DraggingConnector.Path.Bodies[m_DraggingConnector.Path.Bodies.Count - 1];
                     m_DraggingConnectorCursorBody.IsStatic = true;
 
                     // A rope with no live first end has nothing to drag from, so it is cleaned up
