@@ -16,7 +16,7 @@ namespace Game
         private const float c_MinDistanceForPan = 60f; // When to start panning
         private const float c_MaxDistanceForPan = 210f;   // When pan maxes
 
-        private const float c_MusicFadeoutSpeed = 1f;
+        private const float c_MusicFadeoutTime = 1f;
 
         // The emitter update function and SFX max is CPU intensive
         private const int c_MaxPlayingSFX = 300;
@@ -295,11 +295,11 @@ namespace Game
                 {
                     // Only the milliseconds component of the elapsed time is used, so frames
                     // longer than one second lose their whole seconds.
-                    m_FadeOutTimer += (float)gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
-                    // The fade lasts c_MusicFadeoutSpeed seconds. Because the timer is also the
+                    m_FadeOutTimer += gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
+                    // The fade lasts c_MusicFadeoutTime seconds. Because the timer is also the
                     // lerp amount in MusicVolChanged, the fade only reaches silence when this
                     // value is 1.
-                    if (m_FadeOutTimer >= c_MusicFadeoutSpeed)
+                    if (m_FadeOutTimer >= c_MusicFadeoutTime)
                     {
                         m_FadeOutTimer = 0f;
                         m_FadingMusicOut = false;
@@ -552,7 +552,8 @@ namespace Game
         }
 
         // Returns cue that we can set a callback owner to keep track of when its done playing
-        // This is always a new cue
+        // Not limited to one start per frame, but the instance may be a stopped one reused from
+        // the pool rather than a new cue.
         public SoundEffectInstance PlayCue(SFX SFXType, float Volume, ISoundDoneCallback Callback)
         {
             SoundEffectInstance ReturnCue = null;

@@ -109,37 +109,37 @@ namespace Game {
 			// from 0 to 1 over the half-second transition and back out on exit.
 			float alpha = 1.0f - TransitionPosition;
 
-			// Set up the standard transform for the 2D sprites and text
+			// The background and tutorial images are drawn centred on the middle of the screen.
 			Vector2 spriteCenter = new Vector2(640, 360);
-			var viewportSize = new Vector2(m_BackgroundTexture.Width, m_BackgroundTexture.Height);
+			var backgroundSize = new Vector2(m_BackgroundTexture.Width, m_BackgroundTexture.Height);
 
 			ScreenManager.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
-			ScreenManager.SpriteBatch.Draw(m_BackgroundTexture, spriteCenter, null, new Color(1, 1, 1, alpha), 0, 0.5f * viewportSize, 1, SpriteEffects.None, 0);
+			ScreenManager.SpriteBatch.Draw(m_BackgroundTexture, spriteCenter, null, new Color(1, 1, 1, alpha), 0, 0.5f * backgroundSize, 1, SpriteEffects.None, 0);
 			if (m_TutorialTexture != null) {
 				Vector2 texSize = new Vector2(m_TutorialTexture.Width, m_TutorialTexture.Height);
 				ScreenManager.SpriteBatch.Draw(m_TutorialTexture, spriteCenter, null, new Color(1, 1, 1, alpha), 0, 0.5f * texSize, 1, SpriteEffects.None, 0);
 			}
 			else {
 				Vector2 pos = kIntroTextPos;
-				Color color = new Color(0, 0, 0, alpha);
-				Color drect = new Color(1, 1, 1, alpha);
+				Color shadowColour = new Color(0, 0, 0, alpha);
+				Color textColour = new Color(1, 1, 1, alpha);
 				string intro = "TO COMPLETE THIS LEVEL, YOU MUST:";
 				// The black copy one pixel down and right is drawn first to act as a drop shadow
 				// under the white text.
-				ScreenManager.SpriteBatch.DrawString(m_Font, intro, pos + new Vector2(1, 1), color);
-				ScreenManager.SpriteBatch.DrawString(m_Font, intro, pos, drect);
+				ScreenManager.SpriteBatch.DrawString(m_Font, intro, pos + new Vector2(1, 1), shadowColour);
+				ScreenManager.SpriteBatch.DrawString(m_Font, intro, pos, textColour);
 
 				Vector2 textDrawOffset = new Vector2(192, 96);
 				pos.Y += kGoalSpacing;
 				foreach (var g in m_Goals) {
 					var source = g.SpriteRect;
-					ScreenManager.SpriteBatch.Draw(m_Level.Sprites.Texture, pos, source, drect);
+					ScreenManager.SpriteBatch.Draw(m_Level.Sprites.Texture, pos, source, textColour);
 
 					// Half the text height is used as the origin so each line is vertically
 					// centred on the icon offset.
 					float textOffsetY = m_Font.MeasureString(g.Text).Y * 0.5f;
-					ScreenManager.SpriteBatch.DrawString(m_Font, g.Text, pos + textDrawOffset + new Vector2(1, 1), color, 0, new Vector2(0, textOffsetY), 1, SpriteEffects.None, 0);
-					ScreenManager.SpriteBatch.DrawString(m_Font, g.Text, pos + textDrawOffset, drect, 0, new Vector2(0, textOffsetY), 1, SpriteEffects.None, 0);
+					ScreenManager.SpriteBatch.DrawString(m_Font, g.Text, pos + textDrawOffset + new Vector2(1, 1), shadowColour, 0, new Vector2(0, textOffsetY), 1, SpriteEffects.None, 0);
+					ScreenManager.SpriteBatch.DrawString(m_Font, g.Text, pos + textDrawOffset, textColour, 0, new Vector2(0, textOffsetY), 1, SpriteEffects.None, 0);
 
 					// Goals are laid out left to right, each advancing X by its icon width plus
 					// its text width, so Y stays on one row after the spacing step.

@@ -45,16 +45,16 @@ namespace Game
         const float kLockedY = 96.0f;
         const float kScoreY = 648.0f;
 
-        /// <summary>
-        /// View offsets run from -1 for the intro, through 0 onward for the four locations, to the
-        /// outro slot at the end.
-        /// </summary>
         Texture2D m_IntroTexture;
         Texture2D m_OutroTexture;
 
         Texture2D m_IncompleteTexture;
         Texture2D m_BGTexture;
 
+        /// <summary>
+        /// View offsets run from -1 for the intro, through 0 onward for the four locations, to the
+        /// outro slot at the end.
+        /// </summary>
         float m_TargetViewOffset;
         float m_CurrentViewOffset;
 
@@ -161,7 +161,6 @@ namespace Game
                     // and the draw code indexes badges with it.
                     if (m_TargetViewOffset == (float)SubGame.eSubGame.Last)
                     {
-                        // Reaching the intro resets the stage as well, for the same reason.
                         m_TargetLevelBadge = 0;
                     }
                 }
@@ -176,6 +175,7 @@ namespace Game
                     ScreenManager.PlayNextMenuSound();
                     if (m_TargetViewOffset == -1)
                     {
+                        // Reaching the intro resets the stage as well, for the same reason.
                         m_TargetLevelBadge = 0;
                     }
                 }
@@ -299,11 +299,11 @@ namespace Game
                     }
                     else
                     {
-                        MessageBoxScreen confirmExitMessageBox = new MessageBoxScreen(
+                        MessageBoxScreen outroLockedMessageBox = new MessageBoxScreen(
                         "YOU MUST COMPLETE THE REST OF THE GAME TO UNLOCK THE OUTRO.", MessageBoxScreen.ButtonPrompt.OK, "OK, LETS GET FRESH",
                         "");
 
-                        ScreenManager.AddScreen(confirmExitMessageBox, ControllingPlayer);
+                        ScreenManager.AddScreen(outroLockedMessageBox, ControllingPlayer);
 
                         ScreenManager.PlayNextMenuSound();
                     }
@@ -352,7 +352,7 @@ namespace Game
         {
             base.Update(gameTime, inputState, otherScreenHasFocus, coveredByOtherScreen);
 
-            float t = (float)gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
+            float t = gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
 
             // Step size is proportional to the gap, with a floor. Example: a gap of 2 at 16 ms per
             // frame moves 0.016 * 5 * 2 = 0.16 units.
@@ -587,7 +587,7 @@ namespace Game
             }
 
             // TransitionPosition runs from 0 to 1, mapped to a 0 to 255 fade to black.
-            ScreenManager.FadeBackBufferToBlack((int)(((float)TransitionPosition) * 255));
+            ScreenManager.FadeBackBufferToBlack((int)(TransitionPosition * 255));
         }
 
 

@@ -186,26 +186,23 @@ namespace Game
 
 				menuEntry.Draw(this, position, isSelected, gameTime);
 				// Entries stack downward by each entry's own height.
-				position.Y += (float)menuEntry.GetHeight(this);
+				position.Y += menuEntry.GetHeight(this);
 			}
 
 
-            // Make the menu slide into place during transitions, using a
-            // power curve to make things look more interesting (this makes
-            // the movement slow down as it nears the end).
             position = new Vector2(400, 250);
-            Vector2 offset = new Vector2(0, 0);
+            Vector2 titleOrigin = new Vector2(0, 0);
             Color titleColor = new Color(192, 0, 0, (int)TransitionAlpha);
             float titleScale = 1.25f;
 
             // The title rises by up to 100 px during transitions.
             position.Y -= transitionOffset * 100;
 
-            // Draw the menu title centered on the screen
-            spriteBatch.DrawString(font, menuTitle, position + new Vector2(1, 1), new Color(0, 0, 0, (int)TransitionAlpha), 0, offset, titleScale, SpriteEffects.None, 0);
+            // Draw the menu title
+            spriteBatch.DrawString(font, menuTitle, position + new Vector2(1, 1), new Color(0, 0, 0, (int)TransitionAlpha), 0, titleOrigin, titleScale, SpriteEffects.None, 0);
             // The black copy at (+1, +1) is drawn first, so it shows as a drop shadow under the
             // red title.
-            spriteBatch.DrawString(font, menuTitle, position, titleColor, 0, offset, titleScale, SpriteEffects.None, 0);
+            spriteBatch.DrawString(font, menuTitle, position, titleColor, 0, titleOrigin, titleScale, SpriteEffects.None, 0);
 
             spriteBatch.End();
         }

@@ -51,7 +51,7 @@ namespace Game
         OperationWhenGuideCloses m_OperationWhenGuideCloses;
 
         /// <summary>
-        /// Indexed [stage][level], with NumLocations lists of NumLevelsPerLocation entries each.
+        /// Indexed [location][level], with NumLocations lists of NumLevelsPerLocation entries each.
         /// The constructor fills them, and the accessors below do no bounds checking.
         /// </summary>
         List<List<bool>> m_LevelsComplete = new List<List<bool>>();
@@ -271,21 +271,21 @@ namespace Game
             base.Draw(gameTime);
         }
 
-        internal bool IsLevelComplete(int Stage, int Level)
+        internal bool IsLevelComplete(int Location, int Level)
         {
-            return m_LevelsComplete[Stage][Level];
+            return m_LevelsComplete[Location][Level];
         }
 
-        internal int GetScoreForLevel(int Stage, int Level)
+        internal int GetScoreForLevel(int Location, int Level)
         {
-            return m_Scores[Stage][Level];
+            return m_Scores[Location][Level];
         }
 
-        internal void CompleteLevel(int Stage, int Level, int Score)
+        internal void CompleteLevel(int Location, int Level, int Score)
         {
-            m_LevelsComplete[Stage][Level] = true;
+            m_LevelsComplete[Location][Level] = true;
             // Completion never reverts, and only a higher score replaces the stored one.
-            m_Scores[Stage][Level] = Math.Max(m_Scores[Stage][Level], Score);
+            m_Scores[Location][Level] = Math.Max(m_Scores[Location][Level], Score);
         }
 
         internal void SetVolumes(int Music, int Sound)

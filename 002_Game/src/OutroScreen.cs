@@ -60,7 +60,7 @@ namespace Game
 				// is drawn.
 				Text = Text.ToUpper();
 
-				// Gross hack centring solution
+				// Wraps the text into lines no wider than kMaxTextWidth.
 				if (Font.MeasureString(Text).X > kMaxTextWidth)
 				{
 					// Splits on single spaces, so two spaces in a row produce an empty word.
@@ -128,7 +128,7 @@ namespace Game
 		/// <summary>
 		/// -1 matches no bottle, so the first frame after the intro loads a tagline.
 		/// </summary>
-		int m_CurrentLines = -1;
+		int m_TaglineBottle = -1;
 
 		public OutroScreen()
 		{
@@ -206,7 +206,7 @@ namespace Game
 
 			game.Audio.StopVoiceOver();
 
-			LoadingScreen.Load(ScreenManager, false, ControllingPlayer, new LevelSelectScreen(4, 0));
+			LoadingScreen.Load(ScreenManager, false, ControllingPlayer, new LevelSelectScreen((int)SubGame.eSubGame.Last, 0));
 		}
 
 		public override void Update(GameTime gameTime, InputState inputState, bool otherScreenHasFocus, bool coveredByOtherScreen)
@@ -243,10 +243,10 @@ namespace Game
 						m_PlayingIntroVoiceOver = false;
 						// The tagline follows the target bottle right away, not the bottle
 						// currently in front.
-						if (m_CurrentLines != (int)m_TargetBottle)
+						if (m_TaglineBottle != (int)m_TargetBottle)
 						{
-							m_CurrentLines = (int)m_TargetBottle;
-							SetupSpeech(m_CurrentLines);
+							m_TaglineBottle = (int)m_TargetBottle;
+							SetupSpeech(m_TaglineBottle);
 						}
 					}
 				}
@@ -360,7 +360,7 @@ namespace Game
 			{
 				// The bottles sit 90° apart. Distance 0 is the front bottle (brightness 1, x 0).
 				// Distance 2 is the back (brightness 0.25).
-				float diff = m_CurrentBottle - (float)i;
+				float diff = m_CurrentBottle - i;
 				float position = ((diff / 4f) * 2f * MathHelper.Pi);
 				BottleBrightnesses[i] = MathHelper.Lerp(0.25f, 1f, 0.5f + 0.5f * (float)Math.Cos(position));
 				BottleXPositions[i] = 200f * (float)Math.Sin(position);
@@ -370,26 +370,26 @@ namespace Game
 			for (int i = 0; i < 4; ++i)
 			{
 				// Find the dimmest bottle and draw it
-				float maxBrightness = float.MaxValue;
+				float minBrightness = float.MaxValue;
 				// Holds the index of the dimmest bottle not yet drawn. Drawing from back to front
 				// leaves the front bottle on top.
-				int brightest = -1;
+				int dimmest = -1;
 				for (int j = 0; j < 4; ++j)
 				{
-					if (BottleBrightnesses[j] < maxBrightness)
+					if (BottleBrightnesses[j] < minBrightness)
 					{
-						brightest = j;
-						maxBrightness = BottleBrightnesses[j];
+						dimmest = j;
+						minBrightness = BottleBrightnesses[j];
 					}
 				}
 
 				// Brightness is also the scale, and the origin is the texture's centre, so rear
 				// bottles are drawn smaller.
-				ScreenManager.SpriteBatch.Draw(m_LanvaVikImages[brightest], new Vector2(640f + BottleXPositions[brightest] +
-					kBottleXOffset - offScreen, 360f), null, Color.White, 0f, 0.5f * new Vector2((float)(m_LanvaVikImages[brightest].Width), (float)(m_LanvaVikImages[brightest].Height)), BottleBrightnesses[brightest], SpriteEffects.None, 0f);
+				ScreenManager.SpriteBatch.Draw(m_LanvaVikImages[dimmest], new Vector2(640f + BottleXPositions[dimmest] +
+					kBottleXOffset - offScreen, 360f), null, Color.White, 0f, 0.5f * new Vector2(m_LanvaVikImages[dimmest].Width, m_LanvaVikImages[dimmest].Height), BottleBrightnesses[dimmest], SpriteEffects.None, 0f);
 
 				// Simulate wiping the brightness
-				BottleBrightnesses[brightest] = float.MaxValue;
+				BottleBrightnesses[dimmest] = float.MaxValue;
 			}
 
 			ScreenManager.SpriteBatch.End();
@@ -412,7 +412,7 @@ namespace Game
 					{
 						// The outline is one pixel larger on every side, so it shows as a black
 						// border.
-						outline = new Rectangle ( 159, 359, kSpeechBoxWidth+2, kSpeechBoxHeight+2 );
+						outline = new Rectangle ( 159, kSpeechBoxY-1, kSpeechBoxWidth+2, kSpeechBoxHeight+2 );
 						textbox = new Rectangle ( 160, kSpeechBoxY, kSpeechBoxWidth, kSpeechBoxHeight );
 
 						ScreenManager.SpriteBatch.Draw(m_SpeechBoxTexture, outline, Color.Black);
@@ -421,7 +421,7 @@ namespace Game
 					else
 					{
 						outline = new Rectangle((int)kOutroboxXPos - 1, (int)kOutroboxYPos - 1, m_Outrobox.Width + 2, m_Outrobox.Height + 2);
-						textbox = new Rectangle((int)kOutroboxXPos + 0, (int)kOutroboxYPos + 0, m_Outrobox.Width, m_Outrobox.Height);
+						textbox = new Rectangle((int)kOutroboxXPos, (int)kOutroboxYPos, m_Outrobox.Width, m_Outrobox.Height);
 
 						// Caption text slides along with the box.
 						outline.X += (int)offScreen;
@@ -431,10 +431,10 @@ namespace Game
 					bool RightSide = !part.IsScientist;
 
 					// Let us draw the sprite too
-					bool ScientistIsOnRight = false;
+					bool PortraitOnRight = false;
 					Vector2 point = new Vector2();
 
-					float localisationRightTextIndent = 0.0f;
+					float TextIndent = 0.0f;
 
 					Texture2D texture;
 					// After the intro, the right-hand layout with indent is always used. The
@@ -442,24 +442,24 @@ namespace Game
 					if (RightSide || !m_PlayingIntroVoiceOver)
 					{
 						texture = m_DrDenaliSprite;
-						ScientistIsOnRight = true;
-						localisationRightTextIndent = kRightTextIndent;
+						PortraitOnRight = true;
+						TextIndent = kRightTextIndent;
 					}
 					else
 						texture = m_DrScientistSprite;
 
 					// Lines the portrait's bottom edge up with the speech box's bottom edge.
 					point = new Vector2(0f, kSpeechBoxY - (texture.Height - kSpeechBoxHeight));
-					if (ScientistIsOnRight)
+					if (PortraitOnRight)
 						point.X = textbox.X + textbox.Width - texture.Width;
 					else
 						point.X = textbox.X;
 
 					textbox.Width -= texture.Width;
-					if (!ScientistIsOnRight)
+					if (!PortraitOnRight)
 						textbox.X += texture.Width;
 
-					Vector2 position = new Vector2(textbox.X + localisationRightTextIndent, textbox.Y + 0.5f * textbox.Height);
+					Vector2 position = new Vector2(textbox.X + TextIndent, textbox.Y + 0.5f * textbox.Height);
 					// Centres the block vertically. Three lines start 32 px above the middle.
 					position.Y -= (part.Lines.Count - 1) * 0.5f * kLineSpacing;
 

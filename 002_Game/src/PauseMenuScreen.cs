@@ -14,7 +14,7 @@ namespace Game
     /// </summary>
     class PauseMenuScreen : MenuScreen
     {
-        private int m_StageIndex;
+        private int m_LocationIndex;
         private int m_LevelIndex;
 
         private Level m_Level;
@@ -29,7 +29,7 @@ namespace Game
             m_GameScreen = GameScreen;
 
             m_Level = Level;
-            m_StageIndex = LocationIndex;
+            m_LocationIndex = LocationIndex;
             m_LevelIndex = LevelIndex;
 
             // Add the options
@@ -78,7 +78,7 @@ namespace Game
             // Music fades out before loading. Level select opens at the current stage and level.
             Game.Audio.FadeMusicOut(null);
             ScreenManager.CompleteMenuSFX();
-            LoadingScreen.Load(ScreenManager, false, ControllingPlayer, new BackgroundScreen(), new LevelSelectScreen(m_StageIndex, m_LevelIndex));
+            LoadingScreen.Load(ScreenManager, false, ControllingPlayer, new BackgroundScreen(), new LevelSelectScreen(m_LocationIndex, m_LevelIndex));
         }
 
         private void HowToPlayMenuEntrySelected(object sender, PlayerIndexEventArgs e)

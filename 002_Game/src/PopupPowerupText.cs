@@ -145,7 +145,7 @@ namespace Game
             }
 
             float scale = kMaxScale;
-            float alpha = kMaxScale;
+            float alpha = 1f;
             float rotation = 0f;
             switch( m_CurrentState )
             {
