@@ -17,9 +17,9 @@ namespace Game
         /// <summary>
         /// Counts down to 0; at exactly 0 Draw switches from the dance frames to the squash frames.
         /// </summary>
-        float m_TimeToSquash = 0.23f; // down to squash
+        float m_TimeToSquash = kTimeBeforeSquash; // down to squash
         const float kAnimSpeed = 30f; // frames per second
-        const float kTimeBeforeSquash = 0.23f; // if it changes, update the m_TimeToSquash initializer too
+        const float kTimeBeforeSquash = 0.23f;
         const float kFallAmount = 500f; // distance lanvavik falls
         const float kFallStart = 0.01f; // when it starts falling
         const float kFallEnd = 0.31f;
@@ -139,7 +139,7 @@ namespace Game
             {
                 // A 16 ms frame subtracts 0.016, so 0.23 s lasts about 14 such frames; while the
                 // Guide is visible the countdown holds.
-                m_TimeToSquash -= (float)(gameTime.ElapsedGameTime.Milliseconds / 1000f);
+                m_TimeToSquash -= gameTime.ElapsedGameTime.Milliseconds / 1000f;
 
                 // if we're done, play the squash sound
                 if (m_TimeToSquash <= 0)
@@ -154,7 +154,7 @@ namespace Game
             }
 
             // update the dance animation
-            m_CurrentAnimTimer += kAnimSpeed * (((float)gameTime.ElapsedGameTime.Milliseconds) / 1000f);
+            m_CurrentAnimTimer += kAnimSpeed * (gameTime.ElapsedGameTime.Milliseconds / 1000f);
             // loop the dance animation
             while (m_CurrentAnimTimer >= 1f)
             {
@@ -177,7 +177,7 @@ namespace Game
             if (m_IsMusicPlaying && game.Audio.IsMusicPlaying() == false && Microsoft.Xna.Framework.GamerServices.Guide.IsVisible == false)
             {
                 // Keeps growing with no upper bound; Draw clamps it to the fall window.
-                m_FallTimer += (float)(gameTime.ElapsedGameTime.Milliseconds / 1000f);
+                m_FallTimer += gameTime.ElapsedGameTime.Milliseconds / 1000f;
             }
         }
 

@@ -119,7 +119,7 @@ namespace Game
                         // Held at 1 so the black overlay stays fully opaque.
                         m_Timer = 1f;
 
-                        NewtonGame Game = ((NewtonGame)ScreenManager.Game);
+                        NewtonGame Game = (NewtonGame)ScreenManager.Game;
                         // The save happens before choosing where to go next.
                         Game.SaveGame(); //save the game
 
@@ -132,9 +132,9 @@ namespace Game
                         {
                             //we're at the last level, so we need to end the game
                             //figure out if they've won or lost
-                            for (int Location = 0; (Location < 4) && (GameWon != false); Location++)
+                            for (int Location = 0; (Location < NewtonGame.NumLocations) && (GameWon != false); Location++)
                             {
-                                for (int Index = 0; (Index < 5)&& (GameWon != false); Index++)
+                                for (int Index = 0; (Index < NewtonGame.NumLevelsPerLocation)&& (GameWon != false); Index++)
                                 {
                                     if (Game.IsLevelComplete(Location, Index) == false)
                                     {
@@ -218,7 +218,7 @@ namespace Game
                         }
                     }
                 }
-                //if we have any text left, pushi it onto the list
+                //if we have any text left, push it onto the list
                 if (LineBuilder.Length > 0)
                 {
                     m_TextLines.Add(LineBuilder.ToString());
@@ -245,7 +245,7 @@ namespace Game
             ScreenManager.SpriteBatch.Draw(m_BlankTexture, FullScreenRect, new Color(0, 0, 0, Alpha * 0.15f));
 
             //first draw a black border box
-            Rectangle BorderBox = new Rectangle(159, 359, 962, 258);
+            Rectangle BorderBox = new Rectangle(159, kSpeechBoxY - 1, kSpeechBoxWidth + 2, kSpeechBoxHeight + 2);
             Rectangle ColorBox = new Rectangle(160, kSpeechBoxY, kSpeechBoxWidth, kSpeechBoxHeight);
             ScreenManager.SpriteBatch.Draw(m_SpeechBoxTexture, BorderBox, new Color(0, 0, 0, Alpha));
             ScreenManager.SpriteBatch.Draw(m_SpeechBoxTexture, ColorBox, new Color(1f, .92f, .8f, Alpha));
@@ -254,8 +254,7 @@ namespace Game
             int index = System.Math.Min(m_CurrentLine, m_SpeechLines.Count - 1);
             bool RightSideSpeaking = !m_SpeechLines[index].ScientistSays;
 
-            Rectangle SpeakingSprite;
-            SpeakingSprite = new Rectangle();
+            Rectangle SpeakingSprite = new Rectangle();
             bool DrawPicture = false;
             bool PictureRightSide = false;
             Vector2 PicturePos = new Vector2();

@@ -198,7 +198,7 @@ namespace Game
 
             if (loadingIsSlow && otherScreensAreGone)
             {
-                // Draw "Loading..."
+                // Draw the loading progress image
                 ScreenManager.SpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
                 // The back image rises as the percent grows. For example, with Height 200 and
                 // percent 0.5 it is drawn at y 260. At percent 1 it lines up with the front image.

@@ -87,7 +87,7 @@ namespace Game
 			SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
 			SpriteFont font = ScreenManager.Font;
 
-			// Byte arithmetic; at full alpha, 255 * 2 / 3 = 170, so the background stays partly
+			// Integer arithmetic; at full alpha, 255 * 2 / 3 = 170, so the background stays partly
 			// visible.
 			ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2 / 3);
 

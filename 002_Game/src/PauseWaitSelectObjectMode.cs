@@ -26,7 +26,7 @@ namespace Game
             if (InputState.IsNewButtonPress(Buttons.X, m_GameScreen.ControllingPlayer, out Player))
             {
                 // The same first non-empty slot that SetPlayState selects.
-                for (int i = 0; i < (int)Level.kMaxObjectsAvailable; i++)
+                for (int i = 0; i < Level.kMaxObjectsAvailable; i++)
                 {
                     if (m_Level.AvailableObjects[i] != null)
                     {

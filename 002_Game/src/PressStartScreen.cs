@@ -67,7 +67,7 @@ namespace Game
 
                     MainMenuScreen mainMenu = new MainMenuScreen();
 
-                    // show profile menu
+                    // show the storage device selector
                     Guide.BeginShowStorageDeviceSelector(newInputPlayer, new AsyncCallback(game.StorageDeviceCallback), null);
                     // add the main screen
                     ScreenManager.AddScreen(mainMenu, newInputPlayer);

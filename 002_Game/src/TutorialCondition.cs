@@ -9,7 +9,8 @@ namespace Game
         protected Tutorial m_Tutorial;
 
         /// <summary>
-        /// Defaults to true; the shown code does not read it.
+        /// The result IsSatisfied must give for the condition to count; defaults to true. False
+        /// makes the tutorial wait until the condition stops holding.
         /// </summary>
         private bool m_TrueValue = true;
 

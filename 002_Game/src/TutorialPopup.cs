@@ -231,21 +231,20 @@ namespace Game
 
             if (DisplayActor)
             {
-                // Switch order
+                // The text area is narrowed by the portrait's width. A left portrait also shifts
+                // the area right.
                 FrontRect.Width = FrontRect.Width - CurrentActor.Width;
                 if (!SpeakerReversed)
                     FrontRect.X = FrontRect.X + CurrentActor.Width;
 
                 // Our base position
-                Vector2 Position;
-                Position = new Vector2(FrontRect.X + TextIndent, FrontRect.Y + 0.5f * FrontRect.Height);
+                Vector2 Position = new Vector2(FrontRect.X + TextIndent, FrontRect.Y + 0.5f * FrontRect.Height);
                 // Moves the first line up by half the block height so the lines are centred
                 // vertically on the box.
                 Position.Y -= (m_TextLines.Count - 1) * 0.5f * kLineSpacing;
                 foreach (string Line in m_TextLines)
                 {
-                    Vector2 TextPos;
-                    TextPos = Position;
+                    Vector2 TextPos = Position;
                     TextPos.Y -= 0.5f * m_Font.MeasureString(Line).Y;
 
                     // Draw the text for the dialogue with a dark shadow behind it
