@@ -35,7 +35,7 @@ namespace NewtonLevel
         private readonly Vector2 kRunJumpImpulse = new Vector2(-0.2f, 1.35f) * 10.0f;
 
         private const float kHopperFriction = 2.0f;
-        private const float kMinPositionForTurn = 20.0f;    // Get within this distance of the origin to turn around
+        private const float kMinPositionForTurn = 20.0f;    // Within this distance of x = 0 the enemy keeps its current facing
         private const float kMinDodgeSpeedToUs = 10.0f;     // The object must be travelling at least this fast towards the enemy for it to dodge
         private const float kMinDodgeXArea = 35.0f;         // Any objects in front within this range will cause the enemy to dodge
         private const float kMinDodgeYArea = 0.0f;          // Any objects in front within this range will cause the enemy to dodge
@@ -68,7 +68,7 @@ namespace NewtonLevel
         public const float kHitByLanvaVikDelay = 2.0f;
         public const float kHitByLanvaVikExplodeSound = 0.75f;
 
-        private const float kMaxSeperationForGroundFollower = 60.0f;
+        private const float kMaxSeparationForGroundFollower = 60.0f;
 
         private const float kAttackRangeXSize = 0.5f;
         private const float kAttackRangeYSize = 0.5f;
@@ -113,7 +113,7 @@ namespace NewtonLevel
                 // geometry.
                 geom.CollidesWith &= ~(CollisionCategory.Cat2 | CollisionCategory.Cat5);
                 geom.CollisionCategories = CollisionCategory.Cat4;
-                geom.CollisionGroup = (short)LevelCollisionGroups.NoPlayerCollision;
+                geom.CollisionGroup = (int)LevelCollisionGroups.NoPlayerCollision;
                 geom.FrictionCoefficient = kEnemyFriction;
                 geom.RestitutionCoefficient = kEnemyRestitution;
                 m_Geometry = geom;
@@ -127,7 +127,7 @@ namespace NewtonLevel
                 m_AttackRangeGeometry.OnCollision += OnCollision;
                 m_AttackRangeGeometry.CollidesWith &= ~(CollisionCategory.Cat2 | CollisionCategory.Cat5);
                 m_AttackRangeGeometry.CollisionCategories = CollisionCategory.Cat4;
-                m_AttackRangeGeometry.CollisionGroup = (short)LevelCollisionGroups.NoPlayerCollision;
+                m_AttackRangeGeometry.CollisionGroup = (int)LevelCollisionGroups.NoPlayerCollision;
                 m_AttackRangeGeometry.CollisionResponseEnabled = false;
             }
         }
@@ -221,7 +221,7 @@ namespace NewtonLevel
         private float m_AliveTime;
         private float m_Direction;
 
-        private Body m_GoundFollowingPhysicsBody;
+        private Body m_GroundFollowingPhysicsBody;
         private bool m_HasRegisteredHopCallback;
         private bool m_HasRegisteredAnimCallbacks;
         private bool m_Attacking;
@@ -260,7 +260,7 @@ namespace NewtonLevel
             m_Emitter.Emitting = true;
             m_Emitter.RemainingLife = -1.0f;
             m_Emitter.MaxParticleAge = 1.5f;
-            m_Emitter.MaxParticleSpeed = kFlySpeed;
+            m_Emitter.MaxParticleSpeed = 15.0f;
             m_Emitter.MinParticleSpeed = 5.0f;
             m_Emitter.MaxXOffset = new Vector2(0.5f, 0.0f) * 10.0f;
             m_Emitter.MaxYOffset = new Vector2(0.0f, 0.5f) * 10.0f;
@@ -293,7 +293,7 @@ namespace NewtonLevel
                 // the frame the timer crosses 0.75 seconds.
                 if (m_HitByLanvaVikTimer >= kHitByLanvaVikExplodeSound && startValue < kHitByLanvaVikExplodeSound)
                 {
-                    // Just past half-way, play the giggle sound
+                    // At 0.75 seconds the sound plays again
                     m_Level.PlaySound(SoundType.LanvaVikHitEnemy, m_PhysicsBody.Position);
                 }
                 if (m_HitByLanvaVikTimer >= kHitByLanvaVikDelay)
@@ -319,7 +319,7 @@ namespace NewtonLevel
             }
             else
             {
-                // Keep track of the alive time. The later it gets into the run the darker it becomes
+                // The darkness starts at 1 and fades to 0 over the first second alive
                 float GlowDarkness = 1.0f - m_AliveTime;
                 if (GlowDarkness < 0.0f)
                 {
@@ -470,27 +470,27 @@ namespace NewtonLevel
             {
                 return;
             }
-            if (m_GoundFollowingPhysicsBody == null)
+            if (m_GroundFollowingPhysicsBody == null)
             {
                 // A separate ground follower body handles flyers. It collides only with Cat3, so
                 // it rolls along the ground, while the flyer ignores gravity and tracks it from
                 // above.
-                m_GoundFollowingPhysicsBody = BodyFactory.Instance.CreateEllipseBody(m_Level.PhysicsSimulator, kFlyForceScale, kFlyForceScale, 1.0f);
-                Geom geom = GeomFactory.Instance.CreateEllipseGeom(m_Level.PhysicsSimulator, m_GoundFollowingPhysicsBody, kFlyForceScale * 0.5f, kFlyForceScale * 0.5f, 10);
+                m_GroundFollowingPhysicsBody = BodyFactory.Instance.CreateEllipseBody(m_Level.PhysicsSimulator, 10.0f, 10.0f, 1.0f);
+                Geom geom = GeomFactory.Instance.CreateEllipseGeom(m_Level.PhysicsSimulator, m_GroundFollowingPhysicsBody, 5.0f, 5.0f, 10);
                 geom.FrictionCoefficient = 0.0f;
                 geom.CollisionCategories = CollisionCategory.Cat2;
                 geom.CollidesWith = CollisionCategory.Cat3;
-                geom.CollisionGroup = (short)LevelCollisionGroups.NoPlayerCollision;
+                geom.CollisionGroup = (int)LevelCollisionGroups.NoPlayerCollision;
                 geom.RestitutionCoefficient = -2.0f;
 
-                m_GoundFollowingPhysicsBody.Tag = geom;
-                m_GoundFollowingPhysicsBody.Position = m_PhysicsBody.Position;
+                m_GroundFollowingPhysicsBody.Tag = geom;
+                m_GroundFollowingPhysicsBody.Position = m_PhysicsBody.Position;
                 m_PhysicsBody.IgnoreGravity = true;
                 m_PhysicsBody.LinearDragCoefficient = kFlyDragCoefficient;
             }
 
-            Vector2 GroundVelocity = m_GoundFollowingPhysicsBody.LinearVelocity;
-            if (m_GoundFollowingPhysicsBody.Position.X > 0.0f)
+            Vector2 GroundVelocity = m_GroundFollowingPhysicsBody.LinearVelocity;
+            if (m_GroundFollowingPhysicsBody.Position.X > 0.0f)
             {
                 GroundVelocity.X = -kFlySpeed;
             }
@@ -501,17 +501,17 @@ namespace NewtonLevel
 
             // More than 150 from x = 0, on either side, the follower keeps Y velocity at 0. Closer
             // in, it is driven toward y = 0.
-            if (Math.Abs(m_GoundFollowingPhysicsBody.Position.X) > kMinDistanceForFlyAttack)
+            if (Math.Abs(m_GroundFollowingPhysicsBody.Position.X) > kMinDistanceForFlyAttack)
             {
                 GroundVelocity.Y = 0.0f;
             }
-            else if (m_GoundFollowingPhysicsBody.Position.Y > 0.0f)
+            else if (m_GroundFollowingPhysicsBody.Position.Y > 0.0f)
             {
-                GroundVelocity.Y = -kFlySpeed;
+                GroundVelocity.Y = -kFlyAttackYSpeed;
             }
             else
             {
-                GroundVelocity.Y = kFlySpeed;
+                GroundVelocity.Y = kFlyAttackYSpeed;
             }
 
             // Slow us down if we are inside the region inside the freshness zones
@@ -523,27 +523,27 @@ namespace NewtonLevel
             // While attacking, the follower is held still, so the flyer hovers in place.
             if (m_Attacking)
             {
-                m_GoundFollowingPhysicsBody.LinearVelocity = new Vector2();
+                m_GroundFollowingPhysicsBody.LinearVelocity = new Vector2();
             }
             else
             {
-                m_GoundFollowingPhysicsBody.LinearVelocity = GroundVelocity;
+                m_GroundFollowingPhysicsBody.LinearVelocity = GroundVelocity;
             }
 
             // Override the y component of the position of the target
-            float YBob = (float)Math.Sin((float)(m_AliveTime * kFlyBobSpeed)) * kFlyBobAmount;
+            float YBob = (float)Math.Sin(m_AliveTime * kFlyBobSpeed) * kFlyBobAmount;
             YBob += kFlyHeight;
-            Vector2 TargetPosition = m_GoundFollowingPhysicsBody.Position + new Vector2(0, YBob);
+            Vector2 TargetPosition = m_GroundFollowingPhysicsBody.Position + new Vector2(0, YBob);
 
             // Adjust the ground following geometry to get it within a max distance of the enemy
-            Vector2 DistanceFromUs = m_GoundFollowingPhysicsBody.Position - m_PhysicsBody.Position;
-            // If the follower gets more than 60 units away, it is snapped back to 30 units (20 *
-            // 1.5) from the enemy, in the same direction.
-            if (DistanceFromUs.Length() > kMaxSeperationForGroundFollower)
+            Vector2 DistanceFromUs = m_GroundFollowingPhysicsBody.Position - m_PhysicsBody.Position;
+            // If the follower gets more than 60 units away, it is snapped back to 30 units from the
+            // enemy, in the same direction.
+            if (DistanceFromUs.Length() > kMaxSeparationForGroundFollower)
             {
                 DistanceFromUs.Normalize();
-                DistanceFromUs *= kMinPositionForTurn * 1.5f;
-                m_GoundFollowingPhysicsBody.Position = m_PhysicsBody.Position + DistanceFromUs;
+                DistanceFromUs *= 30.0f;
+                m_GroundFollowingPhysicsBody.Position = m_PhysicsBody.Position + DistanceFromUs;
             }
 
             // The attack animation manually updates the position of the enemy
@@ -557,7 +557,7 @@ namespace NewtonLevel
             // The flyer copies only the follower's X velocity and keeps its own Y velocity. Height
             // is handled by the force below.
             GroundVelocity = m_PhysicsBody.LinearVelocity;
-            GroundVelocity.X = m_GoundFollowingPhysicsBody.LinearVelocity.X;
+            GroundVelocity.X = m_GroundFollowingPhysicsBody.LinearVelocity.X;
             m_PhysicsBody.LinearVelocity = GroundVelocity;
 
             // Try to position it exacly using a scaled force
@@ -607,7 +607,7 @@ namespace NewtonLevel
                     kGroundFeelerGeomSize.X, kGroundFeelerGeomSize.Y, kGroundFeelerOffset, 0.0f);
                 m_GroundFeelerGeometry.CollidesWith = CollisionCategory.Cat3;
                 m_GroundFeelerGeometry.CollisionCategories = CollisionCategory.Cat2;
-                m_GroundFeelerGeometry.CollisionGroup = (short)LevelCollisionGroups.NoPlayerCollision;
+                m_GroundFeelerGeometry.CollisionGroup = (int)LevelCollisionGroups.NoPlayerCollision;
                 m_GroundFeelerGeometry.CollisionResponseEnabled = false;
                 m_GroundFeelerGeometry.OnCollision += OnCollision;
 
@@ -615,7 +615,7 @@ namespace NewtonLevel
                     kGroundAreaGeomSize.X, kGroundAreaGeomSize.Y, kGroundAreaOffset, 0.0f);
                 m_GroundAreaGeometry.CollidesWith = CollisionCategory.Cat3;
                 m_GroundAreaGeometry.CollisionCategories = CollisionCategory.Cat2;
-                m_GroundAreaGeometry.CollisionGroup = (short)LevelCollisionGroups.NoPlayerCollision;
+                m_GroundAreaGeometry.CollisionGroup = (int)LevelCollisionGroups.NoPlayerCollision;
                 m_GroundAreaGeometry.CollisionResponseEnabled = false;
                 m_GroundAreaGeometry.OnCollision += OnCollision;
             }
@@ -798,14 +798,14 @@ namespace NewtonLevel
 
         internal void CleanupPhysics()
         {
-            if (m_GoundFollowingPhysicsBody != null)
+            if (m_GroundFollowingPhysicsBody != null)
             {
                 // The follower body's Tag holds its Geom, set when the body was created in
                 // UpdateFlyingEnemy.
-                Geom geom = m_GoundFollowingPhysicsBody.Tag as Geom;
+                Geom geom = m_GroundFollowingPhysicsBody.Tag as Geom;
                 geom.Dispose();
-                m_GoundFollowingPhysicsBody.Dispose();
-                m_GoundFollowingPhysicsBody = null;
+                m_GroundFollowingPhysicsBody.Dispose();
+                m_GroundFollowingPhysicsBody = null;
             }
             // A running enemy made its ground sensors on its first update.
             if (m_GroundFeelerGeometry != null)
@@ -819,8 +819,8 @@ namespace NewtonLevel
             m_AttackRangeGeometry.Dispose();
             m_AttackRangeGeometry = null;
 
-            Geom g = (m_PhysicsBody.Tag as Geom);
-            g.Dispose();
+            Geom bodyGeom = m_PhysicsBody.Tag as Geom;
+            bodyGeom.Dispose();
             m_PhysicsBody.Dispose();
             m_PhysicsBody = null;
         }

@@ -193,19 +193,19 @@ namespace NewtonLevel
 			// The glow pulses between 0.5 and 1.5 as the powerup counts down.
 			alphaPercentage += (float)Math.Sin(m_PowerupTime * kPowerupGlowSpeed) * 0.5f;
 
-			float fadeInTime = kPowerupGlowSpeed;
+			float fadeTime = 2f;
 			// m_PowerupTime counts down from 20, so this branch fades the glow out over its last 2
 			// seconds.
-			if (m_PowerupTime < fadeInTime)
+			if (m_PowerupTime < fadeTime)
 			{
-				alphaPercentage = MathHelper.Lerp(0, alphaPercentage, m_PowerupTime / fadeInTime);
+				alphaPercentage = MathHelper.Lerp(0, alphaPercentage, m_PowerupTime / fadeTime);
 			}
 
 			// This fades in over the first 2 seconds. At 19 seconds remaining the factor is (19 -
 			// 18) / 2 = 0.5, so the glow is at half its pulse value.
-			if (m_PowerupTime > kLanvaVikPowerupTime - fadeInTime)
+			if (m_PowerupTime > kLanvaVikPowerupTime - fadeTime)
 			{
-				alphaPercentage = MathHelper.Lerp(alphaPercentage, 0, (m_PowerupTime - (kLanvaVikPowerupTime - fadeInTime)) / fadeInTime);
+				alphaPercentage = MathHelper.Lerp(alphaPercentage, 0, (m_PowerupTime - (kLanvaVikPowerupTime - fadeTime)) / fadeTime);
 			}
 
 			SpriteBatch.Draw( SpriteTexture, position, SpriteRect, new Color(alphaPercentage, alphaPercentage, alphaPercentage, alphaPercentage), -PhysicsBody.Rotation,
@@ -261,13 +261,13 @@ namespace NewtonLevel
 			{
 				for (int i=0; i<ContactList.Count; ++i)
 				{
-					Vector2 directionOfTravel = ContactList[i].Position - PhysicsBody.Position;
+					Vector2 contactDirection = ContactList[i].Position - PhysicsBody.Position;
 					// Contacts at the body centre are skipped so a zero vector is never
 					// normalized.
-					if (directionOfTravel.LengthSquared() > 0.0001f)
+					if (contactDirection.LengthSquared() > 0.0001f)
 					{
-						directionOfTravel.Normalize();
-						float speedInDirection = Vector2.Dot(directionOfTravel, PhysicsBody.LinearVelocity);
+						contactDirection.Normalize();
+						float speedInDirection = Vector2.Dot(contactDirection, PhysicsBody.LinearVelocity);
 						// An explosive is destroyed only when it moves toward the contact point
 						// faster than 30 units.
 						if (speedInDirection > kMinVelocityForBombDetonation)
@@ -300,12 +300,12 @@ namespace NewtonLevel
 
 						if (velocityInDirection >= kMinVelocityForObjectImpactSound)
 						{
-							float percentagelengthSquared = (velocityInDirection - kMinVelocityForObjectImpactSound) / (kMaxVelocityForObjectImpactSound - kMinVelocityForObjectImpactSound);
-							if (percentagelengthSquared > 1)
+							float volume = (velocityInDirection - kMinVelocityForObjectImpactSound) / (kMaxVelocityForObjectImpactSound - kMinVelocityForObjectImpactSound);
+							if (volume > 1)
 							{
-								percentagelengthSquared = 1;
+								volume = 1;
 							}
-							m_Level.PlaySound( ObjectDefinition.GetImpactSound(), position, percentagelengthSquared );
+							m_Level.PlaySound( ObjectDefinition.GetImpactSound(), position, volume );
 							this.SoundEffectTimer = kTimeBetweenSFX;
 							otherObject.SoundEffectTimer = kTimeBetweenSFX;
 						}
@@ -326,12 +326,12 @@ namespace NewtonLevel
 					{
 						for (int i=0; i<ContactList.Count; ++i)
 						{
-							Vector2 directionOfTravel = ContactList[i].Position - PhysicsBody.Position;
-							if (directionOfTravel.LengthSquared() > 0.0001f)
+							Vector2 contactDirection = ContactList[i].Position - PhysicsBody.Position;
+							if (contactDirection.LengthSquared() > 0.0001f)
 							{
-								directionOfTravel.Normalize();
-								float speedInDirection = Vector2.Dot(directionOfTravel, PhysicsBody.LinearVelocity);
-								if (speedInDirection > kDraggedDragCoefficient)
+								contactDirection.Normalize();
+								float speedInDirection = Vector2.Dot(contactDirection, PhysicsBody.LinearVelocity);
+								if (speedInDirection > 100f)
 								{
 									block.Destroy();
 									return true;
@@ -346,24 +346,24 @@ namespace NewtonLevel
 						{
 							Vector2 position = ContactList[i].Position;
 							Vector2 normal = ContactList[i].Normal;
-							Vector2 otherObjectVelocity;
-							block.PhysicsBody.GetVelocityAtWorldPoint( ref position, out otherObjectVelocity );
+							Vector2 blockVelocity;
+							block.PhysicsBody.GetVelocityAtWorldPoint( ref position, out blockVelocity );
 							Vector2 thisObjectVelocity;
 							m_PhysicsBody.GetVelocityAtWorldPoint( ref position, out thisObjectVelocity );
-							Vector2 relativeVelocity = otherObjectVelocity - thisObjectVelocity;
+							Vector2 relativeVelocity = blockVelocity - thisObjectVelocity;
 							float velocityInDirection;
 							Vector2.Dot( ref relativeVelocity, ref normal, out velocityInDirection );
 
 							velocityInDirection *= relativeVelocity.LengthSquared();
 
-							if (velocityInDirection >= kMinVelocityForObjectImpactSound)
+							if (velocityInDirection >= kMinVelocityForBlockImpactSound)
 							{
-								float percentagelengthSquared = (velocityInDirection - kMinVelocityForObjectImpactSound) / (kMaxVelocityForObjectImpactSound - kMinVelocityForObjectImpactSound);
-								if (percentagelengthSquared > 1)
+								float volume = (velocityInDirection - kMinVelocityForBlockImpactSound) / (kMaxVelocityForBlockImpactSound - kMinVelocityForBlockImpactSound);
+								if (volume > 1)
 								{
-									percentagelengthSquared = 1;
+									volume = 1;
 								}
-								m_Level.PlaySound( ObjectDefinition.GetImpactBlockSound(), position, percentagelengthSquared );
+								m_Level.PlaySound( ObjectDefinition.GetImpactBlockSound(), position, volume );
 								this.SoundEffectTimer = kTimeBetweenSFX;
 							}
 						}
@@ -457,19 +457,19 @@ namespace NewtonLevel
 			enemyDirection.Normalize();
 			// The speed threshold starts at 40. A freshness zone lowers it to 36, and a powerup
 			// then halves it to 18.
-			float minVelocity = 40f;
+			float minVelocity = GameLevelEnemy.kMinVelocityForKilling;
 			if (m_BladeGeometries.Contains( CollidingGeometry ) || m_SpearGeometries.Contains(CollidingGeometry))
 			{
-				minVelocity = kLanvaVikPowerupTime;
+				minVelocity = GameLevelEnemy.kMinVelocityForKillingWithSharpObject;
 			}
 			else if (m_SpearGeometries.Count > 0)
 			{
-				minVelocity = 60;
+				minVelocity = GameLevelEnemy.kMinVelocityForKillingWithSpearHandle;
 			}
 
 			if (Enemy.IsInFreshnessZone)
 			{
-				minVelocity *= 0.9f;
+				minVelocity *= GameLevelEnemy.kFreshnessZoneHealthReduction;
 			}
 
 			if (m_PowerupTime > 0)
@@ -492,7 +492,7 @@ namespace NewtonLevel
 				// The value is truncated before the multiplication by 1000. For example, a speed
 				// of 50 and a mass of 100 give 50/10 * 100/10 = 50, which is 50000 points, and
 				// 100000 when powered up.
-				int score = (int)(PhysicsBody.LinearVelocity.Length() / kSpearEndBodyRadius * PhysicsBody.Mass / kSpearEndBodyRadius) * 1000;
+				int score = (int)(PhysicsBody.LinearVelocity.Length() / 10f * PhysicsBody.Mass / 10f) * 1000;
 				if (m_PowerupTime > 0)
 				{
 					score *= 2;
@@ -500,7 +500,7 @@ namespace NewtonLevel
 
 				m_Level.AddScore( score );
 
-				if (speedInEnemyDirection >= 160f)
+				if (speedInEnemyDirection >= GameLevelEnemy.kMinVelocityForOooh)
 				{
 					m_Level.PlaySound( SoundType.StrongKill );
 				}
@@ -713,7 +713,7 @@ namespace NewtonLevel
 			List<Geom> geometries = m_PhysicsBody.Tag as List<Geom>;
 			// This builds the union of all geometries' local bounding boxes. Its half extents size
 			// the particle spread.
-			bool bFirstGeometry = false;
+			bool hasBounds = false;
 			Vector2 min = new Vector2();
 			Vector2 max = new Vector2();
 			float xSize = 0;
@@ -727,11 +727,11 @@ namespace NewtonLevel
 
 				AABB aabb = new AABB();
 				aabb.Update(geom.LocalVertices);
-				if (bFirstGeometry == false)
+				if (hasBounds == false)
 				{
 					min = aabb.Min;
 					max = aabb.Max;
-					bFirstGeometry = true;
+					hasBounds = true;
 				}
 				else
 				{
@@ -762,7 +762,7 @@ namespace NewtonLevel
 				m_PowerUpEmitter.Colour3[2] = new Vector4( 1, 1, 1, 0 );
 				m_PowerUpEmitter.MaxParticleScale = 0.003f;
 				m_PowerUpEmitter.MinParticleScale = 0.002f;
-				m_PowerUpEmitter.Acceleration = new Vector2( 0, -4.5f ) * kSpearEndBodyRadius; 
+				m_PowerUpEmitter.Acceleration = new Vector2( 0, -4.5f ) * 10f; 
 				m_PowerUpEmitter.RemainingLife = -1;
 				m_PowerUpEmitter.MaxXOffset = m_PhysicsBody.XVectorInWorldCoordinates * m_PowerUpEmitterXSize;
 				m_PowerUpEmitter.MaxYOffset = m_PhysicsBody.YVectorInWorldCoordinates * m_PowerUpEmitterYSize;
@@ -787,117 +787,6 @@ namespace NewtonLevel
 		public void SetDragged( bool IsDragged )
 		{
 			m_IsBeingDragged = IsDragged;
-		}
-	}
-
-	
-	/// <summary>
-	/// A circular zone with an effective radius of m_Radius - m_ShrinkAmount. The drawn radius
-	/// eases toward that value rather than jumping.
-	/// </summary>
-	class FreshnessCircle
-	{
-		private const float kMinRadius = 0.25f;
-		private const float kDrawRadiusChangeSpeed = 4;
-		private const float kMinDrawRadiusChange = 1;
-		private const float kRestoreSpeed = 0.25f;
-		private const float kMinRestoreSpeed = 1f;
-
-		Vector2 m_Position;
-		float m_Radius;
-		float m_InitialRadius;
-		float m_DrawRadius;
-		float m_ShrinkAmount;
-		private bool m_IsPermanent;
-		public bool IsPermanent
-		{
-			get { return m_IsPermanent; }
-		}
-
-		public FreshnessCircle( Vector2 Position, float Radius, bool IsPermanent )
-		{
-			m_Position = Position;
-			m_InitialRadius = m_Radius = Radius;
-			m_DrawRadius = 0;
-			m_IsPermanent = IsPermanent;
-			m_ShrinkAmount = 0;
-		}
-
-		public bool IsPointInCircle( Vector2 Position )
-		{
-			Vector2 direction = Position - m_Position;
-			return (direction.Length() < m_Radius - m_ShrinkAmount);
-		}
-
-		public void Shrink( float Rate, float DeltaTime )
-		{
-			m_ShrinkAmount += Rate;
-		}
-
-		public void Update( float DeltaTime )
-		{
-			float drawRadiusChange;
-			float lastDrawRadiusChange;
-
-			float actualRadius = m_Radius - m_ShrinkAmount;
-			drawRadiusChange = actualRadius - m_DrawRadius;
-			// A minimum step of 1 keeps the animation from slowing to a crawl near the target. For
-			// example, a gap of 0.1 still moves at 1 * 4 units per second.
-			if (drawRadiusChange < 0 && drawRadiusChange > -kMinDrawRadiusChange)
-			{
-				drawRadiusChange = -kMinDrawRadiusChange;
-			}
-			if (drawRadiusChange > 0 && drawRadiusChange < kMinDrawRadiusChange)
-			{
-				drawRadiusChange = kMinDrawRadiusChange;
-			}
-			m_DrawRadius += drawRadiusChange * DeltaTime * kDrawRadiusChangeSpeed;
-			lastDrawRadiusChange = drawRadiusChange;
-
-			drawRadiusChange = actualRadius - m_DrawRadius;
-			// If the step overshoots the target, the drawn radius snaps to it instead of
-			// oscillating.
-			if (drawRadiusChange < 0 && lastDrawRadiusChange > 0)
-			{
-				m_DrawRadius = actualRadius;
-			}
-			if (drawRadiusChange > 0 && lastDrawRadiusChange < 0)
-			{
-				m_DrawRadius = actualRadius;
-			}
-		}
-
-		public void Draw( Texture2D CircleTexture, SpriteBatch SpriteBatch, float DrawScale )
-		{
-			Vector2 circleSize = new Vector2( CircleTexture.Width, CircleTexture.Height );
-			// The scale makes the texture's width equal to the circle's diameter on screen.
-			float scale = 2 * m_DrawRadius / (circleSize.X / DrawScale);
-
-
-			Vector2 position = m_Position * DrawScale;
-			position.Y = position.Y * -1;
-			SpriteBatch.Draw( CircleTexture, position, null, Color.White, 0, 0.5f * circleSize, scale, SpriteEffects.None, 0 );
-		}
-
-		internal void IncreaseByPercentage( float PercentageIncrease )
-		{
-			// Growth is a percentage of the initial radius. For example, 10 percent on an initial
-			// radius of 2 adds 0.2 each call.
-			m_Radius += 0.01f * PercentageIncrease * m_InitialRadius;
-		}
-
-		internal bool IsConnectedTo( FreshnessCircle Zone )
-		{
-			Vector2 direction = Zone.m_Position - m_Position;
-			// This compares squared distances, so no square root is taken.
-			float distanceSquared = (Zone.m_Radius - Zone.m_ShrinkAmount) + (m_Radius - m_ShrinkAmount);
-			distanceSquared *= distanceSquared;
-			return direction.LengthSquared() < distanceSquared;
-		}
-
-		internal void ResetShrinkRadius()
-		{
-			m_ShrinkAmount = 0;
 		}
 	}
 }
