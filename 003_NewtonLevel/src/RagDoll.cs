@@ -49,7 +49,7 @@ namespace NewtonLevel
         /// (-0.2, 0) scaled by 10 gives (-2, 0), which moves the blast origin to the left of the
         /// enemy.
         /// </summary>
-        readonly Vector2 kExplodeOffset = new Vector2(-0.2f, 0.0f) * kLanvaVikExplodeSpeedForNonPhysics;
+        readonly Vector2 kExplodeOffset = new Vector2(-0.2f, 0.0f) * 10f;
         List<Body> m_PhysicsBodies = new List<Body>();
         List<Geom> m_PhysicsGeometries = new List<Geom>();
 
@@ -116,18 +116,18 @@ namespace NewtonLevel
                         new Vector2(bones[parentIndex].Translation.X, bones[parentIndex].Translation.Y);
 
                     Vector2 toParentPosition = (parentCurrentPos - boneCurrentPos);
-                    float width = kAngularVelocityForNonPhysicsBones;
-                    float length = kAngularVelocityForNonPhysicsBones;
+                    float width = 0.1f;
+                    float length = 0.1f;
 
                     RagDollSetup.GetBodyDimensions(Model, i, ref width, ref length);
 
                     // Every bone body has the same mass and the size of its template geom, ten
                     // times the unscaled size GetBodyDimensions gives.
-                    Body body = BodyFactory.Instance.CreateRectangleBody(Simulator, width * 10f, length * 10f, kLanvaVikExplodeSpeedForNonPhysics);
+                    Body body = BodyFactory.Instance.CreateRectangleBody(Simulator, width * 10f, length * 10f, 10f);
                     body.LinearDragCoefficient = 0.5f;
                     body.RotationalDragCoefficient = 0.5f;
                     body.IsAutoIdle = true;
-                    body.MinimumVelocity = kFadeOutTime; // Fairly arbitrary, doesn't seem to like being lower though...
+                    body.MinimumVelocity = 2.5f; // Fairly arbitrary, doesn't seem to like being lower though...
                     body.LinearVelocity = Enemy.PhysicsBody.LinearVelocity;
                     m_PhysicsBodies.Add(body);
 
@@ -159,7 +159,7 @@ namespace NewtonLevel
                     // in rotation and recover the bone origin from the body position.
                     m_BoneBodyOffsets.Add(-rotatedCenterOffset);
 
-                    float currentRotation = (float)Math.Atan2((double)boneLeft.Y, (double)boneLeft.X);
+                    float currentRotation = (float)Math.Atan2(boneLeft.Y, boneLeft.X);
                     // The body is rotated a quarter turn from the bone's left axis;
                     // m_InitialBodyRotations keeps this start value so Update only applies the
                     // change since creation.
@@ -179,8 +179,7 @@ namespace NewtonLevel
                 // A null placeholder for the root bone keeps m_BoneJoints indices lined up with
                 // bone indices.
                 m_BoneJoints.Add(null);
-                // Starts at 1 because the root has no parent to join to; this assumes every parent
-                // index is lower than its child's, which holds for the root at index 0.
+                // Starts at 1 because the root bone (index 0) has no parent to join to.
                 for (int i = 1; i < bones.Length; ++i)
                 {
                     // When hit by an explosion no joints are made and every non-root bone is
@@ -205,7 +204,6 @@ namespace NewtonLevel
                         angleJoint.Breakpoint = 3.0f;
                         angleJoint.Iterations = 1;
 
-                        // Offset is at the center of the bone
                         Vector2 bonePosition = new Vector2(bones[i].Translation.X, bones[i].Translation.Y);
                         // Both pin anchors are the child bone's world position expressed in each
                         // body's local space, so the pin sits at the shared bone origin.
@@ -444,9 +442,8 @@ namespace NewtonLevel
             }
             else
             {
-                // Fallback gravity is scaled by 10 to match the scale used for the fallback
-                // speeds.
-                Vector2 gravity = new Vector2(0.0f, -9.81f) * kLanvaVikExplodeSpeedForNonPhysics * DeltaTime;
+                // Fallback gravity is the level's gravity, 9.81 scaled by 10.
+                Vector2 gravity = new Vector2(0.0f, -9.81f) * 10f * DeltaTime;
                 for (int i = 0; i < m_BoneSpeedsForNonPhysics.Length; ++i)
                 {
                     m_BoneSpeedsForNonPhysics[i] += gravity;
@@ -532,7 +529,7 @@ namespace NewtonLevel
         {
             GameLevelObject obj = null;
             Geom objGeom = null;
-            Geom rdGeom = null;
+            Geom ragdollGeom = null;
 
             if (Geometry2.Tag != null)
             {
@@ -541,7 +538,7 @@ namespace NewtonLevel
                 {
                     obj = temp;
                     objGeom = Geometry2;
-                    rdGeom = Geometry1;
+                    ragdollGeom = Geometry1;
                 }
             }
 
@@ -555,10 +552,10 @@ namespace NewtonLevel
                         // do nothing
                         break;
                     case RagdollObjectCollisionResult.Skewer:
-                        AttachToSpearGeometry(objGeom, rdGeom);
+                        AttachToSpearGeometry(objGeom, ragdollGeom);
                         return false;
                     case RagdollObjectCollisionResult.Slice:
-                        SliceRagdollAtGeometry(rdGeom);
+                        SliceRagdollAtGeometry(ragdollGeom);
                         return false;
                 }
             }
@@ -569,7 +566,7 @@ namespace NewtonLevel
                 {
                     // A shrapnel part kills another enemy it hits at speed
                     // kMinSpeedForKillingEnemy or more, passing on its velocity as an impulse.
-                    if ((Geometry1.Body.LinearVelocity).Length() >= kMinSpeedForKillingEnemy)
+                    if (Geometry1.Body.LinearVelocity.Length() >= kMinSpeedForKillingEnemy)
                     {
                         enemy.Kill(GameLevelEnemy.DeathMethod.Slice);
                         enemy.PhysicsBody.ApplyImpulse(Geometry1.Body.LinearVelocity * kKillImpulse);
