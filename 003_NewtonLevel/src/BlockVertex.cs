@@ -20,9 +20,7 @@ namespace NewtonLevel
 		internal static VertexDeclaration CreateVertexDeclaration(GraphicsDevice Device)
 		{
 			// Element offsets and formats must match the field layout.
-			VertexDeclaration declaration		= new VertexDeclaration(c_VertexElements);
-			
-			return declaration;
+			return new VertexDeclaration(c_VertexElements);
 		}
 
 		//	Variables
@@ -55,9 +53,7 @@ namespace NewtonLevel
 		internal static VertexDeclaration CreateVertexDeclaration(GraphicsDevice Device)
 		{
 			// The second element's offset of 12 bytes must match Colour's position after Position.
-			VertexDeclaration declaration		= new VertexDeclaration(c_VertexElements);
-			
-			return declaration;
+			return new VertexDeclaration(c_VertexElements);
 		}
 
 		//	Variables

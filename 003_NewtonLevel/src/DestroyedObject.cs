@@ -62,8 +62,8 @@ namespace NewtonLevel
         {
             m_SpriteTexture = Sprites.Texture;
 
-            string name = "";
-            int num = 0;
+            string spriteName = "";
+            int numSprites = 0;
             m_Position = Position;
             m_Rotation = Rotation;
             m_AnimSpeed = kAnimSpeed;
@@ -71,38 +71,38 @@ namespace NewtonLevel
             switch (Type)
             {
                 case DestroyedObjectType.Bomb:
-                    name = "boom_0001";
-                    num = 30;
+                    spriteName = "boom_0001";
+                    numSprites = 30;
                     break;
 
                 case DestroyedObjectType.Portal:
-                    name = "portal_die_0001";
-                    num = 34;
+                    spriteName = "portal_die_0001";
+                    numSprites = 34;
                     break;
 
                 case DestroyedObjectType.Spring:
-                    name = "spring_sprung_0001";
-                    num = 30;
+                    spriteName = "spring_sprung_0001";
+                    numSprites = 30;
                     // The sprung spring stays on screen after its last frame instead of being
                     // removed.
-                    m_Position += this.kSpringOffset;
+                    m_Position += kSpringOffset;
                     m_DestroyOnDone = false;
                     break;
 
                 case DestroyedObjectType.ConnectionMade:
-                    name = "connect_0001";
-                    num = 16;
+                    spriteName = "connect_0001";
+                    numSprites = 16;
                     break;
             }
 
-            // An unlisted type leaves num at 0, so the array is empty and Draw would index out of
-            // range.
-            m_Sprites = new Rectangle[num];
+            // An unlisted type leaves numSprites at 0, so the array is empty and Draw would index
+            // out of range.
+            m_Sprites = new Rectangle[numSprites];
 
-            // Frames must sit at consecutive sheet indices starting at the "_0001" entry; num
-            // frames are read from there.
-            int baseIndex = Sprites.GetIndex( name );
-            for ( int i = 0; i < num; ++i )
+            // Frames must sit at consecutive sheet indices starting at the "_0001" entry;
+            // numSprites frames are read from there.
+            int baseIndex = Sprites.GetIndex( spriteName );
+            for ( int i = 0; i < numSprites; ++i )
                 m_Sprites[i] = Sprites.SourceRectangle(baseIndex + i);
         }
         #endregion

@@ -59,12 +59,12 @@ namespace NewtonLevel
         private bool m_Destroyed;
         public bool IsDestroyed { get { return m_Destroyed; } }
 
-        /// <summary>
-        /// Alpha lerps from 1 to 0 over the effect's life.
-        /// </summary>
         private float m_InitialScale = 1f;
         private float m_EndScale = 1f;
 
+        /// <summary>
+        /// Alpha lerps from 1 to 0 over the effect's life.
+        /// </summary>
         private float m_InitialAlpha = 1f;
         private float m_EndAlpha;
 
@@ -72,7 +72,7 @@ namespace NewtonLevel
         private float m_Lifespan;
 
         /// <summary>
-        /// Never set in the shown code, so progress comes from m_Life and m_AnimTimer stays 0.
+        /// Never set, so progress comes from m_Life and m_AnimTimer stays 0.
         /// </summary>
         private bool m_Animates;
 
@@ -150,10 +150,10 @@ namespace NewtonLevel
 
             m_Sprites = new Rectangle[numSprites];
             // Frames are assumed to be stored one after another from the named sprite's index.
-            int currentIndex = Sprites.GetIndex(spriteName);
+            int baseIndex = Sprites.GetIndex(spriteName);
             for (int i = 0; i < numSprites; i++)
             {
-                m_Sprites[i] = Sprites.SourceRectangle(currentIndex + i);
+                m_Sprites[i] = Sprites.SourceRectangle(baseIndex + i);
             }
 
             m_Rotation = Rotation;

@@ -39,19 +39,19 @@ namespace NewtonLevel
                 ///////////////////////////////////////////////////////////////////////
                 // Figure out which game level object or block each end is attached to
 
-                Body b = m_Path.ConnectedBody1;
-                // Runs twice: endi 0 checks ConnectedBody1, and the increment step switches b to
-                // ConnectedBody2 for endi 1.
-                for (int endi = 0; endi < 2; endi++, b = m_Path.ConnectedBody2)
+                Body endBody = m_Path.ConnectedBody1;
+                // Runs twice: endIndex 0 checks ConnectedBody1, and the increment step switches
+                // endBody to ConnectedBody2 for endIndex 1.
+                for (int endIndex = 0; endIndex < 2; endIndex++, endBody = m_Path.ConnectedBody2)
                 {
                     // If there is a body...
-                    if (b != null && b.Tag != null)
+                    if (endBody != null && endBody.Tag != null)
                     {
-                        // If the body holds a list of geoms
-                        List<Geom> geoms;
                         // The body's Tag holds the list of geoms; the owning object or block is
                         // found in each geom's Tag.
-                        if ((geoms = b.Tag as List<Geom>) != null)
+                        List<Geom> geoms = endBody.Tag as List<Geom>;
+                        // If the body holds a list of geoms
+                        if (geoms != null)
                         {
                             foreach (var g in geoms)
                             {
@@ -71,7 +71,7 @@ namespace NewtonLevel
                                 {
                                     var bodyIndex = 0;
                                     // End 1 maps to the first path body and end 2 to the last.
-                                    if (endi == 1)
+                                    if (endIndex == 1)
                                         bodyIndex = m_Path.Bodies.Count - 1;
 
                                     block.Connectors.Add(this);
@@ -174,11 +174,10 @@ namespace NewtonLevel
 
         internal void Draw(SpriteBatch SpriteBatch, float DrawScale)
         {
-            Vector2 bodyOrigin = new Vector2(0.5f * StretchSpriteRect.Width, 0.5f * StretchSpriteRect.Height);
-            // Converts drawn length to sprite scale along X: a stretched sprite of w texels drawn
-            // at scale s covers w*s pixels.
-            float drawToPhysicsRatio = DrawScale / StretchSpriteRect.Width;
-            // Link thickness is 10 pixels when DrawScale is 64 and scales in proportion.
+            Vector2 linkOrigin = new Vector2(0.5f * StretchSpriteRect.Width, 0.5f * StretchSpriteRect.Height);
+            // Converts a physics length to the stretch sprite's X scale.
+            float lengthToScaleX = DrawScale / StretchSpriteRect.Width;
+            // The link's Y scale is 10 when DrawScale is 64 and scales in proportion.
             float linkThickness = DrawScale / 64f * 10f;
 
             ////////////////////////////////////////////////////////////////////////////
@@ -246,15 +245,13 @@ namespace NewtonLevel
                 if (m_IsElastic || !m_Activated)
                 {
                     // If it's elastic, just draw a straight line
-                    float segLength = segmentLength;
-                    segLength = Math.Min(connectorLength - totalLength, segLength);
+                    float segLength = Math.Min(connectorLength - totalLength, segmentLength);
 
                     currentChainLinkPosition += segLength * direction;
                 }
                 else
                 {
-                    float segLength = segmentLength;
-                    segLength = Math.Min(connectorLength - totalLength, segLength);
+                    float segLength = Math.Min(connectorLength - totalLength, segmentLength);
 
                     Vector2 segmentStart = prevChainLinkPosition;
                     // Walks along the polyline of bodies, using up segLength across as many body
@@ -305,15 +302,15 @@ namespace NewtonLevel
 
                 // X stretches the sprite to the segment's screen length; Y is already a scale
                 // factor, not pixels.
-                Vector2 boundingBoxSize = new Vector2(chainDir.Length() * drawToPhysicsRatio, linkThickness);
+                Vector2 linkScale = new Vector2(chainDir.Length() * lengthToScaleX, linkThickness);
 
                 SpriteBatch.Draw(SpriteTexture,
                     chainPosition,
                     StretchSpriteRect,
                     Color.White,
                     chainRotation,
-                    bodyOrigin,
-                    boundingBoxSize,
+                    linkOrigin,
+                    linkScale,
                     SpriteEffects.None,
                     0f);
 
@@ -444,12 +441,12 @@ namespace NewtonLevel
 
                 m_Snapped = true;
                 
-                Body b = m_Path.ConnectedBody1;
-                for (int endi = 0; endi < 2; endi++, b = m_Path.ConnectedBody2)
+                Body endBody = m_Path.ConnectedBody1;
+                for (int endIndex = 0; endIndex < 2; endIndex++, endBody = m_Path.ConnectedBody2)
                 {
-                    if (b != null)
+                    if (endBody != null)
                     {
-                        List<Geom> geoms = b.Tag as List<Geom>;
+                        List<Geom> geoms = endBody.Tag as List<Geom>;
 
                         // Only the first geom is checked here, whereas the Path setter searches
                         // all geoms for an owner.

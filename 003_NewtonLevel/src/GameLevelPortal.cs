@@ -78,8 +78,8 @@ namespace NewtonLevel
 			// Static, so the portal never moves from where Position puts it.
 			m_Body.IsStatic					= true;
 			
-			// Ellipse of 10 by 15 units with 10 edge vertices, matching the portal's width and
-			// height.
+			// Ellipse with radii 10 and 15 (20 by 30 units) and 10 edge vertices, matching the
+			// portal's width and height.
 			m_Geometry						= GeomFactory.Instance.CreateEllipseGeom(Simulator, m_Body, kPortalWidth / 2, kPortalHeight / 2, 10);
 			m_Geometry.CollisionCategories	= CollisionCategory.Cat5;
 			m_Geometry.CollidesWith			= CollisionCategory.Cat6;
@@ -104,14 +104,14 @@ namespace NewtonLevel
 		internal int SpawnEnemy(Level Level)
 		{
 			//	Find the entries for this portal, ready to randomly select
-			Dictionary<int, int> e			= Level.PortalEnemyTypes[TypeID];
+			Dictionary<int, int> allowances	= Level.PortalEnemyTypes[TypeID];
 
 			//	Add the enemies to a list
 			List<int> enemyTypes			= new List<int>();
 			
 			// Each allowance adds its key that many times, weighting the pick; -1 adds it once,
 			// and 0 or other negatives add nothing.
-			foreach (KeyValuePair<int, int> entry in e)
+			foreach (KeyValuePair<int, int> entry in allowances)
 			{
 				//	-1 is infinite count
 				if (entry.Value == -1)

@@ -51,16 +51,16 @@ namespace NewtonLevel
             // Radius is 32 / 64 = 0.5, matching the circle geometry below.
             m_PhysicsBody = BodyFactory.Instance.CreateCircleBody(Level.PhysicsSimulator, kUnitSize / 64, 1);
 
-            Geom myGeom = GeomFactory.Instance.CreateCircleGeom( Level.PhysicsSimulator, PhysicsBody, 0.5f, 4 );
-            myGeom.CollisionCategories = CollisionCategory.Cat6;
+            Geom geom = GeomFactory.Instance.CreateCircleGeom( Level.PhysicsSimulator, PhysicsBody, 0.5f, 4 );
+            geom.CollisionCategories = CollisionCategory.Cat6;
 			// Clearing Cat2 from CollidesWith stops the bottle from hitting that category.
-			myGeom.CollidesWith &= ~CollisionCategory.Cat2;
+			geom.CollidesWith &= ~CollisionCategory.Cat2;
 			// CleanupPhysics reads the geometry back from this tag, so it must stay a Geom.
-			m_PhysicsBody.Tag = myGeom;
+			m_PhysicsBody.Tag = geom;
             // OnCollision finds level objects through geometry tags, and this tag lets others find
             // the bottle.
-            myGeom.Tag = this;
-            myGeom.OnCollision += OnCollision;
+            geom.Tag = this;
+            geom.OnCollision += OnCollision;
 
             m_PhysicsBody.Position = Position;
 			m_PhysicsBody.LinearVelocity = Velocity;
@@ -98,15 +98,11 @@ namespace NewtonLevel
 
             SpriteBatch.Draw( SpriteTexture, pos, SpriteRect, Color.White, -PhysicsBody.Rotation,
                 new Vector2( 0.5f * SpriteRect.Width, 0.5f * SpriteRect.Height ),
-                1f * DrawScale / kUnitSize, SpriteEffects.None, 0f );
+                DrawScale / kUnitSize, SpriteEffects.None, 0f );
         }
 
         private bool OnCollision(Geom Geometry1, Geom Geometry2, ContactList List)
         {
-            // The handler always returns false, so the physics engine produces no contact response
-            // and the bottle passes through what it hits.
-            bool collision = false;
-
             // Object. A burst bottle still overlaps what it hit until it is removed, and only its
             // first contact counts.
             if (Geometry2.Tag != null && !m_IsDestroyed)
@@ -144,7 +140,9 @@ namespace NewtonLevel
                 }
             }
 
-            return collision;
+            // The handler always returns false, so the physics engine produces no contact response
+            // and the bottle passes through what it hits.
+            return false;
         }
 
         internal void Destroy()
@@ -154,8 +152,8 @@ namespace NewtonLevel
             if ( !m_IsDestroyed )
             {
                 m_IsDestroyed = true;
-                // A short life turns the trail into one final burst of 20 faster, larger
-                // particles.
+                // A short life (0.02 s) ends the trail with a burst of faster, larger particles,
+                // 20 per emission.
                 m_Emitter.RemainingLife = 0.02f;
                 m_Emitter.MaxXOffset = kExplodeMaxX;
                 m_Emitter.MaxYOffset = kExplodeMaxY;

@@ -46,8 +46,8 @@ namespace NewtonLevel
 
         public PoweringUpLanvaVik(LanvaVikPowerupType Type, Vector2 TargetPos)
         {
-            this.m_Type = Type;
-            this.m_TargetPos = TargetPos;
+            m_Type = Type;
+            m_TargetPos = TargetPos;
         }
 
         public void Update(float DeltaTime)

@@ -165,7 +165,7 @@ namespace NewtonLevel
             // Sprite scale is DrawScale / 6.4, so at a DrawScale of 12.8 the sprite is drawn at
             // twice its size.
             SpriteBatch.Draw(m_SpriteTexture, Position, m_Sprite, Color, -m_Geometry.Rotation,
-                new Vector2(0.5f * (float)m_Sprite.Width, 0.5f * (float)m_Sprite.Height), DrawScale / kBaseDrawScale,
+                new Vector2(0.5f * m_Sprite.Width, 0.5f * m_Sprite.Height), DrawScale / kBaseDrawScale,
                 SpriteEffects.None, 0);
         }
 
@@ -237,14 +237,13 @@ namespace NewtonLevel
                             case Object_Definitions.Objects.Object.SuspendZoneType.Spring:
                                 // This is the zone's local up axis. At rotation 0 it is (0, 1); at
                                 // rotation -π/2 it is (1, 0).
-                                Vector2 Vector = new Vector2((float)Math.Sin(-m_Body.Rotation), (float)Math.Cos(-m_Body.Rotation));
+                                Vector2 Up = new Vector2((float)Math.Sin(-m_Body.Rotation), (float)Math.Cos(-m_Body.Rotation));
                                 float Force = kSpringForce;
                                 if (PoweredUp)
                                     Force = kSpringForceWithLanvaVik;
-                                float Mass = Object.PhysicsBody.Mass;
                                 // A force, unlike the bomb's impulse, acts for a single step,
                                 // which is why the spring constants are far larger.
-                                Object.PhysicsBody.ApplyForce(Vector * Force * Mass);
+                                Object.PhysicsBody.ApplyForce(Up * Force * Object.PhysicsBody.Mass);
                                 break;
                         }
 
@@ -262,9 +261,9 @@ namespace NewtonLevel
             {
                 bool CollisionFound = false;
                 // For enemies, Tag is expected to hold a single Geom, not a list.
-                Geom tempGeometry = Enemy.PhysicsBody.Tag as Geom;
+                Geom enemyGeometry = Enemy.PhysicsBody.Tag as Geom;
 
-                if (SAT.Instance.Collide(tempGeometry, m_Geometry))
+                if (SAT.Instance.Collide(enemyGeometry, m_Geometry))
                 {
                     CollisionFound = true;
                 }
@@ -272,8 +271,8 @@ namespace NewtonLevel
                 {
                     // The attack-range geometry is tested only when the body misses, so an enemy
                     // counts as hit if either shape overlaps.
-                    tempGeometry = Enemy.AttackRangeGeometry;
-                    if (tempGeometry != null && SAT.Instance.Collide(tempGeometry, m_Geometry))
+                    enemyGeometry = Enemy.AttackRangeGeometry;
+                    if (enemyGeometry != null && SAT.Instance.Collide(enemyGeometry, m_Geometry))
                     {
                         CollisionFound = true;
                     }
@@ -294,8 +293,8 @@ namespace NewtonLevel
                             }
                             break;
                         case Object.SuspendZoneType.Spring:
-                            Vector2 Vector = new Vector2((float)Math.Sin(-m_Body.Rotation), (float)Math.Cos(-m_Body.Rotation));
-                            Enemy.PhysicsBody.ApplyForceAtWorldPoint(Vector * kSpringForce * Enemy.PhysicsBody.Mass, m_Geometry.Position);
+                            Vector2 Up = new Vector2((float)Math.Sin(-m_Body.Rotation), (float)Math.Cos(-m_Body.Rotation));
+                            Enemy.PhysicsBody.ApplyForceAtWorldPoint(Up * kSpringForce * Enemy.PhysicsBody.Mass, m_Geometry.Position);
                             break;
                     }
 
@@ -311,9 +310,9 @@ namespace NewtonLevel
                 {
                     bool CollisionFound = false;
                     List<Geom> blockGeometry = Block.PhysicsBody.Tag as List<Geom>;
-                    foreach (Geom tempGeometry in blockGeometry)
+                    foreach (Geom blockGeom in blockGeometry)
                     {
-                        if (SAT.Instance.Collide(tempGeometry, m_Geometry))
+                        if (SAT.Instance.Collide(blockGeom, m_Geometry))
                         {
                             CollisionFound = true;
                         }
@@ -337,8 +336,8 @@ namespace NewtonLevel
                                 }
                                 break;
                             case Object.SuspendZoneType.Spring:
-                                Vector2 Vector = new Vector2((float)Math.Sin(-m_Body.Rotation), (float)Math.Cos(-m_Body.Rotation));
-                                Block.PhysicsBody.ApplyForceAtWorldPoint(Vector * kSpringForce * Block.PhysicsBody.Mass, m_Geometry.Position);
+                                Vector2 Up = new Vector2((float)Math.Sin(-m_Body.Rotation), (float)Math.Cos(-m_Body.Rotation));
+                                Block.PhysicsBody.ApplyForceAtWorldPoint(Up * kSpringForce * Block.PhysicsBody.Mass, m_Geometry.Position);
                                 break;
                         }
                     }
