@@ -81,9 +81,9 @@ namespace Object_Definitions.Connectors{
         /// <param name="Body1"></param>
         /// <param name="Body2"></param>
         /// <returns></returns>
-        public override Path Instantiate(FarseerGames.FarseerPhysics.PhysicsSimulator Simulator, Microsoft.Xna.Framework.Vector2 StartPoint, Microsoft.Xna.Framework.Vector2 EndPoint, FarseerGames.FarseerPhysics.Dynamics.Body Body1, FarseerGames.FarseerPhysics.Dynamics.Body Body2)
+        public override Path Instantiate(PhysicsSimulator Simulator, Vector2 StartPoint, Vector2 EndPoint, Body Body1, Body Body2)
         {
-            // Four links at spacing 5, registered with the simulator, unlike the explosive chain.
+            // Four links of mass 5, registered with the simulator, unlike the explosive chain.
             Path path = ComplexFactory.Instance.CreateChain(Simulator, StartPoint, EndPoint, 4, 5.0f, LinkType.PinJoint);
             foreach (PinJoint pin in path.Joints)
             {
@@ -138,7 +138,7 @@ namespace Object_Definitions.Connectors{
                 body.Enabled = true;
                 position += delta;
             }
-            PinJoint throwerPin = null;
+            PinJoint draggingPin = null;
             foreach (PinJoint joint in Path.Joints)
             {
                 // A Tag that is not an int becomes null and matches neither type.
@@ -152,15 +152,15 @@ namespace Object_Definitions.Connectors{
                 }
                 else if (joint.Tag as int? == kJointTypeDragging)
                 {
-                    throwerPin = joint;
+                    draggingPin = joint;
                 }
             }
             // The dragging joint is removed after the loop so the list is not changed while it is
             // being walked.
-            if (throwerPin != null)
+            if (draggingPin != null)
             {
-                throwerPin.Dispose();
-                Path.Joints.Remove(throwerPin);
+                draggingPin.Dispose();
+                Path.Joints.Remove(draggingPin);
             }
         }
 

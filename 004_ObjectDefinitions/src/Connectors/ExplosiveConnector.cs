@@ -76,9 +76,9 @@ namespace Object_Definitions.Connectors{
         /// <param name="Body1"></param>
         /// <param name="Body2"></param>
         /// <returns></returns>
-        public override Path Instantiate(FarseerGames.FarseerPhysics.PhysicsSimulator Simulator, Microsoft.Xna.Framework.Vector2 StartPoint, Microsoft.Xna.Framework.Vector2 EndPoint, FarseerGames.FarseerPhysics.Dynamics.Body Body1, FarseerGames.FarseerPhysics.Dynamics.Body Body2)
+        public override Path Instantiate(PhysicsSimulator Simulator, Vector2 StartPoint, Vector2 EndPoint, Body Body1, Body Body2)
         {
-            // Four links with a spacing of 0.5 are created without the simulator, so only the
+            // Four links of mass 0.5 are created without the simulator, so only the
             // joints linked below are known to it here.
             Path path = ComplexFactory.Instance.CreateChain(StartPoint, EndPoint, 4, 0.5f, LinkType.PinJoint);
             // Near zero softness keeps the pin joints close to rigid, so the chain barely

@@ -86,11 +86,11 @@ namespace Object_Definitions.Connectors
             // Make a joint between the first and last bodies of the path
             // This only gets used to control the "sag" of the path
             // This must be the last joint created
-            PinJoint joint1 = JointFactory.Instance.CreatePinJoint(Simulator, newPath.Bodies[0], Vector2.Zero, newPath.Bodies[newPath.Bodies.Count - 1], Vector2.Zero);
-            joint1.Softness = kDraggingJointSoftness;
-            joint1.BiasFactor = kDraggingJointBiasFactor;
-            joint1.Tag = kJointTypeDragging;
-            newPath.Joints.Add(joint1);
+            PinJoint draggingJoint = JointFactory.Instance.CreatePinJoint(Simulator, newPath.Bodies[0], Vector2.Zero, newPath.Bodies[newPath.Bodies.Count - 1], Vector2.Zero);
+            draggingJoint.Softness = kDraggingJointSoftness;
+            draggingJoint.BiasFactor = kDraggingJointBiasFactor;
+            draggingJoint.Tag = kJointTypeDragging;
+            newPath.Joints.Add(draggingJoint);
 
             foreach (Body body in newPath.Bodies) 
             {

@@ -49,8 +49,8 @@ namespace Object_Definitions.Connectors
 
         public override Path Instantiate(PhysicsSimulator Simulator,
                                           Vector2 StartPoint, Vector2 EndPoint,                                          
-                                          FarseerGames.FarseerPhysics.Dynamics.Body Body1,
-                                          FarseerGames.FarseerPhysics.Dynamics.Body Body2)
+                                          Body Body1,
+                                          Body Body2)
         {
             Vector2 EndpointDifference = EndPoint - StartPoint;
             float Distance = EndpointDifference.Length();
@@ -81,10 +81,10 @@ namespace Object_Definitions.Connectors
 
             // The slider's minimum is the current end-to-end distance and its maximum is
             // unbounded, so the chain can stretch but cannot shrink below its built length.
-            Body body1 = springPath.Bodies[0];
-            Body body2 = springPath.Bodies[springPath.Bodies.Count - 1];
-            springPath.Joints.Add(JointFactory.Instance.CreateSliderJoint(body1, Vector2.Zero, body2, Vector2.Zero,
-                                                                          (body2.Position - body1.Position).Length(),
+            Body firstLink = springPath.Bodies[0];
+            Body lastLink = springPath.Bodies[springPath.Bodies.Count - 1];
+            springPath.Joints.Add(JointFactory.Instance.CreateSliderJoint(firstLink, Vector2.Zero, lastLink, Vector2.Zero,
+                                                                          (lastLink.Position - firstLink.Position).Length(),
                                                                           float.MaxValue));
 
             // Ends are attached only after the chain and slider are fully configured.

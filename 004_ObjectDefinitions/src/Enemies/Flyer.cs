@@ -19,8 +19,8 @@ namespace Object_Definitions.Enemies
         {
             // Same body setup as the runner; only the geom differs.
             Body Body = BodyFactory.Instance.CreateEllipseBody(Simulator, 10.0f, 10.0f, 1.0f);
-            // A round geom of 5 by 5, half the runner's height.
-            FarseerGames.FarseerPhysics.Collisions.Geom geom = GeomFactory.Instance.CreateEllipseGeom(Simulator, Body, 5.0f, 5.0f, 10);
+            // A round geom of radius 5, half the runner's height.
+            Geom geom = GeomFactory.Instance.CreateEllipseGeom(Simulator, Body, 5.0f, 5.0f, 10);
             Body.Tag = geom;
             // Zero friction so contacts do not slow the flyer.
             geom.FrictionCoefficient = 0.0f;
@@ -39,7 +39,7 @@ namespace Object_Definitions.Enemies
         }
 
         /// <summary>
-        /// Get Model namee
+        /// Get Model name
         /// </summary>
         /// <returns></returns>
         public override string GetModelName()

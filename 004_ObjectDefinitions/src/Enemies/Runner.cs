@@ -17,8 +17,8 @@ namespace Object_Definitions.Enemies
         /// <returns></returns>
         public override Body Instantiate(PhysicsSimulator Simulator)
         {
-            // Body and geom are built separately and can differ; the geom is 5 wide by 10 tall
-            // with 10 edge points.
+            // Body and geom are built separately and can differ; the geom has radii 5 across and
+            // 10 up (10 by 20), with 10 edges.
             Body Body = BodyFactory.Instance.CreateEllipseBody(Simulator, 10.0f, 10.0f, 1.0f);
             FarseerGames.FarseerPhysics.Collisions.Geom geom = GeomFactory.Instance.CreateEllipseGeom(Simulator, Body, 5.0f, 10.0f, 10);
             // Zero friction keeps the runner from gripping surfaces it slides along.
@@ -41,7 +41,7 @@ namespace Object_Definitions.Enemies
         }
 
         /// <summary>
-        /// Get Model namee
+        /// Get Model name
         /// </summary>
         /// <returns></returns>
         public override string GetModelName()

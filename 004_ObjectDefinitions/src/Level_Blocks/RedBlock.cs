@@ -28,14 +28,14 @@ namespace Object_Definitions.Level_Blocks
 
         public override Body Instantiate(PhysicsSimulator Simulator, Vertices VertList)
         {
-            Body ret = base.Instantiate(Simulator, VertList);
+            Body NewBody = base.Instantiate(Simulator, VertList);
             // Relies on the base Instantiate storing a List<Geom> in Tag; any other Tag value
             // makes this cast throw InvalidCastException.
-            List<Geom> gs = (List<Geom>)ret.Tag;
+            List<Geom> GeomList = (List<Geom>)NewBody.Tag;
             // Friction is set after the base build so every geom of the body gets it.
-            foreach (Geom g in gs)
-                g.FrictionCoefficient = kFrictionCoefficient;
-            return ret;
+            foreach (Geom CurGeom in GeomList)
+                CurGeom.FrictionCoefficient = kFrictionCoefficient;
+            return NewBody;
         }
 
         public override Color GetColour()

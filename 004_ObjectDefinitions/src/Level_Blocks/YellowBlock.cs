@@ -41,7 +41,8 @@ namespace Object_Definitions.Level_Blocks
         }
 
         /// <summary>
-        /// Yellow blocks report dust when they explode; other blocks return None.
+        /// Yellow blocks report dust when they explode; blocks that do not override Explosion
+        /// return None.
         /// </summary>
         public override ExplosionType Explosion { get { return ExplosionType.Dust; } }
     }
