@@ -32,19 +32,13 @@ namespace Object_Definitions.Objects
 
         public override void SetupGeomTemplates(ContentManager Content)
         {
-            Body test = new Body();
+            Body TempBody = new Body();
             m_TemplateGeoms = new List<Geom>();
             // Radius 5 circle from half of kXSize; 16 segments approximate its edge.
-            Geom Blade = GeomFactory.Instance.CreateCircleGeom(test, this.kXSize * 0.5f, 16);
+            Geom Blade = GeomFactory.Instance.CreateCircleGeom(TempBody, kXSize * 0.5f, 16);
             // The tag marks this geom as slicing so collision handling can treat it differently
             // from a plain block.
-            object Tag = new ObjectGeomSetup.GeomInfo()
-            {
-                Special = ObjectGeomSetup.GeomInfo.SpecialAttribute.Slicing
-            };
-            // The tag is set on the template geom, before it joins the list that the templates are
-            // built from.
-            Blade.Tag = Tag;
+            Blade.Tag = new ObjectGeomSetup.GeomInfo { Special = ObjectGeomSetup.GeomInfo.SpecialAttribute.Slicing };
            
             m_TemplateGeoms.Add(Blade);
         }

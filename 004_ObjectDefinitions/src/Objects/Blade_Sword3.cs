@@ -10,7 +10,7 @@ using Microsoft.Xna.Framework.Content;
 namespace Object_Definitions.Objects
 {
     /// <summary>
-    /// Sword blade, 5 by 20, using the base collision shape with no slicing tag set here.
+    /// Sword blade, 5 by 20, for Cyprus; its collision asset marks its polygon as slicing.
     /// </summary>
     class Blade_Sword3 : Object
     {

@@ -40,10 +40,10 @@ namespace Object_Definitions.Objects
 
         public override void SetupGeomTemplates(ContentManager Content)
         {
-            Body test = new Body();
+            Body TempBody = new Body();
             m_TemplateGeoms = new List<Geom>();
             // Radius is half of kXSize, so 10; 16 segments approximate the circle.
-            Geom Boulder = GeomFactory.Instance.CreateCircleGeom(test, this.kXSize * 0.5f, 16);
+            Geom Boulder = GeomFactory.Instance.CreateCircleGeom(TempBody, kXSize * 0.5f, 16);
             m_TemplateGeoms.Add(Boulder);
         }
         public override string GetRenderName()

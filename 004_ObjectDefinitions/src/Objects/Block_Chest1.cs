@@ -39,11 +39,11 @@ namespace Object_Definitions.Objects
         {
             // Template geoms hang off a scratch body; the list is replaced on every call, dropping
             // earlier templates.
-            Body test = new Body();
+            Body TempBody = new Body();
             m_TemplateGeoms = new List<Geom>();
             // The rectangle takes full width and height, unlike the circle and ellipse props,
             // which take half-size radii.
-            Geom Box = GeomFactory.Instance.CreateRectangleGeom(test, this.kXSize, this.kYSize);
+            Geom Box = GeomFactory.Instance.CreateRectangleGeom(TempBody, kXSize, kYSize);
             m_TemplateGeoms.Add(Box);
         }
         public override string GetRenderName()

@@ -36,10 +36,10 @@ namespace Object_Definitions.Objects
         {
             // Throwaway body that only anchors the template geom; it is never added to a simulator
             // here.
-            Body test = new Body();
+            Body TempBody = new Body();
             m_TemplateGeoms = new List<Geom>();
             // Radii are half the sizes, giving 3.828125 by 5; 16 edges approximate the curve.
-            Geom CoconutHole = GeomFactory.Instance.CreateEllipseGeom(test, this.kXSize * 0.5f, this.kYSize * 0.5f, 16);
+            Geom CoconutHole = GeomFactory.Instance.CreateEllipseGeom(TempBody, kXSize * 0.5f, kYSize * 0.5f, 16);
             m_TemplateGeoms.Add(CoconutHole);
         }
         public override string GetRenderName()

@@ -10,8 +10,7 @@ using Microsoft.Xna.Framework.Content;
 namespace Object_Definitions.Objects
 {
     /// <summary>
-    /// Prop with no geometry override, so its collision shape comes from the base class using the
-    /// sizes set below.
+    /// Matterhorn block whose collision comes from an asset loaded by render name.
     /// </summary>
     class Block_Dr_01 : Object
     {

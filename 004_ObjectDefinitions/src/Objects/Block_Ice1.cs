@@ -19,20 +19,20 @@ namespace Object_Definitions.Objects
             kYSize = 7.1875f;
         }
 
-        public override Object.Location AvailableLocation()
+        public override Location AvailableLocation()
         {
             return Location.Matterhorn;
         }
 
         public override Sounds.SoundType GetImpactSound()
         {
-            Sounds.SoundType[] a = {
+            Sounds.SoundType[] options = {
                                        Sounds.SoundType.Impact_Ice,
                                    };
 
             // Rand.Next(1) always returns 0, so this always yields Impact_Ice; adding entries to
             // the array makes the choice random among them.
-            return a[Rand.Next(a.Length)];
+            return options[Rand.Next(options.Length)];
         }
 
         public override void SetupGeomTemplates(ContentManager Content)

@@ -39,10 +39,10 @@ namespace Object_Definitions.Objects
         public override void SetupGeomTemplates(ContentManager Content)
         {
             // Scratch body exists only to own the template; it is never added to a simulator.
-            Body test = new Body();
+            Body TempBody = new Body();
             m_TemplateGeoms = new List<Geom>();
             // Rectangle built from full sizes, centred so that it matches HitTest.
-            Geom Box = GeomFactory.Instance.CreateRectangleGeom(test, this.kXSize, this.kYSize);
+            Geom Box = GeomFactory.Instance.CreateRectangleGeom(TempBody, kXSize, kYSize);
             m_TemplateGeoms.Add(Box);
         }
         public override string GetRenderName()

@@ -41,9 +41,9 @@ namespace Object_Definitions.Objects
         public override void SetupGeomTemplates(ContentManager Content)
         {
             // Scratch body exists only to own the template geom and is never simulated here.
-            Body test = new Body();
+            Body TempBody = new Body();
             m_TemplateGeoms = new List<Geom>();
-            Geom Box = GeomFactory.Instance.CreateRectangleGeom(test, this.kXSize, this.kYSize);
+            Geom Box = GeomFactory.Instance.CreateRectangleGeom(TempBody, kXSize, kYSize);
             m_TemplateGeoms.Add(Box);
         }
         public override string GetRenderName()

@@ -38,10 +38,10 @@ namespace Object_Definitions.Objects
         public override void SetupGeomTemplates(ContentManager Content)
         {
             // Scratch body exists only to own the template geom; it is never added to the world.
-            Body test = new Body();
+            Body TempBody = new Body();
             m_TemplateGeoms = new List<Geom>();
             // Rectangle uses full sizes centred on the body, matching the HitTest bounds below.
-            Geom Box = GeomFactory.Instance.CreateRectangleGeom(test, this.kXSize, this.kYSize);
+            Geom Box = GeomFactory.Instance.CreateRectangleGeom(TempBody, kXSize, kYSize);
             m_TemplateGeoms.Add(Box);
         }
         public override string GetRenderName()

@@ -17,7 +17,7 @@ using FarseerGames.FarseerPhysics.Controllers;
 namespace Object_Definitions.Objects
 {
     /// <summary>
-    /// The block is sized 9.84375 by 26.875, and the hit box and render name follow from that.
+    /// Block_Sculp3 is a 9.84375 by 26.875 block for Cyprus.
     /// </summary>
     class Block_Sculp3 : Object
     {

@@ -39,10 +39,10 @@ namespace Object_Definitions.Objects
         public override void SetupGeomTemplates(ContentManager Content)
         {
             // Scratch body only hosts the template geom; the list is replaced on each call.
-            Body test = new Body();
+            Body TempBody = new Body();
             m_TemplateGeoms = new List<Geom>();
             // Full sizes give a box spanning Y from -20 to +20.
-            Geom Box = GeomFactory.Instance.CreateRectangleGeom(test, this.kXSize, this.kYSize);
+            Geom Box = GeomFactory.Instance.CreateRectangleGeom(TempBody, kXSize, kYSize);
             m_TemplateGeoms.Add(Box);
         }
         public override string GetRenderName()

@@ -39,10 +39,10 @@ namespace Object_Definitions.Objects
         public override void SetupGeomTemplates(ContentManager Content)
         {
             // Scratch body only carries the template; the list is rebuilt on each call.
-            Body test = new Body();
+            Body TempBody = new Body();
             m_TemplateGeoms = new List<Geom>();
             // Full sizes are passed, so the box spans Y from -40 to +40.
-            Geom Box = GeomFactory.Instance.CreateRectangleGeom(test, this.kXSize, this.kYSize);
+            Geom Box = GeomFactory.Instance.CreateRectangleGeom(TempBody, kXSize, kYSize);
             m_TemplateGeoms.Add(Box);
         }
         public override string GetRenderName()

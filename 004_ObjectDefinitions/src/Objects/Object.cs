@@ -190,7 +190,7 @@ namespace Object_Definitions.Objects
                 {
                     // Scales into physics units and flips Y, since the asset's Y runs opposite to
                     // the physics Y.
-                    NewVerts[i] = new Vector2(NewVerts[i].X / Object.kUnitSize, NewVerts[i].Y / -Object.kUnitSize);
+                    NewVerts[i] = new Vector2(NewVerts[i].X / kUnitSize, NewVerts[i].Y / -kUnitSize);
                 }
 
                 // Generate the geometry.

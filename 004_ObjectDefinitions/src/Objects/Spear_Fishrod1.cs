@@ -18,20 +18,20 @@ namespace Object_Definitions.Objects
             kYSize = 30.0f;
         }
 
-        public override Object.Location AvailableLocation()
+        public override Location AvailableLocation()
         {
             return Location.Denali;
         }
 
         public override Sounds.SoundType GetImpactSound()
         {
-            Sounds.SoundType[] a = {
+            Sounds.SoundType[] options = {
                                        Sounds.SoundType.Impact_17,
                                        Sounds.SoundType.Impact_02,
                                    };
 
             // Picks one of the two impact sounds with equal chance on each call.
-            return a[Rand.Next(a.Length)];
+            return options[Rand.Next(options.Length)];
         }
 
         public override string GetRenderName()
