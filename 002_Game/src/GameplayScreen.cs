@@ -256,7 +256,6 @@ namespace Game
         /// </summary>
         private float m_DrawScale = 3.2f;
         private float m_TargetDrawScale = 3.2f;
-        private const float kUnitSize = 3.2f;
         private const float kDrawScale1 = 3.2f;
         private const float kDrawScale2 = 6.4f;
         private const float kBaseDrawScale = 6.4f;

@@ -29,7 +29,6 @@ namespace NewtonLevel
 		private const float kPowerupGlowSpeed = 2f;
 		private const float kPowerupFriction = -1.5f;
 
-		private const float kSpearEndBodyRadius = 10f;
 		private const float kSpearEndBodyMass = 150f;
 
 		private const float kTimeBetweenSFX = 0.25f;
